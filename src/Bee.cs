@@ -106,7 +106,7 @@ public class Bee : MonoBehaviour
 				
 				// The local racer is offset along the camera axes so the bees stay in view. Other
 				// racers use their own transform.
-				Transform tran = (m_player.GetPlayerType() == Player.PlayerType.Player) ? CameraManager.Instance.GetCurrentCamera().transform : m_player.transform;
+				Transform tran = (m_player.GetPlayerType() == Player.PlayerType.Human) ? CameraManager.Instance.GetCurrentCamera().transform : m_player.transform;
 				
 				m_targetPosition = pos;
 				m_targetPosition += tran.forward * m_weapon.PlayerPositionOffset.z;

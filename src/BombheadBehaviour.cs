@@ -60,7 +60,7 @@ public class BombheadBehaviour : MonoBehaviour
         { 
             m_player.HitByWeapon(Gameplay.HitByType.NormalWeapon);
 
-            if (m_player.GetPlayerType() == Player.PlayerType.Local && ForceFeedback.Instance)
+            if (m_player.GetPlayerType() == Player.PlayerType.Human && ForceFeedback.Instance)
             {
                 ForceFeedback.Instance.SetFeedback(ForceFeedback.FeedbackType.KartCollision);
             }

@@ -499,11 +499,11 @@ public class FEMManager : MonoBehaviour
                 // hidden until their data arrives.
                 if (i == 0)
                 {
-                    m_playerObject[i] = KartManager.Instance.CreateKart(KartManager.KartType.FEM, Player.PlayerType.Human, -1, 0);
+                    m_playerObject[i] = KartManager.Instance.CreateKart(KartManager.KartType.FEM, Player.PlayerType.Human, -1, 0, string.Empty, Vector3.zero, Quaternion.identity);
                 }
                 else
                 {
-                    m_playerObject[i] = KartManager.Instance.CreateKart(KartManager.KartType.FEM, Player.PlayerType.Network, -1, 0);
+                    m_playerObject[i] = KartManager.Instance.CreateKart(KartManager.KartType.FEM, Player.PlayerType.Network, -1, 0, string.Empty, Vector3.zero, Quaternion.identity);
                     m_playerObject[i].gameObject.SetActive(false);
                 }
                 m_playerObject[i].transform.parent = this.transform;
@@ -854,7 +854,7 @@ public class FEMManager : MonoBehaviour
             return;
         }
 
-        if ((bool)NetworkLogin.Instance && NetworkLogin.Instance.AuthenticatedAndReady && NetworkLogin.Instance.GetConnectionStatus() == NetworkLogin.ConnectionStatus.Disconnected)
+        if ((bool)NetworkLogin.Instance && NetworkLogin.Instance.AuthenticatedAndReady && NetworkLogin.Instance.GetConnectionStatus() == NetworkLogin.ServerConnectionState.NotConnected)
         {
             NetworkLogin.Instance.ConnectToServer();
         }
@@ -2332,7 +2332,7 @@ public class FEMManager : MonoBehaviour
                 {
                     if (ProfileManager.Instance.FTUE == 1)
                     {
-                        if (FTUE.Instance.State < FTUE.FTUEState.ReadyForTrack)
+                        if (FTUE.Instance.State < FTUE.FTUEState.End_Practice)
                         {
                             SetOptionText(1, "Test Drive");
                         }

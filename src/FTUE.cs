@@ -54,6 +54,13 @@ public class FTUE : MonoBehaviour
 		End_Practice,		// all done
 		FinishFTUE,			// Resume normal behaviour
 	};
+
+	public enum TutorialAudio
+	{						// Index into Weapons_Audio, played in order by FTUETargets
+		Missile,			// Here is a missile
+		Homing,				// Missiles home in on the target; last clip before the first balloon
+		Fire,				// Fire at the next balloon; played on the first hit
+	};
 	
 	public static FTUE Instance = null;
 	private FTUEState m_ftueState = FTUEState.None;
@@ -195,7 +202,7 @@ public class FTUE : MonoBehaviour
 			
 			foreach (Player player in playerList)
 			{
-				if(player.PlayerFinishState == Player.PlayerFinishedState.NotFinished)
+				if(player.PlayerFinishState == Player.PlayerFinishedState.None)
 				{
 					player.PlayerFinishState = Player.PlayerFinishedState.ReadyForResults;
 				}

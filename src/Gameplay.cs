@@ -188,7 +188,7 @@ public class Gameplay : MonoBehaviour {
 					Player humanPlayer = null;
 					if( PlayerManager.Instance.GetHumanPlayer(ref humanPlayer) )
 					{
-						if( humanPlayer.PlayerFinishState == Player.RacerFinishState.None )
+						if( humanPlayer.PlayerFinishState == Player.PlayerFinishedState.None )
 						{
 							PlayerManager.Instance.DestroyNonHumanPlayers();
 							Instance.CleanUpEndOfRace(true);
@@ -434,7 +434,7 @@ public class Gameplay : MonoBehaviour {
 			ReplaySystem.Instance.SetTarget( mainPlayer.gameObject );
 			// Only a local player is handed to the AI for the replay; other player types keep
 			// their control.
-			if( mainPlayer.GetPlayerType() == Player.PlayerType.Local )
+			if( mainPlayer.GetPlayerType() == Player.PlayerType.Human )
 			{
 				SetPlayerToAI(mainPlayer);
 			}
@@ -493,7 +493,7 @@ public class Gameplay : MonoBehaviour {
 			return;
 		}
 
-		if( player.PlayerFinishState != Player.RacerFinishState.None )
+		if( player.PlayerFinishState != Player.PlayerFinishedState.None )
 		{
 			return;
 		}

@@ -150,7 +150,7 @@ public class KartDashboard : MonoBehaviour
     {
         // hide everything if on results or online
         if (ResultsManager.Instance != null && ResultsManager.Instance.ResultsActive() ||
-            (FEMManager.Instance && FEMManager.Instance.GetOnlineState() > FEMManager.OnlineState.Disabled))
+            (FEMManager.Instance && FEMManager.Instance.GetOnlineState() > FEMManager.FEMOnlineState.None))
         {
             if (WarningAudio.isPlaying)
             {
@@ -343,7 +343,7 @@ public class KartDashboard : MonoBehaviour
         }
 
         if ((ResultsManager.Instance != null && ResultsManager.Instance.ResultsActive()) ||
-            (ProfileManager.Instance.FTUE == ProfileManager.FirstTimeInState.WaitingForTraffic))
+            (ProfileManager.Instance.FTUE == 1))
         {
             if(InfoText.gameObject.activeSelf)
             {

@@ -133,7 +133,7 @@ public class KartManager : MonoBehaviour {
 		newPlayer.SetupKartGeometry();
 				
 		// Only local players get the dashboard and weapon control enabled.
-		if (newPlayer.GetPlayerType() == Player.PlayerType.Local)
+		if (newPlayer.GetPlayerType() == Player.PlayerType.Human)
 		{
 			KartDashboard playerDash = newPlayer.GetComponent<KartDashboard>();
 			

@@ -124,7 +124,7 @@ public class KartUserControl : MonoBehaviour
         if (m_player) {
             UpdateStartBoost();
 
-            if (m_player.GetPlayerType() != Player.PlayerType.Local  
+            if (m_player.GetPlayerType() != Player.PlayerType.Human  
                 && m_player.GetPlayerType() != Player.PlayerType.Network
                 && m_player.GetPlayerType() != Player.PlayerType.Network_Debug) {
                 return;
@@ -136,7 +136,7 @@ public class KartUserControl : MonoBehaviour
 
         // m_player is dereferenced even when it is null, so a kart without a Player component
         // throws here.
-        if (m_player.GetPlayerType() == Player.PlayerType.Local) {
+        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
             UpdateKartOnline();
             UpdateKartMovement();
             UpdateHorn();
@@ -162,7 +162,7 @@ public class KartUserControl : MonoBehaviour
             }
             m_startBoostEnabled = false;
 			transform.rigidbody.AddForce(transform.forward*StartBoostAmount, ForceMode.Impulse);
-			if (m_player.GetPlayerType() == Player.PlayerType.Local) {
+			if (m_player.GetPlayerType() == Player.PlayerType.Human) {
 				m_player.PlayOneShotAudio(Player.PlayerSFXType.StartBoost);
             }
 
@@ -311,7 +311,7 @@ public class KartUserControl : MonoBehaviour
         
 
         if (m_player) {
-            if (m_player.GetPlayerType() != Player.PlayerType.Local
+            if (m_player.GetPlayerType() != Player.PlayerType.Human
                 && m_player.GetPlayerType() != Player.PlayerType.Network
                 && m_player.GetPlayerType() != Player.PlayerType.Network_Debug) {
                 return;
@@ -323,7 +323,7 @@ public class KartUserControl : MonoBehaviour
 
         // m_kartController.Move is applied here for local players only, using the input gathered
         // in Update.
-        if (m_player.GetPlayerType() == Player.PlayerType.Local) {
+        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
             m_kartController.Move(m_steeringAmount, m_acceleration);    
         }   
     }

@@ -120,7 +120,7 @@ public class KartWheel : MonoBehaviour
 		// Wheels stop animating on the results screen and whenever the lobby is not offline; the
 		// model is reset to no rotation.
 		if (m_player.PlayerFinishState == Player.PlayerFinishedState.InResults ||
-			(FEMManager.Instance && FEMManager.Instance.GetOnlineState() != MPLobby.OnlineState.Offline))
+			(FEMManager.Instance && FEMManager.Instance.GetOnlineState() != FEMManager.FEMOnlineState.None))
 		{
 			if(wheelModel != null)
 			{

@@ -111,7 +111,7 @@ public class LapManager : MonoBehaviour
             {
                 // The horn and the race-finished flag fire only for the local human, and
                 // RaceFinished stops the horn replaying on later frames.
-                if (player.GetPlayerType() == Player.PlayerType.HumanLocal && !Gameplay.Instance.RaceFinished())
+                if (player.GetPlayerType() == Player.PlayerType.Human && !Gameplay.Instance.RaceFinished())
                 {
                     AudioSource m_Horn = Instance.GetStartLineObject.GetComponent<AudioSource>();
                     if (m_Horn != null)
@@ -124,11 +124,11 @@ public class LapManager : MonoBehaviour
 
                 bool networked = NetworkLogin.Instance != null && NetworkLogin.Instance.JoinedRoom();
 
-                if (player.PlayerFinishState == Player.PlayerFinishedState.NotFinished)
+                if (player.PlayerFinishState == Player.PlayerFinishedState.None)
                 {
                     // In a joined room only the local human's state is moved to ReadyForResults
                     // here; other players keep their state.
-                    if (!networked || player.GetPlayerType() == Player.PlayerType.HumanLocal)
+                    if (!networked || player.GetPlayerType() == Player.PlayerType.Human)
                     {
                         player.PlayerFinishState = Player.PlayerFinishedState.ReadyForResults;
                     }

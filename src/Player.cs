@@ -208,6 +208,7 @@ public class Player : MonoBehaviour
         AI,                     // AI case, no input from controller or network
         Network,                // Network case, uses network data for driver markers and steering, but uses the kart physics on device
         Network_Debug,          // Network case, for demos, but uses no network data! Basically for exterrnal NPC karts for effect and use in LAN testing
+        NoType,                 // No type given yet, e.g. an online kart whose network data has not arrived
     };
 
     public enum PlayerSFXType

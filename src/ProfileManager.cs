@@ -400,10 +400,10 @@ public class ProfileManager : MonoBehaviour
 		// kart colours.
 		if (player.NameColours)
 		{
-			Color colour1 = ((player.GetPlayerType() == Player.PlayerType.Player) || (player.GetPlayerType() == Player.PlayerType.Network)) ? m_playerData[playerColourIndex].m_playerColours.RacerPrimary : m_playerData[playerColourIndex].m_playerColours.KartPrimary;
+			Color colour1 = ((player.GetPlayerType() == Player.PlayerType.Human) || (player.GetPlayerType() == Player.PlayerType.Network)) ? m_playerData[playerColourIndex].m_playerColours.RacerPrimary : m_playerData[playerColourIndex].m_playerColours.KartPrimary;
 			player.NameColours.material.SetColor("_Color1", colour1);
 			
-			Color colour2 = ((player.GetPlayerType() == Player.PlayerType.Player) || (player.GetPlayerType() == Player.PlayerType.Network)) ? m_playerData[playerColourIndex].m_playerColours.RacerSecondary : m_playerData[playerColourIndex].m_playerColours.KartSecondary;
+			Color colour2 = ((player.GetPlayerType() == Player.PlayerType.Human) || (player.GetPlayerType() == Player.PlayerType.Network)) ? m_playerData[playerColourIndex].m_playerColours.RacerSecondary : m_playerData[playerColourIndex].m_playerColours.KartSecondary;
 			player.NameColours.material.SetColor("_Color2", colour2);
 		}
 

@@ -162,7 +162,7 @@ public class QuitMenu : MonoBehaviour
 		}
 
 		// No dialog during loading, startup, or while a kickout is already counting down.
-		if ((GameEntry.Instance != null && (!GameEntry.Instance.FinishedLoading() || GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Startup)) || m_kickoutTime > 0.0f)
+		if ((GameEntry.Instance != null && (!GameEntry.Instance.FinishedLoading() || GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Splash)) || m_kickoutTime > 0.0f)
 		{
 			return;
 		}

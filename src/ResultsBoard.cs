@@ -200,8 +200,8 @@ public class ResultsBoard : MonoBehaviour
             if (!player || player.PlayerFinishState != Player.PlayerFinishedState.InResults)
                 continue;
 
-            LapManager.Instance.ConvertTime(player.LapDataEntry.totalTime, out min, out sec, out ms);
-            LapManager.Instance.ConvertTime(player.LapDataEntry.totalAvgTime, out avgmin, out avgsec, out avgms);
+            LapManager.Instance.ConvertTime(player.LapDataEntry.totalTime, ref min, ref sec, ref ms);
+            LapManager.Instance.ConvertTime(player.LapDataEntry.totalAvgTime, ref avgmin, ref avgsec, ref avgms);
 
             if (DriverObj)
                 DriverObj.transform.GetChild(player.FinalPosition + 1).GetComponent<Text>().text = player.GetDisplayName();

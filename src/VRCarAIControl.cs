@@ -203,7 +203,7 @@ public class VRCarAIControl : MonoBehaviour {
 			return;
 		}
 
-		if (m_player.GetPlayerType () != Player.PlayerType.Local) {
+		if (m_player.GetPlayerType () != Player.PlayerType.Human) {
 			CheckForReverse ();
 		}
 
@@ -219,7 +219,7 @@ public class VRCarAIControl : MonoBehaviour {
 		bool check = true;
 		if(m_player.GetPlayerType() == Player.PlayerType.Network)
 		{
-			if(m_player.PlayerFinishState != Player.PlayerFinishedState.Not_Finished)
+			if(m_player.PlayerFinishState != Player.PlayerFinishedState.None)
 			{
 				check = true;
 			}
@@ -699,7 +699,7 @@ public class VRCarAIControl : MonoBehaviour {
 
 	void FixedUpdate()
 	{
-		if (m_player && m_player.GetPlayerType () == Player.PlayerType.Local)
+		if (m_player && m_player.GetPlayerType () == Player.PlayerType.Human)
 		{
 			return;
 		}
@@ -830,7 +830,7 @@ public class VRCarAIControl : MonoBehaviour {
 				target_Position = target_Position + m_targetAIOffset;
 			}
 
-			if(m_player.GetPlayerType() == Player.PlayerType.AI || (m_player.GetPlayerType() == Player.PlayerType.Network && m_player.PlayerFinishState != Player.PlayerFinishedState.Not_Finished))
+			if(m_player.GetPlayerType() == Player.PlayerType.AI || (m_player.GetPlayerType() == Player.PlayerType.Network && m_player.PlayerFinishState != Player.PlayerFinishedState.None))
 			{
 				VRWaypointCircuit.RoutePoint routePoint = GetComponent<VRWaypointProgressTracker>().GetCurrentPositionOnSpline();
 				// This is the kart's spline position shifted by lane offset. UpdateAvoidance and
@@ -917,7 +917,7 @@ public class VRCarAIControl : MonoBehaviour {
 		dir2.Normalize();
 		float angle2 = Vector3.Angle(transform.forward, dir2);
 
-		if(otherAI.GetPlayerType() == Player.PlayerType.Local)
+		if(otherAI.GetPlayerType() == Player.PlayerType.Human)
 		{
 			// 25 is squared, so any Local kart within 5 units, or within 15 degrees of the nose,
 			// triggers avoidance.

@@ -65,7 +65,7 @@ public class VRWaypointProgressTracker : MonoBehaviour
     void Update()
     {
         // Locally driven karts do no tracking.
-        if (GetComponent<Player>() && GetComponent<Player>().GetPlayerType() == Player.PlayerType.Local)
+        if (GetComponent<Player>() && GetComponent<Player>().GetPlayerType() == Player.PlayerType.Human)
         {
             return;
         }
@@ -85,7 +85,7 @@ public class VRWaypointProgressTracker : MonoBehaviour
         // This branch takes AI karts, and network karts that have finished. Other network kinds
         // fall to the next branch, which also stops in the frontend.
         if (GetComponent<Player>().GetPlayerType() == Player.PlayerType.AI ||
-            (GetComponent<Player>().GetPlayerType() == Player.PlayerType.Network && GetComponent<Player>().PlayerFinishState != Player.PlayerFinishedState.NotFinished))
+            (GetComponent<Player>().GetPlayerType() == Player.PlayerType.Network && GetComponent<Player>().PlayerFinishState != Player.PlayerFinishedState.None))
         {
             Vector3 pos = circuit.GetRoutePoint(progressDistance + lookAheadForTargetOffset).position;
 

@@ -2,6 +2,13 @@ using UnityEngine;
 
 namespace Merge{
 	public class MergeInput : MonoBehaviour {
+		/// <summary>
+		/// Input numbers as callers name them: 0 is a touch on the right half or "circle", 1 the
+		/// left half or "Trigger2".
+		/// </summary>
+		public static class InputType { public const int Right = 0; public const int Left = 1; }
+		public static class Actions { public const int A_BUTTON = 0; public const int UP = 1; }
+
 		//-----------------------------
 		// Use this for initialization
 		void Start () {

@@ -1,0 +1,172 @@
+// The start's boot scene: what the engine's boot scene file would hold, built in code. GameEntry
+// then loads every other scene by name.
+using System;
+using UnityEngine;
+using static Example.Build;
+
+namespace Example
+{
+    public static class Boot
+    {
+        /// <summary>The boot scene's objects with their serialized fields, as the scene file holds them.</summary>
+        public static void Create()
+        {
+            Make("NetworkLogin", null, typeof(NetworkLogin));
+            ProfileAndInput();
+            Cameras();
+
+            GameObject fade = Make("FadeManager", null, typeof(FadeManager));
+            GameObject quad = Make("FadeQuad", fade.transform, typeof(MeshRenderer));
+            Set(fade.GetComponent<FadeManager>(), "m_fadeSpeed", 2.0f);
+            Set(fade.GetComponent<FadeManager>(), "quad", quad.GetComponent<MeshRenderer>());
+
+            GameObject shell = Make("GameSystemShell", null, typeof(GameSystemShell));
+            Set(shell.GetComponent<GameSystemShell>(), "SystemPrefab", Engine.Asset(SystemPrefab));
+
+            GameObject entry = Make("GameEntry", null, typeof(GameEntry));
+            GameObject room = Make("LoadingRoom", entry.transform, typeof(LoadingRoom));
+            GameObject[] tips = { Make("Tip_Drive", room.transform), Make("Tip_Weapons", room.transform), Make("Tip_Boost", room.transform) };
+            foreach (GameObject tip in tips) tip.AddComponent<TextMesh>().text = tip.name;
+            Set(room.GetComponent<LoadingRoom>(), "LoadingTips", tips);
+            room.SetActive(false);
+            Set(entry.GetComponent<GameEntry>(), "LoadingRoom", room);
+        }
+
+        static void ProfileAndInput()
+        {
+            Make("ProfileManager", null, typeof(ProfileManager));
+            Make("GameTime", null, typeof(GameTime));
+            Make("ForceFeedback", null, typeof(ForceFeedback));
+            GameObject remapper = Make("InputRemapper", null, typeof(InputRemapper));
+            Set(remapper.GetComponent<InputRemapper>(), "InputDataEntry", DefaultPad());
+        }
+
+        /// <summary>
+        /// The default pad: buttons 0-3 are A, B, X, Y; the X axis steers; the 6th and 7th axes are
+        /// the d-pad; button 6 is Select and 7 is Start.
+        /// </summary>
+        static Array DefaultPad()
+        {
+            Type dataType = typeof(InputRemapper).GetNestedType("InputData", System.Reflection.BindingFlags.NonPublic);
+            Type padType = typeof(InputRemapper).GetNestedType("PadInput", System.Reflection.BindingFlags.NonPublic);
+            Func<InputRemapper.JoypadInput, Array> bind = input =>
+            {
+                Array a = Array.CreateInstance(padType, 1);
+                a.SetValue(Set(Activator.CreateInstance(padType), "Input", input), 0);
+                return a;
+            };
+            object pad = Activator.CreateInstance(dataType);
+            pad = Set(pad, "JoypadID", "Default");
+            pad = Set(pad, "Acceleration", bind(InputRemapper.JoypadInput.joystick_button_0));
+            pad = Set(pad, "Brake", bind(InputRemapper.JoypadInput.joystick_button_1));
+            pad = Set(pad, "Weapon", bind(InputRemapper.JoypadInput.joystick_button_2));
+            pad = Set(pad, "SpeedBoost", bind(InputRemapper.JoypadInput.joystick_button_3));
+            pad = Set(pad, "Horn", bind(InputRemapper.JoypadInput.joystick_button_4));
+            pad = Set(pad, "Steering", bind(InputRemapper.JoypadInput.X_Axis));
+            pad = Set(pad, "Button_A", bind(InputRemapper.JoypadInput.joystick_button_0));
+            pad = Set(pad, "Button_B", bind(InputRemapper.JoypadInput.joystick_button_1));
+            pad = Set(pad, "Button_X", bind(InputRemapper.JoypadInput.joystick_button_2));
+            pad = Set(pad, "Button_Y", bind(InputRemapper.JoypadInput.joystick_button_3));
+            pad = Set(pad, "DPad_Vertical", bind(InputRemapper.JoypadInput.Seventh_Axis));
+            pad = Set(pad, "DPad_Horizontal", bind(InputRemapper.JoypadInput.Sixth_Axis));
+            pad = Set(pad, "Select", bind(InputRemapper.JoypadInput.joystick_button_6));
+            pad = Set(pad, "Start", bind(InputRemapper.JoypadInput.joystick_button_7));
+            Array entries = Array.CreateInstance(dataType, 1);
+            entries.SetValue(pad, 0);
+            return entries;
+        }
+
+        /// <summary>The camera rigs: Merge (the headset's two eyes), Cardboard, and the render-target rigs.</summary>
+        static void Cameras()
+        {
+            GameObject manager = Make("CameraManager", null, typeof(CameraManager));
+            GameCamera merge = Rig(manager.transform, "MergeRig", CameraManager.CameraType.Merge, "MergeCameraLeft", "MergeCameraRight");
+            merge.gameObject.AddComponent<Merge.MergeCameraController>();
+            GameObject raycast = Make("CameraRaycast", merge.transform, typeof(Camera));
+            raycast.tag = "MainCamera";
+            GameCamera cardboard = Rig(manager.transform, "CardboardRig", CameraManager.CameraType.Cardboard, "CardboardLeft", "CardboardRight");
+            cardboard.gameObject.AddComponent<Cardboard>();
+            GameCamera credits = Rig(manager.transform, "CreditsCamera", CameraManager.CameraType.Credits);
+            GameCamera replay = Rig(manager.transform, "SwitchAbleCameras", CameraManager.CameraType.SwitchAbleCameras);
+            credits.gameObject.SetActive(false);
+            replay.gameObject.SetActive(false);
+            Set(manager.GetComponent<CameraManager>(), "Cameras", new[] { merge, cardboard, credits, replay });
+        }
+
+        /// <summary>A rig with its eye cameras (or one camera on the rig itself), listener and fade point.</summary>
+        static GameCamera Rig(Transform parent, string name, CameraManager.CameraType type, params string[] eyes)
+        {
+            GameObject rig = Make(name, parent, typeof(GameCamera), typeof(AudioListener), typeof(AudioLowPassFilter));
+            rig.GetComponent<AudioLowPassFilter>().enabled = false;
+            GameCamera camera = rig.GetComponent<GameCamera>();
+            camera.Type = type;
+            camera.FadeAttachObject = Make("FadeAttach", rig.transform);
+            if (eyes.Length == 0)
+            {
+                Camera own = rig.AddComponent<Camera>();
+                own.targetTexture = new RenderTexture(512, 512, 16);
+                camera.m_cameraArray = new[] { own };
+            }
+            else
+            {
+                camera.m_cameraArray = Array.ConvertAll(eyes, eye => Make(eye, rig.transform, typeof(Camera)).GetComponent<Camera>());
+            }
+            return camera;
+        }
+
+        /// <summary>The GameSystem prefab that GameSystemShell instantiates, with the parts its fields name.</summary>
+        static GameSystem SystemPrefab()
+        {
+            GameObject root = Make("GameSystem", null, typeof(GameSystem));
+            GameSystem system = root.GetComponent<GameSystem>();
+            GameObject sdk = Make("MergeSDK", root.transform, typeof(Merge.MSDK));
+            Set(system, "MergeSDKRoot", sdk);
+            Set(system, "TrackListingObj", Make("TrackList", root.transform, typeof(TrackList)).GetComponent<TrackList>());
+            Set(system, "StringTableObject", Make("StringTable", root.transform, typeof(StringTable)).GetComponent<StringTable>());
+            Set(system, "ChampionshipObj", Make("ChampionshipMode", root.transform, typeof(ChampionshipMode)).GetComponent<ChampionshipMode>());
+            Set(system, "PosChooser", Make("PositionChooser", root.transform, typeof(PositionChooser)).GetComponent<PositionChooser>());
+
+            HornCustomisation horns = Make("HornCustomisation", root.transform, typeof(HornCustomisation)).GetComponent<HornCustomisation>();
+            horns.HornDataDescription = new HornCustomisation.HornData[3];
+            string[] hornNames = { "Parp", "Beep", "Toot" };
+            for (int i = 0; i < hornNames.Length; ++i)
+            {
+                horns.HornDataDescription[i].HornSFX = Clip("Horn_" + hornNames[i]);
+                horns.HornDataDescription[i].HornName = hornNames[i];
+                horns.HornDataDescription[i].AvailableToPlayer = true;
+            }
+            Set(system, "HornCustomData", horns);
+
+            GameObject puff = Make("PuffParticles", root.transform, typeof(PuffParticles));
+            Set(puff.GetComponent<PuffParticles>(), "AppearParticles", Make("AppearParticles", puff.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+            Set(system, "PuffParticleSystem", puff.GetComponent<PuffParticles>());
+
+            system.FTUERoot = Make("FTUE", root.transform, typeof(FTUE)).GetComponent<FTUE>();
+            Set(system, "LevelMusic", new[] { Clip("LevelMusic_0", 120f), Clip("LevelMusic_1", 120f), Clip("LevelMusic_2", 120f) });
+            system.RaceFanfareClip = Clip("RaceFanfare", 3f);
+            system.ChampionshipFanfareClip = Clip("ChampionshipFanfare", 3f);
+            return system;
+        }
+
+        // ----- what the player's host hands the game -----
+
+        /// <summary>The launcher hands the game its launch link through SendMessage to MSDK.</summary>
+        public static void OpenLink(string url)
+        {
+            Merge.MSDK.Instance.gameObject.SendMessage("OpenedWithURL", url);
+        }
+
+        /// <summary>Turns the view: the headset rig's rotation, as the device's tracking would.</summary>
+        public static void Look(float yaw, float pitch)
+        {
+            Transform rig = CameraManager.Instance.GetCurrentCamera().transform;
+            rig.localRotation = Quaternion.Euler(pitch, yaw, 0);
+        }
+
+        /// <summary>"merge connect", "merge button NAME [hold|release]", "merge stick X Y".</summary>
+        public static void Controller(string[] w)
+        {
+            Console.WriteLine("[start] merge controller lines come with the headset device stand-in");
+        }
+    }
+}

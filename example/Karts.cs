@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Example
+{
+    public static class Karts
+    {
+        public static void Register() { }
+    }
+}

@@ -1,0 +1,140 @@
+// The start: does the engine's part. It builds the boot scene, registers the scenes and prefabs that
+// the game loads by name, then runs the frame loop, feeding the input lines read from standard
+// input to the engine stand-in's Input. See README.md for the lines it understands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string url = null;
+            for (int i = 0; i < args.Length; ++i)
+            {
+                if (args[i] == "--url" && i + 1 < args.Length) url = args[++i];
+                else if (args[i] == "--prefs" && i + 1 < args.Length) PlayerPrefs.FilePath = args[++i];
+            }
+            Start(url);
+            Run(Console.In);
+            Application.Quit();
+            return Engine.Errors.Count == 0 ? 0 : 1;
+        }
+
+        /// <summary>Loads the boot scene as the player would, with every scene and prefab registered.</summary>
+        public static void Start(string url = null)
+        {
+            Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+            Merge.MergeCom.AttachHeadset();
+            Karts.Register();
+            Splash.Register();
+            FrontEnd.Register();
+            Track.Register();
+            Engine.Build(Boot.Create);
+            Engine.Step();
+            if (url != null) Boot.OpenLink(url);
+        }
+
+        static GameEntry.GameState s_lastState = GameEntry.GameState.None;
+
+        /// <summary>Runs frames, printing each change of the game's state.</summary>
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !Engine.QuitRequested; ++i)
+            {
+                Engine.Step();
+                GameEntry entry = GameEntry.Instance;
+                if (entry == null) continue;
+                GameEntry.GameState state = entry.IsLoading() ? GameEntry.GameState.Loading : entry.GetCurrentState();
+                if (state != s_lastState)
+                {
+                    Debug.Log("[start] GameEntry: " + s_lastState + " -> " + state + " (frame " + Time.frameCount + ")");
+                    s_lastState = state;
+                }
+            }
+        }
+
+        /// <summary>Reads input lines until the end of input or Application.Quit.</summary>
+        public static void Run(TextReader input)
+        {
+            string line;
+            while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                try { Command(Split(line)); }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                {
+                    Console.WriteLine("[start] cannot read the line '" + line + "': " + e.Message);
+                }
+            }
+        }
+
+        static string[] Split(string line)
+        {
+            List<string> parts = new List<string>();
+            foreach (string piece in line.Split('"').Select((p, i) => i % 2 == 1 ? "\"" + p : p))
+            {
+                if (piece.StartsWith("\"")) parts.Add(piece.Substring(1));
+                else parts.AddRange(piece.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            }
+            return parts.ToArray();
+        }
+
+        static float Number(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
+
+        /// <summary>One input line: see README.md.</summary>
+        public static void Command(string[] w)
+        {
+            string mode = w.Length > 2 ? w[w.Length - 1] : "press";
+            switch (w[0])
+            {
+                case "wait":
+                    Frames(w.Length > 1 ? int.Parse(w[1]) : 1);
+                    break;
+                case "key":
+                    KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+                    Hold(mode, held => Input.SetKey(key, held));
+                    break;
+                case "button":
+                    Hold(mode, held => Input.SetButton(w[1], held));
+                    break;
+                case "axis":
+                    Input.SetAxis(w[1], Number(w[2]));
+                    break;
+                case "joystick":
+                    Input.JoystickNames = w.Skip(1).ToArray();
+                    break;
+                case "merge":
+                    Boot.Controller(w);
+                    break;
+                case "look":
+                    Boot.Look(Number(w[1]), Number(w[2]));
+                    break;
+                case "url":
+                    Boot.OpenLink(w[1]);
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    Console.WriteLine("[start] unknown input line: " + string.Join(" ", w));
+                    break;
+            }
+        }
+
+        /// <summary>"press" holds for one frame then lets go; "hold" and "release" change it until told again.</summary>
+        static void Hold(string mode, Action<bool> set)
+        {
+            if (mode == "release") { set(false); return; }
+            set(true);
+            if (mode == "hold") return;
+            Frames(1);
+            set(false);
+        }
+    }
+}

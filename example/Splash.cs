@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Example
+{
+    public static class Splash
+    {
+        public static void Register() { }
+    }
+}

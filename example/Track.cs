@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Example
+{
+    public static class Track
+    {
+        public static void Register() { }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the start does, on a fresh engine and an empty profile, with the log kept.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly StringWriter Log = new StringWriter();
+    readonly string m_prefs = Path.Combine(Path.GetTempPath(), "kart-test-" + Guid.NewGuid() + ".txt");
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        Debug.Output = Log;
+        PlayerPrefs.FilePath = m_prefs;
+    }
+
+    protected void Boot(string url = null) { Example.Program.Start(url); }
+
+    /// <summary>Runs frames until the condition holds, failing after the limit.</summary>
+    protected void RunUntil(Func<bool> condition, int maxFrames = 3000)
+    {
+        for (int i = 0; i < maxFrames; ++i)
+        {
+            if (condition()) return;
+            Example.Program.Frames(1);
+        }
+        Assert.Fail("condition not met after " + maxFrames + " frames; log:\n" + Tail());
+    }
+
+    protected string Tail() { string s = Log.ToString(); return s.Length > 4000 ? s.Substring(s.Length - 4000) : s; }
+
+    public void Dispose()
+    {
+        Debug.Output = Console.Out;
+        if (File.Exists(m_prefs)) File.Delete(m_prefs);
+    }
+}
