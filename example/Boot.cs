@@ -156,17 +156,37 @@ namespace Example
             Merge.MSDK.Instance.gameObject.SendMessage("OpenedWithURL", url);
         }
 
-        /// <summary>Turns the view: the headset rig's rotation, as the device's tracking would.</summary>
+        /// <summary>
+        /// Turns the head: the headset's orientation tracker reads the turn, and the game's camera
+        /// controller turns the view from it (the tracker's axes run the other way round).
+        /// </summary>
         public static void Look(float yaw, float pitch)
         {
-            Transform rig = CameraManager.Instance.GetCurrentCamera().transform;
-            rig.localRotation = Quaternion.Euler(pitch, yaw, 0);
+            Merge.MergeCom.HeadOrientation = Quaternion.Euler(-pitch, -yaw, 0);
         }
 
         /// <summary>"merge connect", "merge button NAME [hold|release]", "merge stick X Y".</summary>
         public static void Controller(string[] w)
         {
-            Console.WriteLine("[start] merge controller lines come with the headset device stand-in");
+            switch (w[1])
+            {
+                case "connect":
+                    Merge.MergeCom.Connect(0);
+                    break;
+                case "button":
+                    string mode = w.Length > 3 ? w[3] : "press";
+                    Merge.MergeCom.SetButton(0, w[2], mode != "release");
+                    if (mode == "press")
+                    {
+                        Program.Frames(1);
+                        Merge.MergeCom.SetButton(0, w[2], false);
+                    }
+                    break;
+                case "stick":
+                    Merge.MergeCom.SetJoystick(0, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture),
+                        float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+            }
         }
     }
 }

@@ -113,20 +113,19 @@ public class StringTable : MonoBehaviour
   /// </summary>
   private void MoveToNextLine()
   {
-    do
+    // A row whose last cell read held the newline has already ended.
+    if (m_localIndex > 0 && m_stringArray[m_localIndex - 1].Contains("\n"))
     {
-      ++m_localIndex;
-      if (m_localIndex >= m_stringArray.Length)
-      {
-        break;
-      }
+      return;
+    }
 
-      if (m_stringArray[m_localIndex].Contains("\n"))
+    while (m_localIndex < m_stringArray.Length)
+    {
+      if (m_stringArray[m_localIndex++].Contains("\n"))
       {
-        ++m_localIndex;
         break;
       }
-   } while (m_localIndex < m_stringArray.Length);
+    }
  }
 
   public void SetCurrentLanguage(Language languageToSet)
