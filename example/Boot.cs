@@ -23,6 +23,15 @@ namespace Example
             GameObject shell = Make("GameSystemShell", null, typeof(GameSystemShell));
             Set(shell.GetComponent<GameSystemShell>(), "SystemPrefab", Engine.Asset(SystemPrefab));
 
+            Make("KartManager", null, typeof(KartManager));
+            GameObject quit = Make("QuitMenu", null, typeof(QuitMenu), typeof(FollowPlayerMenu));
+            GameObject dialog = Make("QuitDialog", quit.transform);
+            Set(quit.GetComponent<QuitMenu>(), "MenuObject", dialog);
+            Set(quit.GetComponent<QuitMenu>(), "QuitText", Make("QuitText", dialog.transform, typeof(TextMesh)).GetComponent<TextMesh>());
+            Set(quit.GetComponent<QuitMenu>(), "OpenDialogClip", Clip("OpenDialogClip"));
+            Set(quit.GetComponent<QuitMenu>(), "CloseDialogClip", Clip("CloseDialogClip"));
+            Set(quit.GetComponent<QuitMenu>(), "SelectOptionClip", Clip("SelectOptionClip"));
+
             GameObject entry = Make("GameEntry", null, typeof(GameEntry));
             GameObject room = Make("LoadingRoom", entry.transform, typeof(LoadingRoom));
             GameObject[] tips = { Make("Tip_Drive", room.transform), Make("Tip_Weapons", room.transform), Make("Tip_Boost", room.transform) };
@@ -141,11 +150,27 @@ namespace Example
             Set(puff.GetComponent<PuffParticles>(), "AppearParticles", Make("AppearParticles", puff.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>());
             Set(system, "PuffParticleSystem", puff.GetComponent<PuffParticles>());
 
-            system.FTUERoot = Make("FTUE", root.transform, typeof(FTUE)).GetComponent<FTUE>();
+            system.FTUERoot = Tutorial(root.transform);
             Set(system, "LevelMusic", new[] { Clip("LevelMusic_0", 120f), Clip("LevelMusic_1", 120f), Clip("LevelMusic_2", 120f) });
             system.RaceFanfareClip = Clip("RaceFanfare", 3f);
             system.ChampionshipFanfareClip = Clip("ChampionshipFanfare", 3f);
             return system;
+        }
+
+        /// <summary>The tutorial, off until the front end turns it on, with its voice clips named for the subtitles.</summary>
+        static FTUE Tutorial(Transform parent)
+        {
+            FTUE ftue = Make("FTUE", parent, typeof(FTUE)).GetComponent<FTUE>();
+            ftue.enabled = false;
+            Set(ftue, "PromptAudio", new[] { Clip("PromptAudio_0", 3f), Clip("PromptAudio_1", 3f) });
+            foreach (string clip in new[] { "WelcomeFullGameAudio", "EndPractice1Audio", "EndPractice2Audio_1", "EndPractice2Audio_2",
+                "Practice1_Audio", "Practice2_Audio", "Practice3_Audio", "Practice4_Audio" })
+                Set(ftue, clip, Clip(clip, 3f));
+            ftue.StartYourEngines = Clip("StartYourEngines", 2f);
+            ftue.Weapons_Audio = new[] { Clip("Weapons_Audio_0", 3f), Clip("Weapons_Audio_1", 3f), Clip("Weapons_Audio_2", 3f) };
+            ftue.Practice_Success = Clip("Practice_Success");
+            ftue.Practice_Fail = Clip("Practice_Fail");
+            return ftue;
         }
 
         // ----- what the player's host hands the game -----

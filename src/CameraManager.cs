@@ -12,7 +12,6 @@ public class CameraManager : MonoBehaviour
     {
         Merge,
         Cardboard,
-        Head,
         DebugFlyCam,
         Credits,
         SwitchAbleCameras

@@ -207,7 +207,7 @@ public class GameSystem : MonoBehaviour
             // While the configure dialog is open, recentring is off.
             if (Input.GetKeyDown(KeyCode.R) || InputRemapper.Instance.GetButtonDown("Recentre View"))
             {
-                if (CameraManager.Instance.GetCurrentType() == CameraManager.CameraType.Head)
+                if (CameraManager.Instance.GetCurrentType() == CameraManager.CameraType.Merge)
                 {
                     MergeCameraController camObj = CameraManager.Instance.GetCurrentCamera().GetComponent<MergeCameraController>();
                     if (camObj)

@@ -47,8 +47,8 @@ public class SDKPicker : MonoBehaviour {
   void Update()
   {
     // Once the fade-in is done, the Cardboard camera is switched off every frame it is found
-    // active.
-    if (FadeManager.Instance.FinishedFading() && 
+    // active, until a kit is picked.
+    if (!m_readyForFinish && FadeManager.Instance.FinishedFading() && 
         CameraManager.Instance.GetCameraByType(CameraManager.CameraType.Cardboard).gameObject.activeSelf)
     {
       CameraManager.Instance.GetCameraByType(CameraManager.CameraType.Cardboard).gameObject.SetActive(false);
@@ -60,6 +60,7 @@ public class SDKPicker : MonoBehaviour {
       if(FadeManager.Instance.FinishedFading())
       {
         GameEntry.Instance.enabled = true;
+        GameEntry.Instance.LoadFEM();
         this.gameObject.SetActive(false);
       }
     } else {    
