@@ -11,7 +11,8 @@ namespace Example
         /// <summary>The boot scene's objects with their serialized fields, as the scene file holds them.</summary>
         public static void Create()
         {
-            Make("NetworkLogin", null, typeof(NetworkLogin));
+            Make("NetworkLogin", null, typeof(NetworkLogin), typeof(NetworkServer), typeof(NetworkClient));
+            DebugOverlay();
             ProfileAndInput();
             Cameras();
 
@@ -50,20 +51,34 @@ namespace Example
             Set(remapper.GetComponent<InputRemapper>(), "InputDataEntry", DefaultPad());
         }
 
+        /// <summary>The debug overlay: FPS and debug text, hidden until asked for.</summary>
+        static void DebugOverlay()
+        {
+            GameObject debug = Make("GameDebug", null, typeof(GameDebug));
+            GameObject plane = Make("DebugPlane", debug.transform);
+            Set(debug.GetComponent<GameDebug>(), "m_debugPlane", plane);
+            Set(debug.GetComponent<GameDebug>(), "m_fpsText", Make("FPS", plane.transform, typeof(TextMesh)).GetComponent<TextMesh>());
+            Set(debug.GetComponent<GameDebug>(), "DebugText", new[] { Make("DebugText0", plane.transform, typeof(TextMesh)).GetComponent<TextMesh>(),
+                Make("DebugText1", plane.transform, typeof(TextMesh)).GetComponent<TextMesh>() });
+            Set(debug.GetComponent<GameDebug>(), "DetailedDebugText", Make("DetailedDebugText", plane.transform));
+            Set(debug.GetComponent<GameDebug>(), "FrameDot", Make("FrameDot", plane.transform));
+        }
+
         /// <summary>
-        /// The default pad: buttons 0-3 are A, B, X, Y; the X axis steers; the 6th and 7th axes are
+        /// The default pad: buttons 0-3 are A, B, X, Y; the X axis steers (pushed right is negative steering); the 6th and 7th axes are
         /// the d-pad; button 6 is Select and 7 is Start.
         /// </summary>
         static Array DefaultPad()
         {
             Type dataType = typeof(InputRemapper).GetNestedType("InputData", System.Reflection.BindingFlags.NonPublic);
             Type padType = typeof(InputRemapper).GetNestedType("PadInput", System.Reflection.BindingFlags.NonPublic);
-            Func<InputRemapper.JoypadInput, Array> bind = input =>
+            Func<InputRemapper.JoypadInput, bool, Array> bindInverted = (input, inverted) =>
             {
                 Array a = Array.CreateInstance(padType, 1);
-                a.SetValue(Set(Activator.CreateInstance(padType), "Input", input), 0);
+                a.SetValue(Set(Set(Activator.CreateInstance(padType), "Input", input), "Inverted", inverted), 0);
                 return a;
             };
+            Func<InputRemapper.JoypadInput, Array> bind = input => bindInverted(input, false);
             object pad = Activator.CreateInstance(dataType);
             pad = Set(pad, "JoypadID", "Default");
             pad = Set(pad, "Acceleration", bind(InputRemapper.JoypadInput.joystick_button_0));
@@ -71,7 +86,7 @@ namespace Example
             pad = Set(pad, "Weapon", bind(InputRemapper.JoypadInput.joystick_button_2));
             pad = Set(pad, "SpeedBoost", bind(InputRemapper.JoypadInput.joystick_button_3));
             pad = Set(pad, "Horn", bind(InputRemapper.JoypadInput.joystick_button_4));
-            pad = Set(pad, "Steering", bind(InputRemapper.JoypadInput.X_Axis));
+            pad = Set(pad, "Steering", bindInverted(InputRemapper.JoypadInput.X_Axis, true));
             pad = Set(pad, "Button_A", bind(InputRemapper.JoypadInput.joystick_button_0));
             pad = Set(pad, "Button_B", bind(InputRemapper.JoypadInput.joystick_button_1));
             pad = Set(pad, "Button_X", bind(InputRemapper.JoypadInput.joystick_button_2));
@@ -136,8 +151,8 @@ namespace Example
             Set(system, "PosChooser", Make("PositionChooser", root.transform, typeof(PositionChooser)).GetComponent<PositionChooser>());
 
             HornCustomisation horns = Make("HornCustomisation", root.transform, typeof(HornCustomisation)).GetComponent<HornCustomisation>();
-            horns.HornDataDescription = new HornCustomisation.HornData[3];
-            string[] hornNames = { "Parp", "Beep", "Toot" };
+            string[] hornNames = { "Parp", "Beep", "Toot", "Honk", "Klaxon", "Trumpet" };
+            horns.HornDataDescription = new HornCustomisation.HornData[hornNames.Length];
             for (int i = 0; i < hornNames.Length; ++i)
             {
                 horns.HornDataDescription[i].HornSFX = Clip("Horn_" + hornNames[i]);

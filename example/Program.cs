@@ -118,6 +118,9 @@ namespace Example
                 case "url":
                     Boot.OpenLink(w[1]);
                     break;
+                case "status":
+                    Status.Print();
+                    break;
                 case "quit":
                     Application.Quit();
                     break;

@@ -35,7 +35,7 @@ public class NameBadge : MonoBehaviour
 		Vector3 pointToLookAt = Vector3.zero;
 
 
-		if ( GameEntry.Instance != null && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && FEMManager.Instance.GetFrontendPlayer(0) != null)
+		if ( GameEntry.Instance != null && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && FEMManager.Instance && FEMManager.Instance.GetFrontendPlayer(0) != null)
 		{
 			pointToLookAt = FEMManager.Instance.GetFrontendPlayer(0).transform.position;
 		}

@@ -256,6 +256,7 @@ namespace UnityEngine
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 float distance;
+                if (c.bounds.Contains(ray.origin)) continue;
                 if (c.bounds.IntersectRay(ray, out distance) && distance <= maxDistance)
                     hits.Add(new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance), normal = -ray.direction });
             }

@@ -243,7 +243,15 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         static readonly List<string> s_names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public static int NameToLayer(string name) { int i = s_names.IndexOf(name); if (i < 0) { s_names.Add(name); i = s_names.Count - 1; } return i; }
+        /// <summary>Project layers are named as they are first asked for, from layer 18 up.</summary>
+        public static int NameToLayer(string name)
+        {
+            int i = s_names.IndexOf(name);
+            if (i >= 0) return i;
+            while (s_names.Count < 18) s_names.Add("");
+            s_names.Add(name);
+            return s_names.Count - 1;
+        }
         public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | (1 << NameToLayer(n))); }
     }
 }
