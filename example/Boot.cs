@@ -12,6 +12,8 @@ namespace Example
         public static void Create()
         {
             Make("NetworkLogin", null, typeof(NetworkLogin), typeof(NetworkServer), typeof(NetworkClient));
+            Make("UnityAnalytics", null, typeof(UnityAnalyticsIntegration));
+            Make("EnableControllers", null, typeof(TestAEnableControllers));
             DebugOverlay();
             ProfileAndInput();
             Cameras();
@@ -44,11 +46,12 @@ namespace Example
 
         static void ProfileAndInput()
         {
+            // The remapper wakes first: ProfileManager's Awake hands it the profile's remapped inputs.
+            GameObject remapper = Make("InputRemapper", null, typeof(InputRemapper));
+            Set(remapper.GetComponent<InputRemapper>(), "InputDataEntry", DefaultPad());
             Make("ProfileManager", null, typeof(ProfileManager));
             Make("GameTime", null, typeof(GameTime));
             Make("ForceFeedback", null, typeof(ForceFeedback));
-            GameObject remapper = Make("InputRemapper", null, typeof(InputRemapper));
-            Set(remapper.GetComponent<InputRemapper>(), "InputDataEntry", DefaultPad());
         }
 
         /// <summary>The debug overlay: FPS and debug text, hidden until asked for.</summary>
@@ -106,8 +109,13 @@ namespace Example
             GameObject manager = Make("CameraManager", null, typeof(CameraManager));
             GameCamera merge = Rig(manager.transform, "MergeRig", CameraManager.CameraType.Merge, "MergeCameraLeft", "MergeCameraRight");
             merge.gameObject.AddComponent<Merge.MergeCameraController>();
+            SystemParts.Eyes(merge);
             GameObject raycast = Make("CameraRaycast", merge.transform, typeof(Camera));
             raycast.tag = "MainCamera";
+            // The pointer UI's cursor sits in front of the raycast camera; with a controller the
+            // raycast camera moves under ControllerNull, which follows the controller.
+            Make("MergeCursor", raycast.transform, typeof(Animator));
+            Make("ControllerNull", merge.transform, typeof(MatchControllerOrientation)).GetComponent<MatchControllerOrientation>().targetTransform = merge.transform;
             GameCamera cardboard = Rig(manager.transform, "CardboardRig", CameraManager.CameraType.Cardboard, "CardboardLeft", "CardboardRight");
             cardboard.gameObject.AddComponent<Cardboard>();
             GameCamera credits = Rig(manager.transform, "CreditsCamera", CameraManager.CameraType.Credits);
@@ -185,6 +193,7 @@ namespace Example
             ftue.Weapons_Audio = new[] { Clip("Weapons_Audio_0", 3f), Clip("Weapons_Audio_1", 3f), Clip("Weapons_Audio_2", 3f) };
             ftue.Practice_Success = Clip("Practice_Success");
             ftue.Practice_Fail = Clip("Practice_Fail");
+            Set(ftue, "FTUETargets", Engine.Asset(Balloons.Targets));
             return ftue;
         }
 

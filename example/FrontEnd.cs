@@ -56,6 +56,7 @@ namespace Example
             menuLocators[(int)FEMManager.FEMOption.Radio] = RadioCorner(fem, scenery.transform, menus);
             Set(fem, "OptionLocators", menuLocators);
             TabletOnTable(scenery.transform);
+            SystemParts.FrontEnd(scenery.transform);
 
             // The race menu also lists environments and tracks: a title row and three below it,
             // the scroll bar's knob (its first child) moving down the list.
@@ -66,6 +67,7 @@ namespace Example
             Set(fem, "MenuChampionship", Menu("MenuChampionship", menus, 4));
 
             OnlineParts(fem, root.transform);
+            PointerUI.Create(root);
         }
 
         // ----- the options around the room -----

@@ -46,6 +46,7 @@ namespace Example
         {
             for (int i = 0; i < count && !Engine.QuitRequested; ++i)
             {
+                Driver.Steer();
                 Engine.Step();
                 GameEntry entry = GameEntry.Instance;
                 if (entry == null) continue;
@@ -121,6 +122,29 @@ namespace Example
                 case "status":
                     Status.Print();
                     break;
+                case "seed":
+                    // Fixes the random draws from here on (weapon choices, AI), so a session plays the same each run.
+                    UnityEngine.Random.seed = int.Parse(w[1]);
+                    break;
+                case "bombhead":
+                    Rounds.Bombhead();
+                    break;
+                case "replay":
+                    Rounds.Replay();
+                    break;
+                case "drive":
+                    Driver.On = w.Length < 2 || w[1] != "off";
+                    break;
+                case "touch":
+                    Touch(w[1] == "left" ? 0.25f : 0.75f, mode);
+                    break;
+                case "language":
+                    // The game has no menu row for the language; the start sets it as the device would.
+                    GameSystem.Instance.GetStringTable().SetCurrentLanguage((StringTable.Language)Enum.Parse(typeof(StringTable.Language), w[1], true));
+                    break;
+                case "system":
+                    SystemParts.Print();
+                    break;
                 case "quit":
                     Application.Quit();
                     break;
@@ -128,6 +152,28 @@ namespace Example
                     Console.WriteLine("[start] unknown input line: " + string.Join(" ", w));
                     break;
             }
+        }
+
+        /// <summary>
+        /// A tap on the screen's left or right half, as the headset's two buttons tap it: "press"
+        /// begins and ends over two frames, "hold" begins and stays, "release" ends.
+        /// </summary>
+        static void Touch(float x, string mode)
+        {
+            Touch touch = new Touch { position = new Vector2(Screen.width * x, Screen.height * 0.5f) };
+            if (mode != "release")
+            {
+                touch.phase = TouchPhase.Began;
+                Input.SetTouches(touch);
+                Frames(1);
+                touch.phase = TouchPhase.Stationary;
+                Input.SetTouches(touch);
+                if (mode == "hold") return;
+            }
+            touch.phase = TouchPhase.Ended;
+            Input.SetTouches(touch);
+            Frames(1);
+            Input.SetTouches();
         }
 
         /// <summary>"press" holds for one frame then lets go; "hold" and "release" change it until told again.</summary>

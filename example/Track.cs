@@ -36,7 +36,9 @@ namespace Example
             Circuit(root);
             LapLines(root);
             GameObject scenery = Scenery(root);
+            SystemParts.Track(root);
             Pickups(root);
+            Zones(root);
 
             GameObject gameplay = Make("Gameplay", root, typeof(Gameplay), typeof(OcclusionZoneManager));
             Set(gameplay.GetComponent<OcclusionZoneManager>(), "ZoneRoot", OcclusionZones(root));
@@ -45,7 +47,8 @@ namespace Example
 
             Racers(root);
             Make("KartManager", root, typeof(KartManager));
-            Make("BombheadMode", root, typeof(BombheadMode));
+            // Only a bomb track's scene holds the bomb-head round rules (they run on every master).
+            if (GameEntry.Instance.GetLoadedTrack().BombTrack) Make("BombheadMode", root, typeof(BombheadMode));
             QuitDialog(root);
             Replay(root);
             Hud(root);
@@ -179,6 +182,19 @@ namespace Example
         }
 
         /// <summary>
+        /// A tunnel on the top straight that switches the karts' headlights on (HeadlightDetection),
+        /// and a drift zone over the far turn where the human's kart may drift (DriftZone).
+        /// </summary>
+        static void Zones(Transform root)
+        {
+            Transform zones = Make("Zones", root).transform;
+            Box("HeadlightZone_Tunnel", zones, new Vector3(-60.0f, 2.0f, StraightZ), new Vector3(40.0f, 4.0f, 24.0f), null, true)
+                .gameObject.AddComponent<HeadlightDetection>();
+            Box("DriftZone_FarTurn", zones, new Vector3(StraightEnd + TurnRadius / 2.0f, 2.0f, 0.0f), new Vector3(TurnRadius + 20.0f, 4.0f, 2.0f * StraightZ + 20.0f), null, true)
+                .gameObject.AddComponent<DriftZone>();
+        }
+
+        /// <summary>
         /// A pickup: its trigger on the root, the Spawn child whose mesh hides while it respawns,
         /// and the toxic barrel that replaces it while a toxic weapon runs.
         /// </summary>
@@ -290,7 +306,8 @@ namespace Example
             missile.GetComponent<Rigidbody>().isKinematic = true;
             missile.GetComponent<Rigidbody>().useGravity = false;
             missile.GetComponent<SphereCollider>().isTrigger = true;
-            missile.GetComponent<SphereCollider>().radius = 0.25f;
+            // Homing eases after the kart and trails it by about speed / 18: the trigger reaches that far.
+            missile.GetComponent<SphereCollider>().radius = 1.5f;
             WeaponFiring firing = missile.GetComponent<WeaponFiring>();
             Set(firing, "IsReverseWeapon", reverse);
             Set(firing, "RocketLaunchAudio", Karts.Audio("LaunchAudio", missile.transform, Clip("RocketLaunch", 1.0f), false));
@@ -344,7 +361,8 @@ namespace Example
             GameObject portal = Make("Portal", null, typeof(PortalWeapon));
             GameObject entrance = Make("PortalEntrance", portal.transform, typeof(PortalCollision), typeof(BoxCollider), typeof(MeshRenderer));
             entrance.GetComponent<BoxCollider>().isTrigger = true;
-            entrance.GetComponent<BoxCollider>().size = new Vector3(8.0f, 4.0f, 1.0f);
+            // Raised on the track's centre line, the gate spans the track so a kart in any lane drives into it.
+            entrance.GetComponent<BoxCollider>().size = new Vector3(20.0f, 4.0f, 1.0f);
             Set(entrance.GetComponent<PortalCollision>(), "WeaponParent", portal.GetComponent<PortalWeapon>());
             Set(portal.GetComponent<PortalWeapon>(), "PortalObjectEntrance", entrance);
             Set(portal.GetComponent<PortalWeapon>(), "PortalObjectExit", Make("PortalExit", portal.transform, typeof(MeshRenderer)));

@@ -1228,12 +1228,8 @@ public class FEMManager : MonoBehaviour
                     m_flashOptionIndex = 1;
                     ResetOptionVisibility();
 						
-                    // Environment selection is skipped here: the first environment is chosen
-                    // directly and the list jumps to track select.
-                    m_selectedEnv = m_envList.GetEnvByIndex(0).EnvIndex;
-                    SelectTracks();
-                    SetupOption(FEMOption.TrackSelect);
-                    m_currentOption = FEMOption.TrackSelect;
+                    SetupOption(FEMOption.EnvSelect);
+                    m_currentOption = FEMOption.EnvSelect;
                     m_waitForControllerRest = true;
                 }
             }
@@ -1376,15 +1372,6 @@ public class FEMManager : MonoBehaviour
         }
         else if (m_currentOption == FEMOption.Championship)
         {
-            if (!m_waitForControllerRest && AnyButtonPressed())
-            {
-                PlayAudio(FEMAudioClip.OptionSelect);
-                m_flashOptionIndex = 1;
-                ResetOptionVisibility();
-                SetupOption(FEMOption.TrophySelect);
-                m_currentOption = FEMOption.TrophySelect;
-                m_waitForControllerRest = true;
-            }
             if (GameSystem.Instance.SDKOverride == GameSystem.SDKType.Merge &&
                 InputRemapper.Instance && !InputRemapper.Instance.ControllerFound())
             {
@@ -1393,6 +1380,15 @@ public class FEMManager : MonoBehaviour
             else
             {
                 SetOptionText(2, "Press a button to join");
+            }
+            if (!m_waitForControllerRest && AnyButtonPressed())
+            {
+                PlayAudio(FEMAudioClip.OptionSelect);
+                m_flashOptionIndex = 1;
+                ResetOptionVisibility();
+                SetupOption(FEMOption.TrophySelect);
+                m_currentOption = FEMOption.TrophySelect;
+                m_waitForControllerRest = true;
             }
         }
         else if (m_currentOption == FEMOption.TrophySelect)
@@ -1438,7 +1434,7 @@ public class FEMManager : MonoBehaviour
                     // Trophy rows 0 to 3 map to grouping types offset by 1, which assumes the
                     // enum's first usable value is 1.
                     string levelName = GameSystem.Instance.GetChampionshipMode().StartChampionshipMode((ChampionshipMode.TrophyGroupingType)(m_flashOptionIndex+1));
-                    LoadLevel(levelName);
+                    LoadLevel(GameSystem.Instance.GetTrackListing().GetTrackBySceneName(levelName).Name);
                     PlayAudio(FEMAudioClip.LetsRaceClip);
                 }
             }
@@ -1467,7 +1463,7 @@ public class FEMManager : MonoBehaviour
                         m_flashOptionIndex--;
                     }
                 }
-                else if (m_flashOptionIndex < (m_menuTextOptions.Count - 4) && InputRemapper.Instance.GetAxis("DPad Vertical") < 0f)    // Move down
+                else if (m_flashOptionIndex < (m_menuTextOptions.Count - 1) && InputRemapper.Instance.GetAxis("DPad Vertical") < 0f)    // Move down
                 {
                     PlayAudio(FEMAudioClip.OptionHighlight);
                     m_flashOptionIndex++;
@@ -2292,7 +2288,7 @@ public class FEMManager : MonoBehaviour
                     }
                     else if (ProfileManager.Instance.Speed == ProfileManager.PlayerSpeed.Medium)
                     {
-                        SetOptionText(1, "MEDlUM");
+                        SetOptionText(1, "MEDIUM");
                     }
                     else
                     {

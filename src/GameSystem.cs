@@ -113,9 +113,13 @@ public class GameSystem : MonoBehaviour
             }
         }
 
-        // The Merge override reports a controller even when none is listed.
+        // The Merge override reports a controller even when none is listed; the headset
+        // controller is read once MSDK reports it connected.
         if (SDKOverride == SDKType.Merge)
+        {
+            MergeControllerConnected = Singleton<MSDK>.Instance.IsControllerConnected();
             return true; // just always assume we have merge on the fe
+        }
 
         return false;
     }
@@ -221,6 +225,8 @@ public class GameSystem : MonoBehaviour
                 }
             }
         }
+
+        GamepadConnected();
 
         UpdateVolumes();
     }

@@ -26,7 +26,6 @@ public class KartController : MonoBehaviour
     private float m_defaultSpeed;
     private float m_speedPickupAmount;          // Top speed added by speed pickups
     private bool m_boostEnabled;
-    private bool m_startBoost;                  // The running boost is the start boost
     private bool m_slipStreamEnabled;
     private float m_immobilizedTimer;
     private float m_reverseControlsTimer;
@@ -230,18 +229,17 @@ public class KartController : MonoBehaviour
     }
 
     /// <summary>
-    /// Switches the boost on or off. startBoost marks the half-second start boost, which is not
-    /// paid from the pickup jar, so IsBoostEnabled reports only the pickup boost.
+    /// Switches the boost on or off, whether from the pickup jar or the start (startBoost); either
+    /// way it raises the top speed while it runs.
     /// </summary>
     public void EnableSpeedBoost(bool enable, bool startBoost)
     {
         m_boostEnabled = enable;
-        m_startBoost = startBoost;
     }
 
     public bool IsBoostEnabled()
     {
-        return m_boostEnabled && !m_startBoost;
+        return m_boostEnabled;
     }
 
     public void SlipStreamEnable(bool enable)

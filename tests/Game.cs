@@ -16,11 +16,18 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Engine.Reset();
+        Merge.MergeCom.Reset();
         Debug.Output = Log;
         PlayerPrefs.FilePath = m_prefs;
     }
 
-    protected void Boot(string url = null) { Example.Program.Start(url); }
+    /// <summary>Boots as the start does; the game seeds Random from the clock, so a fixed seed follows.</summary>
+    protected void Boot(string url = null)
+    {
+        Example.Driver.On = false;
+        Example.Program.Start(url);
+        UnityEngine.Random.seed = 1;
+    }
 
     /// <summary>Runs frames until the condition holds, failing after the limit.</summary>
     protected void RunUntil(Func<bool> condition, int maxFrames = 3000)

@@ -33,44 +33,36 @@ public class HeadsetTests : GameTest
     {
         Boot();
         MergeCom.Connect(0);
-        try
-        {
-            MergeController pad = MSDK.Instance.GetController(0);
-            MergeCom.SetButton(0, "circle", true);
-            MergeCom.SetJoystick(0, 0.5f, -0.25f);
-            Example.Program.Frames(1);
-            Assert.True(pad.GetButtonDown("circle"));
-            Assert.True(pad.GetButtonDown("Circle"));
-            Assert.True(pad.GetButton("circle"));
-            Assert.False(pad.GetButtonUp("circle"));
-            Assert.Equal(0.5f, pad.GetAxis("Horizontal"));
-            Assert.Equal(-0.25f, pad.controllerJoystickY);
+        MergeController pad = MSDK.Instance.GetController(0);
+        MergeCom.SetButton(0, "circle", true);
+        MergeCom.SetJoystick(0, 0.5f, -0.25f);
+        Example.Program.Frames(1);
+        Assert.True(pad.GetButtonDown("circle"));
+        Assert.True(pad.GetButtonDown("Circle"));
+        Assert.True(pad.GetButton("circle"));
+        Assert.False(pad.GetButtonUp("circle"));
+        Assert.Equal(0.5f, pad.GetAxis("Horizontal"));
+        Assert.Equal(-0.25f, pad.controllerJoystickY);
 
-            Example.Program.Frames(1);
-            Assert.False(pad.GetButtonDown("circle"));
-            Assert.True(pad.GetButton("circle"));
+        Example.Program.Frames(1);
+        Assert.False(pad.GetButtonDown("circle"));
+        Assert.True(pad.GetButton("circle"));
 
-            MergeCom.SetButton(0, "circle", false);
-            Example.Program.Frames(1);
-            Assert.True(pad.GetButtonUp("circle"));
-            Assert.False(pad.GetButton("circle"));
+        MergeCom.SetButton(0, "circle", false);
+        Example.Program.Frames(1);
+        Assert.True(pad.GetButtonUp("circle"));
+        Assert.False(pad.GetButton("circle"));
 
-            Example.Program.Frames(1);
-            Assert.False(pad.GetButtonUp("circle"));
+        Example.Program.Frames(1);
+        Assert.False(pad.GetButtonUp("circle"));
 
-            MergeCom.SetButton(0, "circle", true);
-            MergeController none = MSDK.Instance.GetController(1);
-            Example.Program.Frames(1);
-            Assert.Same(none, MSDK.Instance.GetController(2));
-            Assert.False(none.GetButton("circle") || none.GetButtonDown("circle"));
-            Assert.Equal(0f, none.GetAxis("Horizontal"));
-            Assert.False(none.calibrated);
-        }
-        finally
-        {
-            // The stand-in device is static: unplug the controller for the tests after this one.
-            ((System.Collections.IDictionary)typeof(MergeCom).GetField("m_devices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-        }
+        MergeCom.SetButton(0, "circle", true);
+        MergeController none = MSDK.Instance.GetController(1);
+        Example.Program.Frames(1);
+        Assert.Same(none, MSDK.Instance.GetController(2));
+        Assert.False(none.GetButton("circle") || none.GetButtonDown("circle"));
+        Assert.Equal(0f, none.GetAxis("Horizontal"));
+        Assert.False(none.calibrated);
     }
 
     [Fact]

@@ -87,6 +87,15 @@ namespace Merge
 		public static Quaternion HeadOrientation = Quaternion.identity;
 
 		/// <summary>
+		/// Unplugs every controller and sets the headset level again.
+		/// </summary>
+		public static void Reset()
+		{
+			m_devices.Clear();
+			HeadOrientation = Quaternion.identity;
+		}
+
+		/// <summary>
 		/// Plugs the headset in: its Java bridge answers the orientation tracker from HeadOrientation.
 		/// </summary>
 		public static void AttachHeadset()

@@ -1,0 +1,163 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The first-run tutorial on a fresh profile, the quit dialog in a race, and the occlusion zones
+/// following the camera, through the start as a person would use it.
+/// </summary>
+public class TutorialTests : GameTest
+{
+    const string A = "joystick button 0";
+    const string Start = "joystick button 7";
+
+    static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
+
+    void BootToFrontEnd()
+    {
+        Boot();
+        Run("wait 60", "look 25 0");
+        RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && !GameEntry.Instance.IsLoading(), 600);
+    }
+
+    /// <summary>A profile with the tutorial done, then a quick race from the front end until it starts.</summary>
+    void QuickRace()
+    {
+        PlayerPrefs.SetString("Name", "Racer");
+        PlayerPrefs.SetInt("FTUE", 0);
+        PlayerPrefs.SetFloat("Version", 0.1f);
+        PlayerPrefs.SetInt("NumLaps", 1);
+        BootToFrontEnd();
+        Run("wait 800", "look 80 0", "wait 40", "button \"" + A + "\"");
+        RunUntil(() => FEMManager.Instance.CurrentOption == FEMManager.FEMOption.EnvSelect, 200);
+        Run("wait 30", "button \"" + A + "\"");
+        RunUntil(() => FEMManager.Instance.CurrentOption == FEMManager.FEMOption.TrackSelect, 200);
+        Run("wait 30", "button \"" + A + "\"");
+        RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Game && Gameplay.Instance && Gameplay.Instance.RaceStarted(), 1500);
+    }
+
+    static GameObject Dialog() { return (GameObject)Example.Build.Get(QuitMenu.Instance, "MenuObject"); }
+
+    /// <summary>Opens the retire dialog once it is away, and confirms with A.</summary>
+    void Retire()
+    {
+        RunUntil(() => !Dialog().activeSelf, 300);
+        Run("button \"" + Start + "\"", "wait 30");
+        Assert.True(QuitMenu.Instance.InProgress() && Dialog().activeSelf);
+        Run("button \"" + A + "\"");
+        Assert.True(QuitMenu.Instance.QuitInProgress());
+    }
+
+    static Player Human()
+    {
+        Player human = null;
+        PlayerManager.Instance.GetHumanPlayer(ref human);
+        return human;
+    }
+
+    /// <summary>
+    /// A fresh profile: the prompt to look at the TV, the welcome, the test drive's practices in
+    /// order (a lap ends each of the first two, a missile hit pops each balloon of the third),
+    /// then retiring ends the tutorial, which marks the profile; the next start has no tutorial.
+    /// </summary>
+    [Fact]
+    public void AFreshProfileGoesThroughTheTutorialInOrderAndNotOnTheNextStart()
+    {
+        BootToFrontEnd();
+        Assert.Equal(1, ProfileManager.Instance.FTUE);
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.InitialPrompt, 1500);
+        // The radio plays at a quarter (times the 0.8 cap) while the tutorial runs.
+        Assert.Equal(0.2f, Object.FindObjectOfType<Radio>().GetComponent<AudioSource>().volume, 3);
+        Run("look 40 0", "wait 30");
+        Assert.Equal(FTUE.FTUEState.ReadyForPractice, FTUE.Instance.State);
+        Run("wait 400", "look 80 0", "wait 40", "button \"" + A + "\"");
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice1, 1500);
+
+        // The lights wait for the throttle; the lap that ends each of the first two practices
+        // calls the tutorial on.
+        Run("button \"" + A + "\" hold");
+        RunUntil(() => Gameplay.Instance.RaceStarted(), 900);
+        Run("button \"" + A + "\" release");
+        FTUE.Instance.ReadyToStart();
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice2, 300);
+        FTUE.Instance.ReadyToStart();
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice3, 300);
+
+        Player human = Human();
+        FTUETargets targets = Object.FindObjectOfType<FTUETargets>();
+        GameObject[] balloons = (GameObject[])Example.Build.Get(targets, "Targets");
+        Assert.Equal(WeaponManager.WeaponType.Missile, human.WeaponType);
+        for (int i = 0; i < balloons.Length; ++i)
+        {
+            RunUntil(() => balloons[i].activeSelf, 1500);
+            // What a missile does when it strikes in the missile practice.
+            human.HitByWeapon();
+            Assert.False(balloons[i].activeSelf);
+        }
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice4, 300);
+        Assert.False(targets.enabled);
+
+        Retire();
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.FinishFTUE, 900);
+        RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.None, 900);
+        Assert.Equal(0, ProfileManager.Instance.FTUE);
+        Assert.True(((BoxCollider)Example.Build.Get(FEMManager.Instance, "ChampionshipObject")).enabled);
+        Assert.Empty(Engine.Errors);
+
+        string prefs = PlayerPrefs.FilePath;
+        Engine.Reset();
+        Merge.MergeCom.Reset();
+        PlayerPrefs.FilePath = prefs;
+        BootToFrontEnd();
+        RunUntil(() => FTUE.Instance.enabled, 600);
+        Run("wait 30");
+        Assert.Equal(0, ProfileManager.Instance.FTUE);
+        Assert.Equal(FTUE.FTUEState.None, FTUE.Instance.State);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// In a race the quit input opens the retire dialog and pressing it again closes it; the race
+    /// goes on. Opened again, A retires: behind the fade the game goes back to the front end.
+    /// </summary>
+    [Fact]
+    public void TheQuitInputOpensAndClosesTheRetireDialogAndConfirmingGoesToTheFrontEnd()
+    {
+        QuickRace();
+        Run("button \"" + Start + "\"", "wait 5");
+        Assert.True(QuitMenu.Instance.InProgress());
+        Assert.Equal("Confirm to Retire", ((TextMesh)Example.Build.Get(QuitMenu.Instance, "QuitText")).text);
+        Run("button \"" + Start + "\"");
+        Assert.False(QuitMenu.Instance.InProgress());
+        RunUntil(() => !Dialog().activeSelf, 300);
+
+        Retire();
+        RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && FEMManager.Instance && !QuitMenu.Instance.InProgress(), 900);
+        Assert.Null(GameObject.Find("GameRoot"));
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// The track's zone file is read at race start; the zone the camera stands in and the zones it
+    /// sees show their scenery, the others hide theirs, and this follows the camera.
+    /// </summary>
+    [Fact]
+    public void OcclusionZonesShowAndHideSceneryAsTheCameraMoves()
+    {
+        QuickRace();
+        Transform scenery = GameObject.Find("SceneryRoot").transform;
+        System.Func<string, bool> shown = name => scenery.Find(name).GetComponent<MeshRenderer>().enabled;
+        Player human = Human();
+
+        // The camera rides in the kart.
+        human.transform.position = new Vector3(-220.0f, 0.0f, 0.0f);
+        Example.Program.Frames(3);
+        Assert.True(shown("Scenery_A") && shown("Scenery_B") && !shown("Scenery_C"));
+
+        human.transform.position = new Vector3(220.0f, 0.0f, 0.0f);
+        Example.Program.Frames(3);
+        Assert.True(!shown("Scenery_A") && shown("Scenery_B") && shown("Scenery_C"));
+        Assert.Empty(Engine.Errors);
+    }
+}
