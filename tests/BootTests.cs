@@ -14,19 +14,26 @@ public class BootTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The README's example session: splash, front end, then the tutorial's test drive.</summary>
+    /// <summary>The README's example session: splash, front end, then a race on a profile past the tutorial.</summary>
     [Fact]
     public void TheExampleSessionReachesARace()
     {
+        PlayerPrefs.SetString("Name", "Racer");
+        PlayerPrefs.SetInt("FTUE", 0);
+        PlayerPrefs.SetFloat("Version", 0.1f);
+        PlayerPrefs.SetInt("NumLaps", 1);
         Boot();
         Example.Program.Run(new StringReader(string.Join("\n",
-            "wait 60", "look 25 0", "wait 300", "wait 800", "look 40 0", "wait 30", "look 80 0", "wait 40",
-            "button \"joystick button 0\"", "wait 400")));
+            "wait 60", "look 25 0", "wait 1050", "look 80 0", "wait 40", "button \"joystick button 0\"", "wait 30",
+            "button \"joystick button 0\"", "wait 30", "button \"joystick button 0\"", "wait 400", "look 0 0", "wait 650",
+            "button \"joystick button 0\" hold", "wait 300")));
         Assert.Equal(GameEntry.GameState.Game, GameEntry.Instance.GetCurrentState());
         Assert.Equal(GameSystem.SDKType.Merge, GameSystem.Instance.SDKOverride);
-        RunUntil(() => Gameplay.Instance && GameEntry.Instance.FinishedLoading(), 600);
-        Assert.False(GameEntry.Instance.IsLoading());
         Assert.Null(GameObject.Find("FEMRoot"));
+        Assert.True(Gameplay.Instance.RaceStarted());
+        Player human = null;
+        Assert.True(PlayerManager.Instance.GetHumanPlayer(ref human));
+        Assert.True(human.GetComponent<KartController>().CurrentSpeed > 10f);
         Assert.Empty(Engine.Errors);
     }
 }
