@@ -24,8 +24,6 @@ namespace UnityEngine
         public bool ignoreListenerVolume { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float spatialBlend { get; set; }
         public AudioClip lastOneShot { get; private set; }
         public bool isPlaying
         {
@@ -49,6 +47,5 @@ namespace UnityEngine
 
     public class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency { get; set; } = 5000f;
     }
 }

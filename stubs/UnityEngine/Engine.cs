@@ -330,10 +330,6 @@ namespace UnityEngine
         {
             s_invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Any(i => i.owner == (object)owner && i.method == method);
-        }
 
         static void RunInvokes()
         {

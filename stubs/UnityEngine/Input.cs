@@ -21,24 +21,19 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public class Compass
     {
         public bool enabled { get; set; }
         public float magneticHeading { get; set; }
-        public float trueHeading { get; set; }
     }
 
     public class Gyroscope
     {
         public bool enabled { get; set; }
-        public Quaternion attitude { get; set; } = Quaternion.identity;
     }
 
     public static class Input
@@ -76,7 +71,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return Held("key:" + key); }
         public static bool GetKeyDown(KeyCode key) { return Down("key:" + key); }
         public static bool GetKeyDown(string name) { return GetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), name, true)); }
-        public static bool GetKeyUp(KeyCode key) { return Up("key:" + key); }
         public static bool GetButton(string name) { return Held("button:" + name); }
         public static bool GetButtonDown(string name) { return Down("button:" + name); }
         public static bool GetButtonUp(string name) { return Up("button:" + name); }

@@ -12,7 +12,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        [NonSerialized] Vector3 m_force, m_torque;
+        [NonSerialized] Vector3 m_force;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
@@ -35,18 +35,16 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: velocity += force; break;
             }
         }
-        public void AddTorque(Vector3 torque) { m_torque += torque; }
-        public void MovePosition(Vector3 position) { transform.position = position; }
         public void MoveRotation(Quaternion rotation) { transform.rotation = rotation; }
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
 
         internal void Integrate(float dt)
         {
-            if (isKinematic) { m_force = m_torque = Vector3.zero; return; }
+            if (isKinematic) { m_force = Vector3.zero; return; }
             Vector3 v = velocity + (m_force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
             velocity = v * Mathf.Clamp01(1f - drag * dt);
-            angularVelocity = (angularVelocity + m_torque / mass * dt) * Mathf.Clamp01(1f - angularDrag * dt);
-            m_force = m_torque = Vector3.zero;
+            angularVelocity = angularVelocity * Mathf.Clamp01(1f - angularDrag * dt);
+            m_force = Vector3.zero;
             transform.position += velocity * dt;
             float angle = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
             if (angle > 0f) transform.rotation = Quaternion.AngleAxis(angle, angularVelocity.normalized) * transform.rotation;
@@ -85,14 +83,6 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         internal override void LocalBox(out Vector3 c, out Vector3 e) { c = center; e = Vector3.one * radius; }
     }
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        internal override void LocalBox(out Vector3 c, out Vector3 e) { c = center; e = new Vector3(radius, height * 0.5f, radius); }
-    }
-    public class MeshCollider : Collider { }
 
     [Serializable]
     public struct WheelFrictionCurve
@@ -148,7 +138,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
-        public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
     }
 
@@ -218,7 +207,7 @@ namespace UnityEngine
         static Collision MakeCollision(Collider other, Collider self, Vector3 relative, Vector3 point)
         {
             ContactPoint contact = new ContactPoint { point = point, normal = (self.bounds.center - other.bounds.center).normalized, thisCollider = self, otherCollider = other };
-            return new Collision { collider = other, relativeVelocity = relative, contacts = new[] { contact } };
+            return new Collision { collider = other, contacts = new[] { contact } };
         }
 
         static void SendTo(Collider target, string message, object arg)
@@ -263,9 +252,5 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-        {
-            return LiveColliders().Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
-        }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         Color[] m_pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; m_pixels = new Color[width * height]; }
         public void SetPixel(int x, int y, Color color) { m_pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return m_pixels[y * width + x]; }
         public void Apply() { }
     }
     public class RenderTexture : Texture
@@ -50,7 +49,6 @@ namespace UnityEngine
         public Texture GetTexture(string name) { object v; return m_values.TryGetValue(name, out v) ? (Texture)v : null; }
         public bool HasProperty(string name) { return true; }
         public void SetTextureOffset(string name, Vector2 offset) { m_values[name + "_Offset"] = offset; }
-        public Vector2 GetTextureOffset(string name) { object v; return m_values.TryGetValue(name + "_Offset", out v) ? (Vector2)v : Vector2.zero; }
     }
 
     public class Renderer : Component
@@ -58,7 +56,6 @@ namespace UnityEngine
         Material[] m_materials = new Material[] { new Material((Shader)null) };
         [NonSerialized] bool m_instanced;
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         /// <summary>As in Unity, reading material or materials gives this renderer its own copies.</summary>
         public Material material { get { return materials[0]; } set { materials = new[] { value }; } }
@@ -91,8 +88,6 @@ namespace UnityEngine
         public void SetColors(Color start, Color end) { }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
@@ -107,8 +102,6 @@ namespace UnityEngine
             set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
         public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         /// <summary>The first enabled camera tagged MainCamera, as in Unity.</summary>
@@ -134,7 +127,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 
     public class ParticleSystem : Component
@@ -161,7 +153,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
         public float speed { get; set; } = 1f;
         public void SetBool(string name, bool value) { m_parameters[name] = value; }
-        public bool GetBool(string name) { object v; return m_parameters.TryGetValue(name, out v) && (bool)v; }
         public void SetFloat(string name, float value) { m_parameters[name] = value; }
         public float GetFloat(string name) { object v; return m_parameters.TryGetValue(name, out v) ? (float)v : 0f; }
         public void SetTrigger(string name) { m_parameters[name] = true; }
@@ -169,7 +160,6 @@ namespace UnityEngine
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class Font : Object { }
 
     public class TextMesh : Component
@@ -179,8 +169,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
-        public float characterSize { get; set; } = 1f;
-        public TextAnchor anchor { get; set; }
     }
 
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }

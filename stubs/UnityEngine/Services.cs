@@ -13,13 +13,10 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : s_delta; } }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         internal static bool inFixedTimeStep;
         static float s_delta;
 
@@ -27,11 +24,10 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = unscaled;
-            unscaledTime += unscaled;
             s_delta = unscaled * timeScale;
             time += s_delta;
         }
-        internal static void Reset() { time = 0; s_delta = 0; unscaledTime = 0; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
+        internal static void Reset() { time = 0; s_delta = 0; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
     }
 
     public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
@@ -48,9 +44,6 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string loadedLevelName { get; internal set; } = "";
-        public static string persistentDataPath { get { return Path.GetDirectoryName(PlayerPrefs.FilePath); } }
-        public static string dataPath { get { return Engine.ResourcesPath; } }
-        public static string OpenedURL { get; private set; }
 
         public static void RegisterLogCallback(LogCallback handler) { s_logCallback = handler; }
         public static void Quit()
@@ -60,12 +53,10 @@ namespace UnityEngine
             Engine.Broadcast("OnApplicationQuit");
             PlayerPrefs.Save();
         }
-        public static void OpenURL(string url) { OpenedURL = url; Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void LoadLevel(string name) { Engine.LoadScene(name, false, false); }
-        public static void LoadLevelAdditive(string name) { Engine.LoadScene(name, true, false); }
-        public static AsyncOperation LoadLevelAsync(string name) { return Engine.LoadScene(name, false, true); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.LoadScene(name, true, true); }
-        internal static void Reset() { s_logCallback = null; loadedLevelName = ""; OpenedURL = null; }
+        internal static void Reset() { s_logCallback = null; loadedLevelName = ""; }
     }
 
     public class YieldInstruction { }
@@ -113,7 +104,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static bool isDebugBuild { get { return true; } }
     }
 
     /// <summary>Settings kept in a plain text file, one "key\ttype\tvalue" line each.</summary>
@@ -160,7 +150,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Values[key] = value; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static void Save()
         {
             if (s_values == null) return;
@@ -183,7 +172,6 @@ namespace UnityEngine
     {
         public static Object Load(string path) { return Engine.LoadResource(path, typeof(Object)); }
         public static Object Load(string path, Type systemTypeInstance) { return Engine.LoadResource(path, systemTypeInstance); }
-        public static T Load<T>(string path) where T : Object { return (T)Engine.LoadResource(path, typeof(T)); }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(null, true) { m_isDone = true, m_progress = 1f }; }
     }
 
