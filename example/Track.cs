@@ -141,6 +141,9 @@ namespace Example
             GameObject floor = Box("Floor", root, new Vector3(0.0f, -0.5f, 0.0f), new Vector3(700.0f, 1.0f, 500.0f)).gameObject;
             floor.layer = SceneryLayer;
             floor.AddComponent<MeshRenderer>();
+            // A grass verge on the infield beside the bottom straight: its top (y = 0.05) lies just
+            // over the floor, within the 0.4 the wheels' rays reach down from 0.3 above the ground.
+            Box("Offroad_Verge", root, new Vector3(0.0f, -0.45f, -StraightZ + 25.0f), new Vector3(300.0f, 1.0f, 20.0f)).tag = "GroundType_Offroad";
             GameObject scenery = Make("SceneryRoot", root);
             string[] zones = { "A", "B", "C" };
             for (int i = 0; i < zones.Length; ++i)

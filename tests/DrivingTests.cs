@@ -1,0 +1,77 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Driving rules of job 10 not covered by RaceTests: the offroad verge beside the bottom straight
+/// and the kart righting itself. A race started from the front end on a profile with the tutorial done.
+/// </summary>
+public class DrivingTests : GameTest
+{
+    Player m_human;
+
+    void StartRace()
+    {
+        PlayerPrefs.SetString("Name", "Racer");
+        PlayerPrefs.SetInt("FTUE", 0);
+        PlayerPrefs.SetFloat("Version", 0.1f);
+        Boot();
+        Example.Program.Run(new StringReader("look 0 0\nwait 60\nlook 25 0\nwait 1100\nlook 80 0\nwait 40"));
+        // Race, then the first environment and track: A until the track loads.
+        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
+        {
+            Example.Program.Command(new[] { "button", "joystick button 0" });
+            Example.Program.Frames(30);
+        }
+        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
+        PlayerManager.Instance.GetHumanPlayer(ref m_human);
+    }
+
+    [Fact]
+    public void OffroadCapsTheSpeedThenFadesTheKartBackOntoTheTrack()
+    {
+        StartRace();
+        KartController kart = m_human.GetComponent<KartController>();
+        Example.Program.Command(new[] { "button", "joystick button 0", "hold" });
+        RunUntil(() => kart.CurrentSpeed > 25.0f, 400);
+        Assert.False(m_human.IsOffroad());
+
+        // Across onto the verge at speed: the wheels find it, and full throttle holds no more than the cap.
+        Vector3 onTrack = m_human.transform.position;
+        m_human.transform.position = new Vector3(onTrack.x, 0.0f, -75.0f);
+        RunUntil(() => m_human.IsOffroad(), 12);
+        RunUntil(() => kart.CurrentSpeed <= PlayerManager.Instance.OffRoadMaxSpeed, 120);
+        Example.Program.Frames(60);
+        Assert.True(m_human.IsOffroad());
+        Assert.InRange(kart.CurrentSpeed, PlayerManager.Instance.OffRoadMaxSpeed - 0.5f, PlayerManager.Instance.OffRoadMaxSpeed);
+
+        // Staying on it fades the view out; once black the kart is put back on the track's line,
+        // stopped, and the view fades in again.
+        Assert.True(FadeManager.Instance.GetFadeAlpha() > 0.0f);
+        RunUntil(() => Mathf.Abs(m_human.transform.position.z + 100.0f) < 0.01f, 400);
+        Assert.Equal(1.0f, FadeManager.Instance.GetFadeAlpha());
+        Assert.True(m_human.transform.forward.x > 0.99f, "forward " + m_human.transform.forward);
+        Assert.Equal(Vector3.zero, m_human.GetComponent<Rigidbody>().velocity);
+        RunUntil(() => FadeManager.Instance.GetFadeAlpha() == 0.0f, 120);
+        Assert.False(m_human.IsOffroad());
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AKartLeftUpsideDownRightsItselfAfterItsWait()
+    {
+        StartRace();
+        Transform kart = m_human.transform;
+        Vector3 start = kart.position;
+        kart.rotation = Quaternion.LookRotation(Vector3.right, -Vector3.up);
+        Example.Program.Frames(170);
+        Assert.True(kart.up.y < -0.99f);
+
+        // Three seconds on its roof, still: lifted a unit and set upright on the same heading.
+        RunUntil(() => kart.up.y > 0.0f, 30);
+        Assert.True(kart.up.y > 0.99f, "up " + kart.up);
+        Assert.True(kart.forward.x > 0.99f, "forward " + kart.forward);
+        Assert.Equal(start.y + 1.0f, kart.position.y, 3);
+        Assert.Empty(Engine.Errors);
+    }
+}
