@@ -18,9 +18,7 @@ public class BootTests : GameTest
     [Fact]
     public void TheExampleSessionReachesARace()
     {
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         PlayerPrefs.SetInt("NumLaps", 1);
         Boot();
         Example.Program.Run(new StringReader(string.Join("\n",

@@ -12,9 +12,7 @@ public class DrivingTests : GameTest
 
     void StartRace()
     {
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         Boot();
         Example.Program.Run(new StringReader("look 0 0\nwait 60\nlook 25 0\nwait 1100\nlook 80 0\nwait 40"));
         // Race, then the first environment and track: A until the track loads.

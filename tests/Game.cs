@@ -29,6 +29,17 @@ public abstract class GameTest : IDisposable
         UnityEngine.Random.seed = 1;
     }
 
+    /// <summary>A profile whose tutorial is done, as a finished tutorial saves it.</summary>
+    protected static void TutorialDone(string name = "Racer")
+    {
+        PlayerPrefs.SetString("Name", name);
+        PlayerPrefs.SetInt("FTUE", 0);
+        PlayerPrefs.SetFloat("Version", 0.1f);
+    }
+
+    /// <summary>Input lines, as the start reads them.</summary>
+    protected static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
+
     /// <summary>Runs frames until the condition holds, failing after the limit.</summary>
     protected void RunUntil(Func<bool> condition, int maxFrames = 3000)
     {

@@ -19,9 +19,7 @@ public class RaceTests : GameTest
     /// </summary>
     void LoadRace(int laps = 1)
     {
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         PlayerPrefs.SetInt("NumLaps", laps);
         PlayerPrefs.SetInt("Speed", (int)ProfileManager.PlayerSpeed.Fast);
         Run("look 0 0");    // the head as the headset starts, whatever an earlier test left
@@ -36,8 +34,6 @@ public class RaceTests : GameTest
         RunUntil(() => Gameplay.Instance && PlayerManager.Instance && PlayerManager.Instance.GetPlayerList().Count == 6
             && PlayerManager.Instance.GetPlayerList().All(p => p.PlacedOnGrid()), 1000);
     }
-
-    static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
 
     static Player Human()
     {

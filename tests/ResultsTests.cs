@@ -14,14 +14,10 @@ public class ResultsTests : GameTest
 {
     const string A = "joystick button 0";
 
-    static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
-
     /// <summary>A profile with the tutorial done, then the front end.</summary>
     void BootToFrontEnd(int laps = 1)
     {
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         PlayerPrefs.SetInt("NumLaps", laps);
         PlayerPrefs.SetInt("Speed", (int)ProfileManager.PlayerSpeed.Medium);
         Boot();

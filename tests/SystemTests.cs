@@ -358,9 +358,7 @@ public class SystemTests : GameTest
     public void ChoosingATrackSendsTheRaceStartEvent()
     {
         UnityAnalytics.Events.Clear();
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         BootToFrontEnd();
         Assert.Equal("YOUR_PROJECT_ID", UnityAnalytics.ProjectId);
         Line("look", "80", "0");

@@ -12,8 +12,6 @@ public class TutorialTests : GameTest
     const string A = "joystick button 0";
     const string Start = "joystick button 7";
 
-    static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
-
     void BootToFrontEnd()
     {
         Boot();
@@ -24,9 +22,7 @@ public class TutorialTests : GameTest
     /// <summary>A profile with the tutorial done, then a quick race from the front end until it starts.</summary>
     void QuickRace()
     {
-        PlayerPrefs.SetString("Name", "Racer");
-        PlayerPrefs.SetInt("FTUE", 0);
-        PlayerPrefs.SetFloat("Version", 0.1f);
+        TutorialDone();
         PlayerPrefs.SetInt("NumLaps", 1);
         BootToFrontEnd();
         Run("wait 800", "look 80 0", "wait 40", "button \"" + A + "\"");
