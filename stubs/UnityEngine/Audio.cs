@@ -20,7 +20,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool ignoreListenerVolume { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float minDistance { get; set; } = 1f;
@@ -33,7 +32,6 @@ namespace UnityEngine
         void OnEnable() { if (playOnAwake && clip != null) Play(); }
         public void Play() { m_startTime = Time.time; }
         public void Stop() { m_startTime = -1f; }
-        public void Pause() { m_startTime = -1f; }
         public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
         public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayedAtPoint.Add(clip); }

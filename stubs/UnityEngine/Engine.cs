@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Func<Object>> s_resources = new Dictionary<string, Func<Object>>();
         static readonly Dictionary<string, Object> s_loadedResources = new Dictionary<string, Object>();
         static readonly List<AsyncOperation> s_loads = new List<AsyncOperation>();
-        static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         static float s_fixedAccumulator;
         static int s_sceneCounter;
 
@@ -88,16 +88,16 @@ namespace UnityEngine
             {
                 s_fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedTimeStep = true;
-                ForEachBehaviour(b => b is MonoBehaviour && b.m_started && b.isActiveAndEnabled, "FixedUpdate");
+                ForEachBehaviour(Running, "FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
                 Time.inFixedTimeStep = false;
                 RunCoroutines(w => w is WaitForFixedUpdate);
             }
 
-            ForEachBehaviour(b => b is MonoBehaviour && b.m_started && b.isActiveAndEnabled, "Update");
+            ForEachBehaviour(Running, "Update");
             RunInvokes();
             RunCoroutines(w => !(w is WaitForFixedUpdate) && !(w is WaitForEndOfFrame));
-            ForEachBehaviour(b => b is MonoBehaviour && b.m_started && b.isActiveAndEnabled, "LateUpdate");
+            ForEachBehaviour(Running, "LateUpdate");
             RunCoroutines(w => w is WaitForEndOfFrame);
             RunDestroys();
         }
@@ -109,7 +109,7 @@ namespace UnityEngine
 
         internal static MethodInfo FindMethod(Type type, string name, int args)
         {
-            string key = type.FullName + ":" + name + ":" + args;
+            var key = (type, name, args);
             MethodInfo found;
             if (s_methods.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && found == null; t = t.BaseType)
@@ -147,28 +147,37 @@ namespace UnityEngine
             return any;
         }
 
-        /// <summary>Sends a message with no argument to every live script in the scene.</summary>
-        public static void Broadcast(string name, object arg = null)
+        /// <summary>Sends a message with no argument to every awake script in the scene.</summary>
+        internal static void Broadcast(string name)
         {
-            ForEachBehaviour(b => b is MonoBehaviour && b.m_awoken, name, arg, arg != null);
+            ForEachBehaviour(b => b is MonoBehaviour && b.m_awoken, name);
         }
 
-        static void ForEachBehaviour(Func<Behaviour, bool> filter, string name, object arg = null, bool hasArg = false)
+        /// <summary>A script the frame loop updates: started, enabled and on an active object.</summary>
+        static bool Running(Behaviour b) { return b is MonoBehaviour && b.m_started && b.isActiveAndEnabled; }
+
+        /// <summary>Every behaviour alive at the moment it is reached, over a snapshot of the scene.</summary>
+        static IEnumerable<Behaviour> LiveBehaviours()
         {
             foreach (GameObject go in LiveObjects())
                 foreach (Component c in go.m_components.ToArray())
-                    if (c is Behaviour b && !b.m_destroyed && !go.m_destroyed && filter(b)) Call(b, name, arg, hasArg);
+                    if (c is Behaviour b && !b.m_destroyed && !go.m_destroyed) yield return b;
+        }
+
+        static void ForEachBehaviour(Func<Behaviour, bool> filter, string name)
+        {
+            foreach (Behaviour b in LiveBehaviours())
+                if (filter(b)) Call(b, name, null, false);
         }
 
         static void SendStarts()
         {
-            foreach (GameObject go in LiveObjects())
-                foreach (Component c in go.m_components.ToArray())
-                    if (c is MonoBehaviour b && !b.m_destroyed && b.m_awoken && !b.m_started && b.isActiveAndEnabled)
-                    {
-                        b.m_started = true;
-                        Call(b, "Start", null, false);
-                    }
+            foreach (Behaviour b in LiveBehaviours())
+                if (b is MonoBehaviour && b.m_awoken && !b.m_started && b.isActiveAndEnabled)
+                {
+                    b.m_started = true;
+                    Call(b, "Start", null, false);
+                }
         }
 
         static void Awaken(Component c)

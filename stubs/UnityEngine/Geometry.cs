@@ -50,15 +50,6 @@ namespace UnityEngine
                 && min.z <= other.max.z && max.z >= other.min.z;
         }
 
-        /// <summary>Squared distance from point to the box; zero inside.</summary>
-        public float SqrDistance(Vector3 point)
-        {
-            float dx = System.Math.Max(0f, System.Math.Max(min.x - point.x, point.x - max.x));
-            float dy = System.Math.Max(0f, System.Math.Max(min.y - point.y, point.y - max.y));
-            float dz = System.Math.Max(0f, System.Math.Max(min.z - point.z, point.z - max.z));
-            return dx * dx + dy * dy + dz * dz;
-        }
-
         /// <summary>Slab test: distance along the ray to where it enters the box (0 when starting inside).</summary>
         public bool IntersectRay(Ray ray, out float distance)
         {

@@ -48,7 +48,6 @@ namespace UnityEngine
         public static void SetAxis(string name, float value) { s_axes[name] = value; }
         public static void SetTouches(params Touch[] touches) { s_touches = touches.ToList(); }
         public static string[] JoystickNames = new string[0];
-        public static void ReleaseAll() { s_held.Clear(); s_axes.Clear(); s_touches.Clear(); }
         static void Set(string id, bool held) { if (held) s_held.Add(id); else s_held.Remove(id); }
 
         internal static void BeginFrame()
@@ -58,7 +57,7 @@ namespace UnityEngine
         }
         internal static void Reset()
         {
-            ReleaseAll(); s_prev.Clear(); s_now.Clear(); JoystickNames = new string[0];
+            s_held.Clear(); s_axes.Clear(); s_touches.Clear(); s_prev.Clear(); s_now.Clear(); JoystickNames = new string[0];
             deviceOrientation = DeviceOrientation.Unknown; acceleration = Vector3.zero;
             compass = new Compass(); gyro = new Gyroscope();
         }

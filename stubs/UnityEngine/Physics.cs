@@ -36,7 +36,6 @@ namespace UnityEngine
             }
         }
         public void MoveRotation(Quaternion rotation) { transform.rotation = rotation; }
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
 
         internal void Integrate(float dt)
         {
@@ -87,10 +86,6 @@ namespace UnityEngine
     [Serializable]
     public struct WheelFrictionCurve
     {
-        public float extremumSlip { get; set; }
-        public float extremumValue { get; set; }
-        public float asymptoteSlip { get; set; }
-        public float asymptoteValue { get; set; }
         public float stiffness { get; set; }
     }
 

@@ -40,13 +40,10 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; m_values = new Dictionary<string, object>(source.m_values); name = source.name; }
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public void SetColor(string name, Color value) { m_values[name] = value; }
         public Color GetColor(string name) { object v; return m_values.TryGetValue(name, out v) ? (Color)v : Color.white; }
         public void SetFloat(string name, float value) { m_values[name] = value; }
         public float GetFloat(string name) { object v; return m_values.TryGetValue(name, out v) ? (float)v : 0f; }
-        public void SetTexture(string name, Texture value) { m_values[name] = value; }
-        public Texture GetTexture(string name) { object v; return m_values.TryGetValue(name, out v) ? (Texture)v : null; }
         public bool HasProperty(string name) { return true; }
         public void SetTextureOffset(string name, Vector2 offset) { m_values[name + "_Offset"] = offset; }
     }
@@ -69,7 +66,6 @@ namespace UnityEngine
             set { m_materials = value; m_instanced = true; }
         }
         public Material sharedMaterial { get { return m_materials[0]; } set { m_materials = new[] { value }; m_instanced = false; } }
-        public Material[] sharedMaterials { get { return m_materials; } set { m_materials = value; m_instanced = false; } }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
@@ -137,15 +133,13 @@ namespace UnityEngine
         public float emissionRate { get; set; } = 10f;
         public bool loop { get; set; } = true;
         public bool playOnAwake { get; set; } = true;
-        public int particleCount { get; private set; }
         public float duration { get; set; } = 5f;
         public void Play() { Play(true); }
         public void Play(bool withChildren) { m_playing = true; }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { m_playing = false; }
         public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { particleCount = 0; }
-        public void Emit(int count) { particleCount += count; }
+        public void Clear(bool withChildren) { }
     }
 
     public class Animator : Behaviour
@@ -155,12 +149,10 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { m_parameters[name] = value; }
         public void SetFloat(string name, float value) { m_parameters[name] = value; }
         public float GetFloat(string name) { object v; return m_parameters.TryGetValue(name, out v) ? (float)v : 0f; }
-        public void SetTrigger(string name) { m_parameters[name] = true; }
         public void Play(string stateName) { m_parameters["state"] = stateName; }
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public class Font : Object { }
 
     public class TextMesh : Component
     {
@@ -168,7 +160,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
-        public Font font { get; set; }
     }
 
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }

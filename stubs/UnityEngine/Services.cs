@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : s_delta; } }
-        public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal static void BeginFrame(float unscaled)
         {
             frameCount++;
-            unscaledDeltaTime = unscaled;
             s_delta = unscaled * timeScale;
             time += s_delta;
         }
@@ -78,7 +76,6 @@ namespace UnityEngine
         public bool isDone { get { return m_isDone; } }
         public float progress { get { return m_progress; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public static class Debug
@@ -149,7 +146,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void Save()
         {
             if (s_values == null) return;
@@ -165,7 +161,6 @@ namespace UnityEngine
         readonly string m_text;
         public TextAsset(string text) { m_text = text; }
         public string text { get { return m_text; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_text); } }
     }
 
     public static class Resources
@@ -184,7 +179,7 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
