@@ -223,17 +223,10 @@ namespace Example
                     Merge.MergeCom.Connect(0);
                     break;
                 case "button":
-                    string mode = w.Length > 3 ? w[3] : "press";
-                    Merge.MergeCom.SetButton(0, w[2], mode != "release");
-                    if (mode == "press")
-                    {
-                        Program.Frames(1);
-                        Merge.MergeCom.SetButton(0, w[2], false);
-                    }
+                    Program.Hold(w.Length > 3 ? w[3] : "press", held => Merge.MergeCom.SetButton(0, w[2], held));
                     break;
                 case "stick":
-                    Merge.MergeCom.SetJoystick(0, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture),
-                        float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture));
+                    Merge.MergeCom.SetJoystick(0, Program.Number(w[2]), Program.Number(w[3]));
                     break;
             }
         }

@@ -86,7 +86,7 @@ namespace Example
             return parts.ToArray();
         }
 
-        static float Number(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
+        internal static float Number(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
 
         /// <summary>One input line: see README.md.</summary>
         public static void Command(string[] w)
@@ -177,7 +177,7 @@ namespace Example
         }
 
         /// <summary>"press" holds for one frame then lets go; "hold" and "release" change it until told again.</summary>
-        static void Hold(string mode, Action<bool> set)
+        internal static void Hold(string mode, Action<bool> set)
         {
             if (mode == "release") { set(false); return; }
             set(true);

@@ -10,20 +10,7 @@ public class DrivingTests : GameTest
 {
     Player m_human;
 
-    void StartRace()
-    {
-        TutorialDone();
-        Boot();
-        Example.Program.Run(new StringReader("look 0 0\nwait 60\nlook 25 0\nwait 1100\nlook 80 0\nwait 40"));
-        // Race, then the first environment and track: A until the track loads.
-        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
-        {
-            Example.Program.Command(new[] { "button", "joystick button 0" });
-            Example.Program.Frames(30);
-        }
-        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
-        PlayerManager.Instance.GetHumanPlayer(ref m_human);
-    }
+    void StartRace() { m_human = BootToRace(); }
 
     [Fact]
     public void OffroadCapsTheSpeedThenFadesTheKartBackOntoTheTrack()

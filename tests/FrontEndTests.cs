@@ -27,20 +27,19 @@ public class FrontEndTests : GameTest
             PlayerPrefs.SetInt("Speed", (int)ProfileManager.PlayerSpeed.Fast);
             PlayerPrefs.SetInt("NumLaps", 3);
         }
-        Run("look", "0", "0");
+        Line("look", "0", "0");
         Boot();
         RunUntil(() => Application.loadedLevelName == "Splash" && !GameEntry.Instance.IsLoading());
         GameEntry.Instance.LoadFEM();
         RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && Fem && !(bool)Get(Fem, "m_waitForStart"));
     }
 
-    static void Run(params string[] line) { Example.Program.Command(line); }
-    static void Pad(string axis, int value) { Run("axis", axis, value.ToString()); Run("wait", "2"); Run("axis", axis, "0"); Run("wait", "2"); }
+    static void Pad(string axis, int value) { Line("axis", axis, value.ToString()); Line("wait", "2"); Line("axis", axis, "0"); Line("wait", "2"); }
     static void Down() { Pad("7th Axis", -1); }
     static void Up() { Pad("7th Axis", 1); }
     static void Right() { Pad("6th Axis", 1); }
     static void Left() { Pad("6th Axis", -1); }
-    static void Press(int button) { Run("button", "joystick button " + button); Run("wait", "3"); }
+    static void Press(int button) { Line("button", "joystick button " + button); Line("wait", "3"); }
 
     static List<TextMesh> Rows { get { return (List<TextMesh>)Get(Fem, "m_menuTextOptions"); } }
     static string[] Menu { get { return Rows.Select(r => r.text).ToArray(); } }
@@ -49,9 +48,9 @@ public class FrontEndTests : GameTest
     /// <summary>Looks at an option (by yaw, as the start lays them out) until its menu has opened.</summary>
     void Open(FEMManager.FEMOption option, float yaw)
     {
-        Run("look", yaw.ToString(System.Globalization.CultureInfo.InvariantCulture), "0");
+        Line("look", yaw.ToString(System.Globalization.CultureInfo.InvariantCulture), "0");
         RunUntil(() => Fem.CurrentOption == option, 120);
-        Run("wait", "40");
+        Line("wait", "40");
     }
 
     /// <summary>
@@ -82,7 +81,7 @@ public class FrontEndTests : GameTest
         Open(FEMManager.FEMOption.Championship, -40f);
         Assert.Equal("Championship Mode", Menu[1]);
         Press(0);
-        Run("wait", "2");
+        Line("wait", "2");
         Assert.Equal(FEMManager.FEMOption.TrophySelect, Fem.CurrentOption);
         Assert.Equal(new[] { "> Rookie Cup <", "Amateur Cup", "Pro Cup", "Random Cup" }, Menu);
         Assert.Empty(Engine.Errors);
@@ -101,7 +100,7 @@ public class FrontEndTests : GameTest
         Down();
         Left();
         Left();
-        Run("wait", "30");
+        Line("wait", "30");
         Assert.Equal(0.6f, Profile.MusicVolume, 3);
         Assert.Equal(0.8f, Profile.SFXVolume, 3);
         Assert.Equal(0.6f * 0.8f, Object.FindObjectOfType<Radio>().GetComponent<AudioSource>().volume, 2);
@@ -132,8 +131,8 @@ public class FrontEndTests : GameTest
         BootToFrontEnd();
         Open(FEMManager.FEMOption.Customise, -80f);
         Press(0);
-        Run("look", "-78.09", "-1.91");         // the "k" key
-        Run("wait", "10");
+        Line("look", "-78.09", "-1.91");         // the "k" key
+        Line("wait", "10");
 
         Press(2);
         Assert.Equal("", Menu[0]);
@@ -172,7 +171,7 @@ public class FrontEndTests : GameTest
         Assert.Equal(8, Cursor);
         int before = Profile.GetPlayerData(0).m_colourIndex[5];
         Right();
-        Run("wait", "2");
+        Line("wait", "2");
         ProfileManager.PlayerData data = Profile.GetPlayerData(0);
         Assert.Equal(before + 1, data.m_colourIndex[5]);
         Assert.Equal(data.m_playerColours.KartSecondary, ((GameObject[])Get(Fem, "CustomiseMenuQuads"))[3].renderer.material.color);
@@ -183,7 +182,7 @@ public class FrontEndTests : GameTest
         Up();
         Up();
         Right();
-        Run("wait", "2");
+        Line("wait", "2");
         Assert.Equal(Profile.GetPlayerData(0).m_playerColours.RacerPrimary, ((MeshRenderer)Get(toy, "Driver")).material.GetColor("_Color2"));
         Assert.Empty(Engine.Errors);
     }
@@ -202,8 +201,8 @@ public class FrontEndTests : GameTest
         Down();
         Down();
         Right();
-        Run("look", "0", "0");
-        Run("wait", "5");
+        Line("look", "0", "0");
+        Line("wait", "5");
 
         string prefs = PlayerPrefs.FilePath;
         Engine.Reset();
@@ -233,38 +232,38 @@ public class FrontEndTests : GameTest
         BootToFrontEnd();
         Transform panel = Fem.transform.Find("DebugPanel");
         UnityEngine.UI.InputField field = Fem.GetComponentInChildren<UnityEngine.UI.InputField>();
-        Run("look", "7.59", "7.59");            // Delete
-        Run("wait", "3");
-        Run("touch", "right");
+        Line("look", "7.59", "7.59");            // Delete
+        Line("wait", "3");
+        Line("touch", "right");
         Assert.Equal("", field.text);
-        Run("look", "-7.59", "7.59");           // A
-        Run("wait", "3");
-        Run("touch", "right");
+        Line("look", "-7.59", "7.59");           // A
+        Line("wait", "3");
+        Line("touch", "right");
         Assert.Equal("A", field.text);
 
-        Run("look", "-5.71", "-5.71");          // the drag tab
-        Run("wait", "3");
-        Run("touch", "right", "hold");
-        Run("wait", "2");
-        Run("look", "0", "-3");
-        Run("wait", "3");
-        Run("touch", "right", "release");
+        Line("look", "-5.71", "-5.71");          // the drag tab
+        Line("wait", "3");
+        Line("touch", "right", "hold");
+        Line("wait", "2");
+        Line("look", "0", "-3");
+        Line("wait", "3");
+        Line("touch", "right", "release");
         Assert.Equal(-0.143f, panel.Find("DragTab").position.y - 1.5f, 2);
 
-        Run("look", "10.39", "0.95");           // the resize corner
-        Run("wait", "3");
-        Run("touch", "right", "hold");
-        Run("wait", "2");
-        Run("look", "0", "-8");
-        Run("wait", "3");
-        Run("touch", "right", "release");
+        Line("look", "10.39", "0.95");           // the resize corner
+        Line("wait", "3");
+        Line("touch", "right", "hold");
+        Line("wait", "2");
+        Line("look", "0", "-8");
+        Line("wait", "3");
+        Line("touch", "right", "release");
         Vector2 size = ((RectTransform)panel).sizeDelta;
         Assert.Equal(130f, size.x, 0);            // 110 units narrower
         Assert.Equal(100f, size.y);               // 160 less 120, held at the least height
 
-        Run("look", "10.39", "-12.22");         // the close box
-        Run("wait", "3");
-        Run("touch", "right");
+        Line("look", "10.39", "-12.22");         // the close box
+        Line("wait", "3");
+        Line("touch", "right");
         Assert.False(panel.gameObject.activeSelf);
         Assert.Empty(Engine.Errors);
     }
@@ -277,10 +276,10 @@ public class FrontEndTests : GameTest
         TextMesh race = Object.FindObjectsOfType<StringTranslation>().Select(t => t.GetComponent<TextMesh>()).First(t => t.text == "Race");
 
         GameSystem.Instance.GetStringTable().SetCurrentLanguage(StringTable.Language.German);
-        Run("wait", "1");
+        Line("wait", "1");
         Assert.Equal("Rennen", race.text);
         GameSystem.Instance.GetStringTable().SetCurrentLanguage(StringTable.Language.UK);
-        Run("wait", "1");
+        Line("wait", "1");
         Assert.Equal("Race", race.text);
     }
 }

@@ -37,8 +37,31 @@ public abstract class GameTest : IDisposable
         PlayerPrefs.SetFloat("Version", 0.1f);
     }
 
+    /// <summary>One input line, given as its words.</summary>
+    protected static void Line(params string[] words) { Example.Program.Command(words); }
+
     /// <summary>Input lines, as the start reads them.</summary>
     protected static void Run(params string[] lines) { Example.Program.Run(new StringReader(string.Join("\n", lines))); }
+
+    /// <summary>
+    /// Boots on a profile past the tutorial, picks the kit and presses A at the Race sign, the
+    /// environment and the track until the race starts; returns the human's kart.
+    /// </summary>
+    protected Player BootToRace()
+    {
+        TutorialDone();
+        Boot();
+        Run("wait 60", "look 25 0", "wait 1100", "look 80 0", "wait 40");
+        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
+        {
+            Line("button", "joystick button 0");
+            Example.Program.Frames(30);
+        }
+        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
+        Player human = null;
+        PlayerManager.Instance.GetHumanPlayer(ref human);
+        return human;
+    }
 
     /// <summary>Runs frames until the condition holds, failing after the limit.</summary>
     protected void RunUntil(Func<bool> condition, int maxFrames = 3000)

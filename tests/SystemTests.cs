@@ -14,7 +14,6 @@ public class SystemTests : GameTest
     /// <summary>The stand-in tracker is static: each test starts with the head level and ahead.</summary>
 
     static void Frames(int n) { Example.Program.Frames(n); }
-    static void Line(params string[] words) { Example.Program.Command(words); }
     static object Field(object target, string name) { return Example.Build.Get(target, name); }
     static GameCamera MergeRig { get { return CameraManager.Instance.GetCameraByType(CameraManager.CameraType.Merge); } }
 

@@ -15,17 +15,7 @@ public class WeaponTests : GameTest
 
     void StartRace()
     {
-        TutorialDone();
-        Boot();
-        Example.Program.Run(new StringReader("wait 60\nlook 25 0\nwait 1100\nlook 80 0\nwait 40"));
-        // Race, then the first environment and track: A until the track loads.
-        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
-        {
-            Example.Program.Command(new[] { "button", "joystick button 0" });
-            Example.Program.Frames(30);
-        }
-        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
-        PlayerManager.Instance.GetHumanPlayer(ref m_human);
+        m_human = BootToRace();
         m_ai = PlayerManager.Instance.GetPlayerList().Where(p => p && p != m_human).ToArray();
         // Each kart is let go a moment after the green light.
         RunUntil(() => m_ai.All(p => p.GridTimerIsGo()), 300);
