@@ -220,7 +220,13 @@ public class QuitMenu : MonoBehaviour
 					m_quitState = QuitState.QuittingInProgress;
 				}
 				// Tell the fade manager to fade out so other objects know we can quit 
+				GameTime.Instance.Pause(false);
 				FadeManager.Instance.FadeOut();
+			}
+			else if (!m_followPlayerMenu.InTransition())
+			{
+				// Once the dialog has grown in, the game waits under it
+				GameTime.Instance.Pause(true);
 			}
 		}
 	}
@@ -242,6 +248,7 @@ public class QuitMenu : MonoBehaviour
 		else
 		{
 			AudioSource.PlayClipAtPoint(CloseDialogClip, Vector3.zero);
+			GameTime.Instance.Pause(false);
 			m_followPlayerMenu.ForceNewPosition(Vector3.zero);
 			m_menuOnscreen = false;
 		}

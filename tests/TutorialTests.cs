@@ -114,19 +114,27 @@ public class TutorialTests : GameTest
     }
 
     /// <summary>
-    /// In a race the quit input opens the retire dialog and pressing it again closes it; the race
-    /// goes on. Opened again, A retires: behind the fade the game goes back to the front end.
+    /// In a race the quit input opens the retire dialog, which pauses the game once it is in view
+    /// (the karts stand still); pressing it again closes it and the race goes on. Opened again, A
+    /// retires: behind the fade the game goes back to the front end.
     /// </summary>
     [Fact]
-    public void TheQuitInputOpensAndClosesTheRetireDialogAndConfirmingGoesToTheFrontEnd()
+    public void TheQuitInputPausesUnderTheRetireDialogAndConfirmingGoesToTheFrontEnd()
     {
         QuickRace();
-        Run("button \"" + Start + "\"", "wait 5");
+        Run("drive on", "wait 60", "button \"" + Start + "\"", "wait 30");
         Assert.True(QuitMenu.Instance.InProgress());
         Assert.Equal("Confirm to Retire", ((TextMesh)Example.Build.Get(QuitMenu.Instance, "QuitText")).text);
-        Run("button \"" + Start + "\"");
-        Assert.False(QuitMenu.Instance.InProgress());
+        Assert.True(GameTime.Instance.IsPaused() && Time.timeScale == 0.0f && GameTime.Instance.DeltaTime() == 0.0f);
+        Vector3 held = Human().transform.position;
+        Run("wait 30");
+        Assert.Equal(held, Human().transform.position);
+
+        Run("button \"" + Start + "\"", "wait 30");
+        Assert.False(QuitMenu.Instance.InProgress() || GameTime.Instance.IsPaused());
+        Assert.NotEqual(held, Human().transform.position);
         RunUntil(() => !Dialog().activeSelf, 300);
+        Run("drive off");
 
         Retire();
         RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && FEMManager.Instance && !QuitMenu.Instance.InProgress(), 900);
