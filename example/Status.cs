@@ -97,8 +97,10 @@ namespace Example
             Player human = null;
             PlayerManager.Instance.GetHumanPlayer(ref human);
             KartDashboard dashboard = human ? human.GetComponent<KartDashboard>() : null;
+            PositionBoard board = UnityEngine.Object.FindObjectOfType<PositionBoard>();
             return ", lights " + (lit.Length > 0 ? lit : "off") + (sign && sign.activeSelf ? ", WRONG WAY sign" : "")
-                + (dashboard ? ", dashboard '" + ((TextMesh)Build.Get(dashboard, "InfoText")).text + "'" : "");
+                + (dashboard ? ", dashboard '" + ((TextMesh)Build.Get(dashboard, "InfoText")).text + "'" : "")
+                + (board ? ", position board '" + ((TextMesh)Build.Get(board, "PositionText")).text + "/" + ((TextMesh)Build.Get(board, "TotalRacersText")).text + "'" : "");
         }
 
         static string Weapons(Player player, KartController kart)

@@ -24,5 +24,12 @@ public class PositionBoard : MonoBehaviour
 		{
 			return;
 		}
+		// The human's place in the race (CurrentRaceOrder is zero-based) out of all racers.
+		Player human = null;
+		if (PlayerManager.Instance != null && PlayerManager.Instance.GetHumanPlayer(ref human))
+		{
+			PositionText.text = (human.CurrentRaceOrder + 1).ToString();
+			TotalRacersText.text = PlayerManager.Instance.GetPlayerList().Count.ToString();
+		}
 	}
 }

@@ -174,6 +174,7 @@ public class RaceTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
+    /// <summary>Race order goes by lap, then distance along it; the position board follows it.</summary>
     [Fact]
     public void RaceOrderGoesByLapThenDistance()
     {
@@ -194,6 +195,11 @@ public class RaceTests : GameTest
         Assert.Equal(0, human.CurrentRaceOrder);
         Assert.Equal(1, rival.CurrentRaceOrder);
         Assert.Equal(human, PlayerManager.Instance.GetPlayerInPosition(0));
+
+        // The trackside board shows the human's place out of all racers.
+        PositionBoard board = Object.FindObjectOfType<PositionBoard>();
+        System.Func<string, string> shows = field => ((TextMesh)Example.Build.Get(board, field)).text;
+        RunUntil(() => shows("PositionText") == "1" && shows("TotalRacersText") == "6", 300);
         Assert.Empty(Engine.Errors);
     }
 
