@@ -13,6 +13,7 @@ namespace Example
         public const int AIKartLayer = 11;
         public const int LocalPlayerLayer = 16;
         public const int PlayerCollisionLayer = 17;
+        public const int IgnoreRaycastLayer = 2;
 
         public static void Register()
         {
@@ -118,8 +119,8 @@ namespace Example
         }
 
         /// <summary>
-        /// The body karts bump with (layer 11 or 16), the trigger weapons look for (layer 17) and
-        /// the trigger the weapon reticule's ray finds.
+        /// The body karts bump with (layer 11 or 16), the trigger weapons look for (layer 17), the
+        /// trigger the weapon reticule's ray finds, and the buffer zone that pushes bumping karts away.
         /// </summary>
         static void Colliders(Transform kart, int bodyLayer)
         {
@@ -128,6 +129,9 @@ namespace Example
             Box("Body", kart, centre, size).gameObject.layer = bodyLayer;
             Box("PlayerCollision", kart, centre, size, null, true).gameObject.layer = PlayerCollisionLayer;
             Box("TargetCollision", kart, centre, size, "TargetCollision", true);
+            GameObject buffer = Box("BufferZone", kart, centre, size, null, true).gameObject;
+            buffer.layer = IgnoreRaycastLayer;
+            buffer.AddComponent<KartBufferZone>();
         }
 
         /// <summary>The floating name badge, the plate on the back and the coloured underglow.</summary>

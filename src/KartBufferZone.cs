@@ -28,6 +28,7 @@ public class KartBufferZone : MonoBehaviour
 
     void OnTriggerEnter(Collider col)
     {
+        CollisionDetected(col);
     }
 
     void CollisionDetected(Collider col)
@@ -78,8 +79,8 @@ public class KartBufferZone : MonoBehaviour
         // from 20 × 50 = 1000 to 50 × 50 = 2500.
         hitSpeed = Mathf.Clamp(hitSpeed, MinSpeedToHit, MaxSpeedToHit);
 
-        // The direction points from the hit kart towards this zone's own kart.
-        Vector3 direction = (m_player.transform.position - kart.transform.position).normalized;
+        // The direction points from this zone's own kart towards the hit kart.
+        Vector3 direction = (kart.transform.position - m_player.transform.position).normalized;
 
         kart.rigidbody.AddForce(direction * (hitSpeed * NormalisedImpulseScale), ForceMode.Impulse);
     }

@@ -3,8 +3,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Driving rules of job 10 not covered by RaceTests: the offroad verge beside the bottom straight
-/// and the kart righting itself. A race started from the front end on a profile with the tutorial done.
+/// Driving rules of job 10 not covered by RaceTests: the offroad verge beside the bottom straight,
+/// the kart righting itself and karts bumping. A race started from the front end on a profile with
+/// the tutorial done.
 /// </summary>
 public class DrivingTests : GameTest
 {
@@ -47,6 +48,8 @@ public class DrivingTests : GameTest
     {
         StartRace();
         Transform kart = m_human.transform;
+        // Round the loop, away from the karts leaving the grid.
+        kart.position = Gameplay.Instance.GetCircuitPath().GetRoutePoint(700.0f).position;
         Vector3 start = kart.position;
         kart.rotation = Quaternion.LookRotation(Vector3.right, -Vector3.up);
         Example.Program.Frames(170);
@@ -57,6 +60,20 @@ public class DrivingTests : GameTest
         Assert.True(kart.up.y > 0.99f, "up " + kart.up);
         Assert.True(kart.forward.x > 0.99f, "forward " + kart.forward);
         Assert.Equal(start.y + 1.0f, kart.position.y, 3);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>Two karts side by side and overlapping: their buffer zones push them apart.</summary>
+    [Fact]
+    public void KartsThatBumpArePushedApart()
+    {
+        StartRace();
+        Player rival = PlayerManager.Instance.GetPlayerInPosition(1);
+        Vector3 side = m_human.transform.right;
+        rival.transform.rotation = m_human.transform.rotation;
+        rival.transform.position = m_human.transform.position + side;
+        Example.Program.Frames(20);
+        Assert.True(Vector3.Dot(rival.transform.position - m_human.transform.position, side) > 1.6f);
         Assert.Empty(Engine.Errors);
     }
 }

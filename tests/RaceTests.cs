@@ -98,6 +98,8 @@ public class RaceTests : GameTest
         RunUntil(() => Gameplay.Instance.RaceStarted(), 700);
         Player human = Human();
         KartController kart = human.GetComponent<KartController>();
+        // Out of the grid's lanes, so no kart ahead bumps it.
+        human.transform.position += new Vector3(0.0f, 0.0f, 6.0f);
 
         // Throttle (past the start boost's window) speeds it up to its top speed.
         Run("wait 30", "button \"" + Throttle + "\" hold", "wait 60");

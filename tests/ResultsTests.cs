@@ -188,7 +188,7 @@ public class ResultsTests : GameTest
 
         // A wearer that touches another racer may pass the bomb on; the last wearer is knocked out.
         Player last = first;
-        RunUntil(() => { Player now = wearer(); if (now) last = now; return now == null; }, 700);
+        RunUntil(() => { Player now = wearer(); if (now) last = now; return now == null; }, 1500);
         Assert.True(last.GetComponent<KartController>().IsImmobilized());
         Assert.NotEqual("WaitForExplosion", Example.Build.Get(BombheadMode.Instance, "m_ruleState").ToString());
 
