@@ -132,7 +132,9 @@ public class KartController : MonoBehaviour
             acceleration *= PlayerManager.Instance.OffRoadDragFactor;
         }
 
-        float speed = CurrentSpeed;
+        // A knock's sideways slide leaves rounding noise in the forward speed: below a hundredth
+        // the kart counts as stopped, so throttle or brake are not read as rolling the other way.
+        float speed = Mathf.Abs(CurrentSpeed) < 0.01f ? 0.0f : CurrentSpeed;
         float motor = 0.0f;
         float brake = 0.0f;
 
