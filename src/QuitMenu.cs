@@ -219,8 +219,8 @@ public class QuitMenu : MonoBehaviour
 					m_waitState = QuitState.QuitGame;
 					m_quitState = QuitState.QuittingInProgress;
 				}
-				// Tell the fade manager to fade out so other objects know we can quit 
 				GameTime.Instance.Pause(false);
+				// Tell the fade manager to fade out so other objects know we can quit 
 				FadeManager.Instance.FadeOut();
 			}
 			else if (!m_followPlayerMenu.InTransition())

@@ -58,6 +58,12 @@ public abstract class GameTest : IDisposable
             Example.Program.Frames(30);
         }
         RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
+        return Human();
+    }
+
+    /// <summary>The human's kart in the race under way.</summary>
+    protected static Player Human()
+    {
         Player human = null;
         PlayerManager.Instance.GetHumanPlayer(ref human);
         return human;

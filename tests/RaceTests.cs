@@ -35,13 +35,6 @@ public class RaceTests : GameTest
             && PlayerManager.Instance.GetPlayerList().All(p => p.PlacedOnGrid()), 1000);
     }
 
-    static Player Human()
-    {
-        Player human = null;
-        PlayerManager.Instance.GetHumanPlayer(ref human);
-        return human;
-    }
-
     static float Speed(Player player) { return player.GetComponent<KartController>().CurrentSpeed; }
 
     /// <summary>

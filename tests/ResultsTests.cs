@@ -49,13 +49,6 @@ public class ResultsTests : GameTest
         RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Game && Gameplay.Instance && Gameplay.Instance.RaceStarted(), 1500);
     }
 
-    static Player Human()
-    {
-        Player human = null;
-        PlayerManager.Instance.GetHumanPlayer(ref human);
-        return human;
-    }
-
     /// <summary>The human crosses the line for the last time.</summary>
     static void FinishHuman()
     {

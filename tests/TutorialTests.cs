@@ -45,13 +45,6 @@ public class TutorialTests : GameTest
         Assert.True(QuitMenu.Instance.QuitInProgress());
     }
 
-    static Player Human()
-    {
-        Player human = null;
-        PlayerManager.Instance.GetHumanPlayer(ref human);
-        return human;
-    }
-
     /// <summary>
     /// A fresh profile: the prompt to look at the TV, the welcome, the test drive's practices in
     /// order (a lap ends each of the first two, a missile hit pops each balloon of the third),
