@@ -110,19 +110,28 @@ namespace Example
             GameCamera merge = Rig(manager.transform, "MergeRig", CameraManager.CameraType.Merge, "MergeCameraLeft", "MergeCameraRight");
             merge.gameObject.AddComponent<Merge.MergeCameraController>();
             SystemParts.Eyes(merge);
-            GameObject raycast = Make("CameraRaycast", merge.transform, typeof(Camera));
-            raycast.tag = "MainCamera";
-            // The pointer UI's cursor sits in front of the raycast camera; with a controller the
-            // raycast camera moves under ControllerNull, which follows the controller.
-            Make("MergeCursor", raycast.transform, typeof(Animator));
-            Make("ControllerNull", merge.transform, typeof(MatchControllerOrientation)).GetComponent<MatchControllerOrientation>().targetTransform = merge.transform;
+            Pointer(merge);
             GameCamera cardboard = Rig(manager.transform, "CardboardRig", CameraManager.CameraType.Cardboard, "CardboardLeft", "CardboardRight");
             cardboard.gameObject.AddComponent<Cardboard>();
+            Pointer(cardboard);
             GameCamera credits = Rig(manager.transform, "CreditsCamera", CameraManager.CameraType.Credits);
             GameCamera replay = Rig(manager.transform, "SwitchAbleCameras", CameraManager.CameraType.SwitchAbleCameras);
             credits.gameObject.SetActive(false);
             replay.gameObject.SetActive(false);
             Set(manager.GetComponent<CameraManager>(), "Cameras", new[] { merge, cardboard, credits, replay });
+        }
+
+        /// <summary>
+        /// Each headset rig holds the pointer UI's parts, so the UI finds them by name whichever rig
+        /// is on: the cursor sits in front of the raycast camera; with a controller the raycast
+        /// camera moves under ControllerNull, which follows the controller.
+        /// </summary>
+        static void Pointer(GameCamera rig)
+        {
+            GameObject raycast = Make("CameraRaycast", rig.transform, typeof(Camera));
+            raycast.tag = "MainCamera";
+            Make("MergeCursor", raycast.transform, typeof(Animator));
+            Make("ControllerNull", rig.transform, typeof(MatchControllerOrientation)).GetComponent<MatchControllerOrientation>().targetTransform = rig.transform;
         }
 
         /// <summary>A rig with its eye cameras (or one camera on the rig itself), listener and fade point.</summary>
@@ -207,11 +216,13 @@ namespace Example
 
         /// <summary>
         /// Turns the head: the headset's orientation tracker reads the turn, and the game's camera
-        /// controller turns the view from it (the tracker's axes run the other way round).
+        /// controller turns the view from it (the tracker's axes run the other way round); the
+        /// phone's motion sensors read it too, for Cardboard.
         /// </summary>
         public static void Look(float yaw, float pitch)
         {
             Merge.MergeCom.HeadOrientation = Quaternion.Euler(-pitch, -yaw, 0);
+            Input.gyro.attitude = Quaternion.Euler(pitch, yaw, 0);
         }
 
         /// <summary>"merge connect", "merge button NAME [hold|release]", "merge stick X Y".</summary>

@@ -49,7 +49,6 @@ namespace Example
             Make("KartManager", root, typeof(KartManager));
             // Only a bomb track's scene holds the bomb-head round rules (they run on every master).
             if (GameEntry.Instance.GetLoadedTrack().BombTrack) Make("BombheadMode", root, typeof(BombheadMode));
-            QuitDialog(root);
             Replay(root);
             Hud(root);
         }
@@ -416,20 +415,6 @@ namespace Example
             Set(skid.GetComponent<SkidTrail>(), "persistTime", 5.0f);
             Set(skid.GetComponent<SkidTrail>(), "fadeDuration", 2.0f);
             return skid;
-        }
-
-        /// <summary>The retire dialog that follows the player's view.</summary>
-        static void QuitDialog(Transform root)
-        {
-            GameObject quit = Make("QuitMenu", root, typeof(QuitMenu), typeof(FollowPlayerMenu));
-            Set(quit.GetComponent<FollowPlayerMenu>(), "MenuZOffset", 3.0f);
-            GameObject menu = Make("Menu", quit.transform, typeof(MeshRenderer));
-            QuitMenu script = quit.GetComponent<QuitMenu>();
-            Set(script, "MenuObject", menu);
-            Set(script, "QuitText", Make("QuitText", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>());
-            Set(script, "OpenDialogClip", Clip("DialogOpen", 0.3f));
-            Set(script, "CloseDialogClip", Clip("DialogClose", 0.3f));
-            Set(script, "SelectOptionClip", Clip("DialogSelect", 0.3f));
         }
 
         /// <summary>Replay camera points round the track, one over each straight and each turn.</summary>

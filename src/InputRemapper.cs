@@ -482,6 +482,8 @@ public class InputRemapper : MonoBehaviour
                 gameInput[0] = "down";
                 break;
             case "Steering":
+            case "Steer Left":
+            case "Steer Right":
                 gameInput[0] = "Vertical";
                 break;
             case "Button A":

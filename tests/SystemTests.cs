@@ -65,11 +65,34 @@ public class SystemTests : GameTest
         Line("look", "40", "10");
         Frames(1);
         Assert.Equal(10f, MergeRig.transform.localEulerAngles.y, 2);
+        Assert.Empty(Engine.Errors);
+    }
 
-        GameSystem.Instance.SDKOverride = GameSystem.SDKType.Cardboard;
-        Frames(1);
-        Line("key", "R");
-        Assert.Contains("Cardboard: view recentred", Log.ToString());
+    /// <summary>
+    /// The gaze picks Cardboard: the front end's pointer UI finds its parts on that rig, the phone's
+    /// sensors turn it and key R recentres it; a sign and a track chosen by gaze start a race
+    /// that the race-start event reports without Merge.
+    /// </summary>
+    [Fact]
+    public void GazingAtCardboardPicksItAndItsViewReachesARace()
+    {
+        UnityAnalytics.Events.Clear();
+        TutorialDone();
+        Boot();
+        Run("wait 60", "look -25 0", "wait 1100");
+        Transform rig = CameraManager.Instance.GetCurrentCamera().transform;
+        Assert.Equal(CameraManager.CameraType.Cardboard, CameraManager.Instance.GetCurrentType());
+
+        Run("look 30 10", "wait 1");
+        Assert.Equal(30f, rig.localEulerAngles.y, 2);
+        Assert.Equal(10f, rig.localEulerAngles.x, 2);
+        Run("key R", "look 80 0", "wait 40");
+        Assert.Equal(50f, rig.localEulerAngles.y, 2);
+        Run("look 0 0", "key R", "look 80 0", "wait 40");
+        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
+            Run("button \"joystick button 0\"", "wait 30");
+        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
+        Assert.Equal(0, Assert.Single(UnityAnalytics.Events).Value["usingMerge"]);
         Assert.Empty(Engine.Errors);
     }
 
@@ -132,26 +155,36 @@ public class SystemTests : GameTest
 
     /// <summary>
     /// With the Merge kit, the headset controller is read through the game's actions once MSDK
-    /// reports it connected; a pad plugged in takes over from it.
+    /// reports it connected (a button before that presses nothing); its stick steers the kart one
+    /// way and the other; a pad plugged in takes over from it.
     /// </summary>
     [Fact]
     public void TheHeadsetControllerIsReadOnceItIsConnected()
     {
-        Boot();
-        GameSystem.Instance.SDKOverride = GameSystem.SDKType.Merge;
+        BootToRace();
+        RunUntil(() => Gameplay.Instance.RaceStarted());
+        Line("merge", "button", "square", "hold");
         Frames(1);
         Assert.False(GameSystem.Instance.MergeControllerConnected);
+        Assert.False(InputRemapper.Instance.GetButton("Acceleration"));
 
         Line("merge", "connect");
-        Frames(1);
-        Assert.True(GameSystem.Instance.MergeControllerConnected);
         Line("merge", "button", "square", "hold");
-        Line("merge", "stick", "0", "0.5");
-        Frames(1);
+        Frames(120);
+        Assert.True(GameSystem.Instance.MergeControllerConnected);
         Assert.True(InputRemapper.Instance.GetButton("Acceleration"));
         Assert.True(InputRemapper.Instance.GetButton("Button A"));
         Assert.False(InputRemapper.Instance.GetButton("Weapon"));
+        Transform kart = Human().transform;
+        float yaw = kart.eulerAngles.y;
+        Line("merge", "stick", "0", "0.5");
+        Frames(30);
         Assert.Equal(0.5f, InputRemapper.Instance.GetAxis("Steering"));
+        Assert.True(Math.IEEERemainder(kart.eulerAngles.y - yaw, 360.0) < -5f);
+        yaw = kart.eulerAngles.y;
+        Line("merge", "stick", "0", "-0.5");
+        Frames(30);
+        Assert.True(Math.IEEERemainder(kart.eulerAngles.y - yaw, 360.0) > 5f);
 
         Line("joystick", "Pad");
         Frames(1);

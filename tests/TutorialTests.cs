@@ -11,6 +11,7 @@ public class TutorialTests : GameTest
 {
     const string A = "joystick button 0";
     const string Start = "joystick button 7";
+    const string X = "joystick button 2";
 
     void BootToFrontEnd()
     {
@@ -47,7 +48,7 @@ public class TutorialTests : GameTest
 
     /// <summary>
     /// A fresh profile: the prompt to look at the TV, the welcome, the test drive's practices in
-    /// order (a lap ends each of the first two, a missile hit pops each balloon of the third),
+    /// order (a lap ends each of the first two, each missile fired pops one balloon of the third),
     /// then retiring ends the tutorial, which marks the profile; the next start has no tutorial.
     /// </summary>
     [Fact]
@@ -77,12 +78,14 @@ public class TutorialTests : GameTest
         FTUETargets targets = Object.FindObjectOfType<FTUETargets>();
         GameObject[] balloons = (GameObject[])Example.Build.Get(targets, "Targets");
         Assert.Equal(WeaponManager.WeaponType.Missile, human.WeaponType);
+        // Looking a little down locks on the own kart; each missile fired (X held, then let go)
+        // pops one balloon, and the next one is shown after it.
+        Line("look", "0", "11");
         for (int i = 0; i < balloons.Length; ++i)
         {
             RunUntil(() => balloons[i].activeSelf, 1500);
-            // What a missile does when it strikes in the missile practice.
-            human.HitByWeapon();
-            Assert.False(balloons[i].activeSelf);
+            Run("button \"" + X + "\" hold", "wait 10", "button \"" + X + "\" release");
+            RunUntil(() => !balloons[i].activeSelf, 600);
         }
         RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice4, 300);
         Assert.False(targets.enabled);

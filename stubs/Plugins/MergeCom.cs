@@ -117,8 +117,15 @@ namespace Merge
 			Debug.Log("MergeCom controller " + index + " connected (stand-in)");
 		}
 
+		/// <summary>
+		/// A controller that is not plugged in has nothing to press or push: the call changes nothing.
+		/// </summary>
 		public static void SetButton(int index, string buttonName, bool down)
 		{
+			if(!Plugged(index))
+			{
+				return;
+			}
 			if(down)
 			{
 				m_devices[index].heldButtons.Add(buttonName);
@@ -131,8 +138,22 @@ namespace Merge
 
 		public static void SetJoystick(int index, float x, float y)
 		{
+			if(!Plugged(index))
+			{
+				return;
+			}
 			m_devices[index].data.JoystickX = x;
 			m_devices[index].data.JoystickY = y;
+		}
+
+		static bool Plugged(int index)
+		{
+			if(!m_devices.ContainsKey(index))
+			{
+				Debug.Log("MergeCom controller " + index + " is not plugged in (stand-in)");
+				return false;
+			}
+			return true;
 		}
 	}
 }

@@ -34,6 +34,8 @@ namespace UnityEngine
     public class Gyroscope
     {
         public bool enabled { get; set; }
+        /// <summary>The phone's orientation as its motion sensors report it; a host sets it.</summary>
+        public Quaternion attitude { get; set; } = Quaternion.identity;
     }
 
     public static class Input

@@ -184,7 +184,8 @@ namespace UnityEngine
         static void Deliver((Collider, Collider) pair, string phase)
         {
             Collider a = pair.Item1, b = pair.Item2;
-            if (!a || !b) return;
+            // No message to or from a collider that is gone, disabled or on a switched-off object.
+            if (!Live(a) || !Live(b)) return;
             if (a.isTrigger || b.isTrigger)
             {
                 SendTo(a, "OnTrigger" + phase, b);
@@ -198,6 +199,8 @@ namespace UnityEngine
                 SendTo(b, "OnCollision" + phase, MakeCollision(a, b, relative, point));
             }
         }
+
+        static bool Live(Collider c) { return c && c.enabled && c.gameObject.activeInHierarchy; }
 
         static Collision MakeCollision(Collider other, Collider self, Vector3 relative, Vector3 point)
         {
