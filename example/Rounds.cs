@@ -19,7 +19,7 @@ namespace Example
             ChampionshipMode cup = GameSystem.Instance ? GameSystem.Instance.GetChampionshipMode() : null;
             if (cup && cup.ModeInProgress())
                 Console.WriteLine("[status] championship: " + cup.GetTrophyType() + " cup, track " + (cup.CurrentTrackProgress() + 1)
-                    + ", " + cup.TracksRemaining() + " remaining");
+                    + " (" + GameEntry.Instance.GetLoadedTrack().Name + "), " + cup.TracksRemaining() + " remaining");
             if (QuitMenu.Instance && QuitMenu.Instance.InProgress())
                 Console.WriteLine("[status] quit dialog: '" + ((TextMesh)Build.Get(QuitMenu.Instance, "QuitText")).text + "'"
                     + (QuitMenu.Instance.QuitInProgress() ? ", quitting" : "") + Time());

@@ -1,8 +1,8 @@
-// The race scenes: what the track scene files hold, built in code. One builder serves both tracks
-// of Tracks.xml ("Green Canyon", "Night City"): a flat stadium circuit at y = 0 with its grid,
-// start and mid lines, pickups, occlusion zones and the race managers under "GameRoot". Gameplay
-// then loads the "Results" scene (the podium and results board) into itself. The art is blank
-// placeholder.
+// The race scenes: what the track scene files hold, built in code. One builder serves the scene of
+// each track in Tracks.xml, registered by its name: a flat stadium circuit at y = 0 with its grid,
+// start and mid lines, pickups, occlusion zones (the Occlusion files hold the zones' scenery for
+// "Green Canyon" and "Night City") and the race managers under "GameRoot". Gameplay then loads the
+// "Results" scene (the podium and results board) into itself. The art is blank placeholder.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,8 +24,12 @@ namespace Example
 
         public static void Register()
         {
-            Engine.RegisterScene("Green Canyon", Race);
-            Engine.RegisterScene("Night City", Race);
+            List<TrackList.TrackData> tracks = new List<TrackList.TrackData>();
+            TrackList.ParseTracks(ref tracks);
+            foreach (TrackList.TrackData track in tracks)
+            {
+                Engine.RegisterScene(track.Scene, Race);
+            }
             Engine.RegisterScene("Results", Results);
         }
 
