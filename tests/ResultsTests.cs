@@ -95,7 +95,7 @@ public class ResultsTests : GameTest
     /// <summary>
     /// A cup's first track: the human wins, the board brings in the others, and each finishing
     /// place is worth ten points less one per place; then the cup's next track loads with the
-    /// points kept.
+    /// points kept, and after it the last: the cup's own three tracks, in its order.
     /// </summary>
     [Fact]
     public void AChampionshipAwardsTenPointsDownByPlaceAndMovesOntoItsNextTrack()
@@ -119,11 +119,17 @@ public class ResultsTests : GameTest
         Assert.Equal("Tracks Remaining : 2", ((GameObject)Example.Build.Get(Object.FindObjectOfType<ResultsBoard>(), "TracksRemainingObj")).GetComponent<Text>().text);
         Dictionary<int, int> points = players.ToDictionary(p => p.LocalPlayerIndex, Points);
 
-        RunUntil(() => cup.CurrentTrackProgress() == 1 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Game
-            && Gameplay.Instance && PlayerManager.Instance.GetPlayerList().Count == 6, 3000);
+        RunUntil(() => cup.CurrentTrackProgress() == 1 && !Gameplay.Instance, 3000);
+        WaitForStart();
         Assert.True(cup.ModeInProgress());
         Assert.Equal(1, cup.TracksRemaining());
         Assert.All(PlayerManager.Instance.GetPlayerList(), p => Assert.Equal(points[p.LocalPlayerIndex], Points(p)));
+        Assert.Equal("Canyon Loop", GameEntry.Instance.GetLoadedTrack().Name);
+
+        FinishHuman();
+        RunUntil(() => cup.CurrentTrackProgress() == 2 && !Gameplay.Instance, 4500);
+        WaitForStart();
+        Assert.Equal("Canyon Sprint", GameEntry.Instance.GetLoadedTrack().Name);
         Assert.Empty(Engine.Errors);
     }
 
