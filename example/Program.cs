@@ -18,6 +18,7 @@ namespace Example
             {
                 if (args[i] == "--url" && i + 1 < args.Length) url = args[++i];
                 else if (args[i] == "--prefs" && i + 1 < args.Length) PlayerPrefs.FilePath = args[++i];
+                else if (args[i] == "--language" && i + 1 < args.Length) Application.systemLanguage = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), args[++i], true);
             }
             Start(url);
             Run(Console.In);
@@ -137,10 +138,6 @@ namespace Example
                     break;
                 case "touch":
                     Touch(w[1] == "left" ? 0.25f : 0.75f, mode);
-                    break;
-                case "language":
-                    // The game has no menu row for the language; the start sets it as the device would.
-                    GameSystem.Instance.GetStringTable().SetCurrentLanguage((StringTable.Language)Enum.Parse(typeof(StringTable.Language), w[1], true));
                     break;
                 case "system":
                     SystemParts.Print();

@@ -34,7 +34,7 @@ namespace Example
 
         /// <summary>
         /// The front end as the player sees it: the open menu's rows (the highlighted one between
-        /// "> <"), the signs' translated text, the credits on the TV, the on-screen keyboard, the
+        /// "> <"), the signs' translated text, the subtitle and the credits on the TV, the on-screen keyboard, the
         /// preview kart's colours, what the front end's speaker last played, and the saved profile.
         /// </summary>
         static void FrontEnd()
@@ -45,6 +45,8 @@ namespace Example
                 Console.WriteLine("[status]   menu: " + string.Join(" | ", rows.Where(r => r.gameObject.activeInHierarchy).Select(r => r.text)));
             Console.WriteLine("[status]   signs (" + GameSystem.Instance.GetStringTable().GetCurrentLanguage() + "): "
                 + string.Join(", ", UnityEngine.Object.FindObjectsOfType<StringTranslation>().Select(t => t.GetComponent<TextMesh>()).Where(t => t && t.gameObject.activeInHierarchy).Select(t => t.text)));
+            string subtitle = ((UnityEngine.UI.Text)Build.Get(fem.SubtitleUI, "Textfield")).text;
+            if (subtitle.Length > 0) Console.WriteLine("[status]   subtitle: " + subtitle);
             Credits credits = UnityEngine.Object.FindObjectOfType<Credits>();
             if (credits && credits.gameObject.activeInHierarchy && fem.CurrentOption == FEMManager.FEMOption.TV)
                 Console.WriteLine("[status]   TV credits, bottom lines: " + string.Join(" / ", ((System.Collections.Generic.List<TextMesh>)Build.Get(credits, "m_textList")).Select(t => t.text).Reverse().Take(4).Reverse()));

@@ -192,6 +192,10 @@ public class GameSystem : MonoBehaviour
         if (Singleton<MSDK>.Instance) Singleton<MSDK>.Instance.InitControllers();
 
         GetTrackListing().ParseTracksIntoTracklist();
+
+        // The table's languages share the device's names; any other (English too) reads UK.
+        StringTable.Language language;
+        GetStringTable().SetCurrentLanguage(System.Enum.TryParse(Application.systemLanguage.ToString(), out language) ? language : StringTable.Language.UK);
     }
 
     void Update()

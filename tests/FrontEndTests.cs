@@ -268,18 +268,26 @@ public class FrontEndTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The signs' text follows the string table's language.</summary>
+    /// <summary>
+    /// The game takes the device's language as it starts: the signs and the welcome's subtitle are
+    /// in it, and a language the table lacks reads UK.
+    /// </summary>
     [Fact]
-    public void TheSignsFollowTheLanguage()
+    public void TheSignsAndSubtitlesFollowTheDeviceLanguage()
     {
+        Application.systemLanguage = SystemLanguage.German;
+        GameSystem.WaitForWelcome = true;        // as on a fresh start: the welcome speaks once
         BootToFrontEnd();
-        TextMesh race = Object.FindObjectsOfType<StringTranslation>().Select(t => t.GetComponent<TextMesh>()).First(t => t.text == "Race");
+        UnityEngine.UI.Text subtitle = (UnityEngine.UI.Text)Get(Fem.SubtitleUI, "Textfield");
+        RunUntil(() => subtitle.text != "", 600);
+        Assert.Equal("Willkommen zurück. Wähle eine Option, um zu beginnen.", subtitle.text);
+        Assert.Contains("Rennen", Signs());
 
-        GameSystem.Instance.GetStringTable().SetCurrentLanguage(StringTable.Language.German);
-        Line("wait", "1");
-        Assert.Equal("Rennen", race.text);
-        GameSystem.Instance.GetStringTable().SetCurrentLanguage(StringTable.Language.UK);
-        Line("wait", "1");
-        Assert.Equal("Race", race.text);
+        Engine.Reset();
+        Application.systemLanguage = SystemLanguage.Japanese;
+        BootToFrontEnd();
+        Assert.Contains("Race", Signs());
     }
+
+    static IEnumerable<string> Signs() { return Object.FindObjectsOfType<StringTranslation>().Select(t => t.GetComponent<TextMesh>().text); }
 }

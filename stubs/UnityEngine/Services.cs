@@ -30,6 +30,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
     public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Russian = 30, Spanish = 34 }
 
     public static class Application
     {
@@ -42,6 +43,8 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string loadedLevelName { get; internal set; } = "";
+        /// <summary>The device's language, which a host sets as the phone's settings would.</summary>
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
         public static void RegisterLogCallback(LogCallback handler) { s_logCallback = handler; }
         public static void Quit()
@@ -54,7 +57,7 @@ namespace UnityEngine
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void LoadLevel(string name) { Engine.LoadScene(name, false, false); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.LoadScene(name, true, true); }
-        internal static void Reset() { s_logCallback = null; loadedLevelName = ""; }
+        internal static void Reset() { s_logCallback = null; loadedLevelName = ""; systemLanguage = SystemLanguage.English; }
     }
 
     public class YieldInstruction { }
