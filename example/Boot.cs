@@ -206,6 +206,16 @@ namespace Example
         }
 
         /// <summary>
+        /// A phone with a compass that reads the heading (degrees), as the device has it before the
+        /// game starts; such a phone has a gyroscope too.
+        /// </summary>
+        public static void Compass(float heading)
+        {
+            SystemInfo.supportsLocationService = SystemInfo.supportsGyroscope = true;
+            Input.compass.magneticHeading = heading;
+        }
+
+        /// <summary>
         /// Turns the head: the headset's orientation tracker reads the turn, and the game's camera
         /// controller turns the view from it (the tracker's axes run the other way round).
         /// </summary>

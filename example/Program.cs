@@ -18,6 +18,7 @@ namespace Example
             {
                 if (args[i] == "--url" && i + 1 < args.Length) url = args[++i];
                 else if (args[i] == "--prefs" && i + 1 < args.Length) PlayerPrefs.FilePath = args[++i];
+                else if (args[i] == "--compass" && i + 1 < args.Length) Boot.Compass(Number(args[++i]));
             }
             Start(url);
             Run(Console.In);
@@ -115,6 +116,9 @@ namespace Example
                     break;
                 case "look":
                     Boot.Look(Number(w[1]), Number(w[2]));
+                    break;
+                case "tilt":
+                    Input.acceleration = new Vector3(Number(w[1]), Number(w[2]), Number(w[3]));
                     break;
                 case "url":
                     Boot.OpenLink(w[1]);

@@ -78,7 +78,7 @@ namespace Example
                 + string.Join(", ", scenery.GetComponentsInChildren<MeshRenderer>().Select(r => r.name + (r.enabled ? " shown" : " hidden"))));
         }
 
-        /// <summary>The results board's rows as they read, the standings, the trophy and the points in the profile.</summary>
+        /// <summary>The results board's rows as they read, the standings, the trophy, the timer's cut-off and the points in the profile.</summary>
         static void Results()
         {
             ResultsManager results = ResultsManager.Instance;
@@ -100,7 +100,8 @@ namespace Example
                 : points.activeInHierarchy ? "standings" : "results";
             Console.WriteLine("[status] board (" + title + "): " + string.Join(" | ", rows)
                 + (remaining && remaining.activeInHierarchy ? " | " + remaining.GetComponent<Text>().text : "")
-                + (((GameObject)Build.Get(results, "WinnerTrophy")).activeInHierarchy ? " | trophy shown" : ""));
+                + (((GameObject)Build.Get(results, "WinnerTrophy")).activeInHierarchy ? " | trophy shown" : "") + " | timer cut-off "
+                + ((ResultsTimer)Build.Get(results, "Timer")).GetComponent<Renderer>().material.GetFloat("_Cutoff").ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
             Console.WriteLine("[status] points in the profile: " + string.Join(", ", PlayerManager.Instance.GetPlayerList()
                 .Select((p, i) => p ? p.GetDisplayName() + " " + Points(i) : null).Where(s => s != null)));
         }

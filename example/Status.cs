@@ -15,7 +15,8 @@ namespace Example
                 + (Application.loadedLevelName != "" ? ", scene " + Application.loadedLevelName : ""));
             if (FEMManager.Instance)
             {
-                Console.WriteLine("[status] front end: " + FEMManager.Instance.CurrentOption);
+                Console.WriteLine("[status] front end: " + FEMManager.Instance.CurrentOption
+                    + (((MeshRenderer)Build.Get(Build.Get(FEMManager.Instance, "MenuHintObj"), "SaveSpinner")).gameObject.activeSelf ? ", saving sign" : ""));
                 FrontEnd();
             }
             Rounds.Print();
@@ -88,7 +89,7 @@ namespace Example
         }
 
         /// <summary>The weapon a racer holds and the weapon effects on it, e.g. " | Missile, immobilised".</summary>
-        /// <summary>The grid lights that are lit, the wrong-way sign, and the human's dashboard (position and lap).</summary>
+        /// <summary>The grid lights that are lit, the wrong-way sign, the HUD, and the human's dashboard (position and lap).</summary>
         static string RaceSigns()
         {
             GameObject[] lights = (GameObject[])Build.Get(Gameplay.Instance.GridLightObjects[0], "LightsOn");
@@ -98,7 +99,9 @@ namespace Example
             PlayerManager.Instance.GetHumanPlayer(ref human);
             KartDashboard dashboard = human ? human.GetComponent<KartDashboard>() : null;
             PositionBoard board = UnityEngine.Object.FindObjectOfType<PositionBoard>();
+            UIHUDManager hud = UnityEngine.Object.FindObjectOfType<UIHUDManager>();
             return ", lights " + (lit.Length > 0 ? lit : "off") + (sign && sign.activeSelf ? ", WRONG WAY sign" : "")
+                + (hud ? ", HUD " + (hud.transform.parent ? "hidden" : "shown") : "")
                 + (dashboard ? ", dashboard '" + ((TextMesh)Build.Get(dashboard, "InfoText")).text + "'" : "")
                 + (board ? ", position board '" + ((TextMesh)Build.Get(board, "PositionText")).text + "/" + ((TextMesh)Build.Get(board, "TotalRacersText")).text + "'" : "");
         }

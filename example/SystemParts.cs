@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using static Example.Build;
 
@@ -11,11 +12,11 @@ namespace Example
 {
     public static class SystemParts
     {
-        /// <summary>The eye post effect on each of the Merge rig's eye cameras, with its default coefficients.</summary>
+        /// <summary>The eye post effect on each of the Merge rig's eye cameras, with its default coefficients and its shader.</summary>
         public static void Eyes(GameCamera merge)
         {
             Type eye = typeof(GameSystem).Assembly.GetType("UnityStandardAssets.ImageEffects.MergeVREye");
-            foreach (Camera camera in merge.m_cameraArray) camera.gameObject.AddComponent(eye);
+            foreach (Camera camera in merge.m_cameraArray) Set(camera.gameObject.AddComponent(eye), "mergeVREyeShader", Shader.Find("MergeVR/MergeVREye"));
         }
 
         /// <summary>
@@ -92,8 +93,10 @@ namespace Example
             GameSystem system = GameSystem.Instance;
             CameraManager cameras = CameraManager.Instance;
             if (!system || !cameras) return;
+            object heading = typeof(Merge.MergeCameraController).GetField("defaultYaw", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Line("headset: kit " + system.SDKOverride + ", rig " + cameras.GetCurrentType()
-                + ", head " + F(cameras.GetCurrentCamera().transform.localEulerAngles));
+                + ", head " + F(cameras.GetCurrentCamera().transform.localEulerAngles)
+                + (SystemInfo.supportsLocationService ? ", compass heading taken " + heading + ", offset from initial " + F(Merge.MergeCameraController.offsetFromInitial) : ""));
             Camera[] eyes = cameras.GetCameraByType(CameraManager.CameraType.Merge).m_cameraArray;
             Line("eyes: " + string.Join("; ", eyes.Select(e => e.name + " " + F(e.pixelRect) + Coefficients(e))));
             Merge.MergeController pad = Merge.MSDK.Instance.GetController(0);
@@ -140,7 +143,8 @@ namespace Example
         static string Coefficients(Camera eye)
         {
             Component effect = eye.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == "MergeVREye");
-            return effect ? ", distortion " + Get(effect, "distortionCoefficient") + " cubic " + Get(effect, "cubicDistortionValue") : "";
+            Material material = effect ? (Material)Get(effect, "mergeVREyeMaterial") : null;
+            return material ? ", material distortion " + material.GetFloat("distortionCoefficient") + " cubic " + material.GetFloat("cubicDistortionValue") : "";
         }
 
         static void Audio(string name, AudioSource source)

@@ -598,12 +598,17 @@ public class ProfileManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Stores the values first so Save writes the current profile.
+	/// Stores the values first so Save writes the current profile. While the front end is up, its
+	/// menu hint shows the saving sign.
 	/// </summary>
 	public void SaveProfileData()
 	{
 		StoreProfileData();
 		PlayerPrefs.Save();
+		if (FEMManager.Instance != null)
+		{
+			FEMManager.Instance.SavingEnabled();
+		}
 	}
 	
 	/// <summary>

@@ -388,6 +388,7 @@ public class ResultsManager : MonoBehaviour {
 		}
 
 		m_resultsTimer -= GameTime.Instance.DeltaTime();
+		Timer.SetTime(m_resultsTimer / ResultsTime);
 
 		if (m_exitState == ExitResultsState.None)
 		{

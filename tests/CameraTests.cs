@@ -7,9 +7,14 @@ public class CameraTests : GameTest
 {
     static GameCamera Rig(CameraManager.CameraType type) { return CameraManager.Instance.GetCameraByType(type); }
 
+    /// <summary>
+    /// The kit picks its rig; on a phone with a compass the Merge rig takes the heading and then
+    /// tracks the head's turn from where it started.
+    /// </summary>
     [Fact]
     public void TheHeadsetChoiceSelectsItsRig()
     {
+        Example.Boot.Compass(120f);
         Boot();
         GameSystem.Instance.SDKOverride = GameSystem.SDKType.Cardboard;
         Example.Program.Frames(1);
@@ -26,6 +31,9 @@ public class CameraTests : GameTest
         Assert.NotNull(CameraManager.Instance.GetCurrentCamera().GetComponent<Merge.MergeCameraController>());
         Assert.True(Rig(CameraManager.CameraType.Merge).gameObject.activeSelf);
         Assert.False(Rig(CameraManager.CameraType.Cardboard).gameObject.activeSelf);
+        Line("look", "30", "0");
+        Example.Program.Frames(1);
+        Assert.Equal(-30f, Merge.MergeCameraController.offsetFromInitial, 2);
         Assert.Empty(Engine.Errors);
     }
 

@@ -188,8 +188,9 @@ public class FrontEndTests : GameTest
     }
 
     /// <summary>
-    /// What is chosen is saved when the gaze leaves the menu and read back on the next start;
-    /// the front end clears the other racers' slots and keeps the player's.
+    /// What is chosen is saved when the gaze leaves the menu, the saving sign showing for a second,
+    /// and read back on the next start; the front end clears the other racers' slots and keeps the
+    /// player's.
     /// </summary>
     [Fact]
     public void TheProfileSurvivesARestartAndTheOtherSlotsAreCleared()
@@ -203,6 +204,10 @@ public class FrontEndTests : GameTest
         Right();
         Line("look", "0", "0");
         Line("wait", "5");
+        GameObject saving = ((MeshRenderer)Get(Get(Fem, "MenuHintObj"), "SaveSpinner")).gameObject;
+        Assert.True(saving.activeSelf);
+        Line("wait", "60");
+        Assert.False(saving.activeSelf);
 
         string prefs = PlayerPrefs.FilePath;
         Engine.Reset();

@@ -169,7 +169,11 @@ public class RaceTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>Race order goes by lap, then distance along it; the position board follows it.</summary>
+    /// <summary>
+    /// Race order goes by lap, then distance along it; the position board follows it. The HUD
+    /// hangs from the head: the head pitched up past 30 degrees shows it (it lets go of the head),
+    /// looking ahead hides it on the head again.
+    /// </summary>
     [Fact]
     public void RaceOrderGoesByLapThenDistance()
     {
@@ -195,6 +199,13 @@ public class RaceTests : GameTest
         PositionBoard board = Object.FindObjectOfType<PositionBoard>();
         System.Func<string, string> shows = field => ((TextMesh)Example.Build.Get(board, field)).text;
         RunUntil(() => shows("PositionText") == "1" && shows("TotalRacersText") == "6", 300);
+
+        Transform hud = Object.FindObjectOfType<UIHUDManager>().transform, head = CameraManager.Instance.GetCurrentCamera().transform;
+        Assert.Same(head, hud.parent);
+        Run("look 0 -40", "wait 2");
+        Assert.Null(hud.parent);
+        Run("look 0 0", "wait 2");
+        Assert.Same(head, hud.parent);
         Assert.Empty(Engine.Errors);
     }
 

@@ -85,6 +85,9 @@ public class ResultsTests : GameTest
         Assert.Matches(@"^\d\d:\d\d:\d\d$", Column("TimeObj")[0]);
         Assert.Equal(10, Points(human));
         Assert.True(ResultsManager.Instance.ResultsActive());
+        // The board's timer runs its cut-off down with the results' count.
+        Material timer = ((ResultsTimer)Example.Build.Get(ResultsManager.Instance, "Timer")).GetComponent<Renderer>().material;
+        RunUntil(() => timer.GetFloat("_Cutoff") < 0.5f, 1800);
 
         RunUntil(() => GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend && !GameEntry.Instance.IsLoading(), 3000);
         Assert.Null(GameObject.Find("GameRoot"));

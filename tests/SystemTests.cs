@@ -75,7 +75,8 @@ public class SystemTests : GameTest
 
     /// <summary>
     /// The eyes stand side by side about the screen's middle, 52.75 mm wide at the display's
-    /// density; the eye effect keeps its coefficients until the tuning oscillator sends one.
+    /// density; each frame the eye effect hands its material its coefficients (the distortion
+    /// doubled), the tuning oscillator's from the next frame.
     /// </summary>
     [Fact]
     public void TheEyesSitSideBySideAndKeepTheirCoefficients()
@@ -89,8 +90,10 @@ public class SystemTests : GameTest
         Assert.Equal(left.pixelRect.y, right.pixelRect.y);
 
         Component[] eyes = { left.GetComponents<Component>().First(c => c.GetType().Name == "MergeVREye"), right.GetComponents<Component>().First(c => c.GetType().Name == "MergeVREye") };
-        Assert.All(eyes, eye => Assert.Equal(0.077825f, (float)Field(eye, "distortionCoefficient")));
-        Assert.All(eyes, eye => Assert.Equal(0.13f, (float)Field(eye, "cubicDistortionValue")));
+        Func<Component, string, float> handed = (eye, name) => ((Material)Field(eye, "mergeVREyeMaterial")).GetFloat(name);
+        Frames(1);
+        Assert.All(eyes, eye => Assert.Equal(0.15565f, handed(eye, "distortionCoefficient"), 5));
+        Assert.All(eyes, eye => Assert.Equal(0.13f, handed(eye, "cubicDistortionValue")));
 
         AmountOscillator oscillator = new GameObject("Oscillator").AddComponent<AmountOscillator>();
         oscillator.eye1 = left.gameObject;
@@ -99,8 +102,9 @@ public class SystemTests : GameTest
         oscillator.pushUp();
         oscillator.pushUp();
         oscillator.pullDown();
-        Assert.All(eyes, eye => Assert.Equal(0.01f, (float)Field(eye, "distortionCoefficient"), 4));
-        Assert.Equal(0.13f, (float)Field(eyes[0], "cubicDistortionValue"));
+        Frames(1);
+        Assert.All(eyes, eye => Assert.Equal(0.02f, handed(eye, "distortionCoefficient"), 4));
+        Assert.Equal(0.13f, handed(eyes[0], "cubicDistortionValue"));
     }
 
     /// <summary>
@@ -328,10 +332,10 @@ public class SystemTests : GameTest
         Quaternion windmill = piece("Windmill").rotation;
         float buoy = piece("Buoy").position.y, ball = piece("FloatingBall").position.y;
         Vector3 blimp = piece("Blimp").position;
-        Input.acceleration = new Vector3(0f, 0.1f, 0f);
+        Line("tilt", "0", "0.1", "0");
         Line("look", "45", "0");
         Frames(20);
-        Input.acceleration = Vector3.zero;
+        Line("tilt", "0", "0", "0");
 
         Assert.NotEqual(windmill, piece("Windmill").rotation);
         Assert.NotEqual(buoy, piece("Buoy").position.y);

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not the engine): the frame loop that Unity's player runs. It sends
-// the engine's messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable,
-// OnDestroy), runs coroutines and Invoke, loads the scenes and resources a host registers, and
-// destroys objects at the end of the frame. The host (example/, tests) drives it with Step/Run.
+// the engine's messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderImage,
+// OnDisable, OnDestroy), runs coroutines and Invoke, loads the scenes and resources a host
+// registers, and destroys objects at the end of the frame. The host (example/, tests) drives it with Step/Run.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -98,6 +98,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(w => !(w is WaitForFixedUpdate) && !(w is WaitForEndOfFrame));
             ForEachBehaviour(Running, "LateUpdate");
+            Render();
             RunCoroutines(w => w is WaitForEndOfFrame);
             RunDestroys();
         }
@@ -168,6 +169,19 @@ namespace UnityEngine
         {
             foreach (Behaviour b in LiveBehaviours())
                 if (filter(b)) Call(b, name, null, false);
+        }
+
+        /// <summary>Each enabled camera in view hands its frame to the running scripts beside it.</summary>
+        static void Render()
+        {
+            foreach (Camera camera in LiveBehaviours().OfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray())
+                foreach (MonoBehaviour effect in camera.GetComponents<MonoBehaviour>())
+                {
+                    MethodInfo m = FindMethod(effect.GetType(), "OnRenderImage", 2);
+                    if (m == null || !Running(effect)) continue;
+                    try { m.Invoke(effect, new object[] { new RenderTexture(Screen.width, Screen.height, 24), camera.targetTexture }); }
+                    catch (TargetInvocationException e) { LogException(e.InnerException); }
+                }
         }
 
         static void SendStarts()

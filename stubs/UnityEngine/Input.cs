@@ -60,6 +60,7 @@ namespace UnityEngine
             s_held.Clear(); s_axes.Clear(); s_touches.Clear(); s_prev.Clear(); s_now.Clear(); JoystickNames = new string[0];
             deviceOrientation = DeviceOrientation.Unknown; acceleration = Vector3.zero;
             compass = new Compass(); gyro = new Gyroscope();
+            SystemInfo.supportsLocationService = SystemInfo.supportsGyroscope = false;
         }
 
         // ----- game side -----
