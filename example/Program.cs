@@ -19,6 +19,7 @@ namespace Example
                 if (args[i] == "--url" && i + 1 < args.Length) url = args[++i];
                 else if (args[i] == "--prefs" && i + 1 < args.Length) PlayerPrefs.FilePath = args[++i];
                 else if (args[i] == "--language" && i + 1 < args.Length) Application.systemLanguage = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), args[++i], true);
+                else if (args[i] == "--compass" && i + 1 < args.Length) Boot.Compass(Number(args[++i]));
             }
             Start(url);
             Run(Console.In);
@@ -116,6 +117,9 @@ namespace Example
                     break;
                 case "look":
                     Boot.Look(Number(w[1]), Number(w[2]));
+                    break;
+                case "tilt":
+                    Input.acceleration = new Vector3(Number(w[1]), Number(w[2]), Number(w[3]));
                     break;
                 case "url":
                     Boot.OpenLink(w[1]);
