@@ -435,12 +435,12 @@ namespace Example
             replay.GetComponent<ReplaySystem>().PlayerCarSpeedForReplay = 40.0f;
         }
 
-        /// <summary>The HUD hung from the player's head (the Merge rig that the headset turns), and the race position board.</summary>
+        /// <summary>The HUD hung from the player's head (the picked kit's rig, which the head turns), and the race position board.</summary>
         static void Hud(Transform root)
         {
             GameObject hud = Make("HUD", root, typeof(UIHUDManager));
             Make("HUD Panel", hud.transform, typeof(Canvas));
-            Set(hud.GetComponent<UIHUDManager>(), "attachToObject", CameraManager.Instance.GetCameraByType(CameraManager.CameraType.Merge).gameObject);
+            Set(hud.GetComponent<UIHUDManager>(), "attachToObject", CameraManager.Instance.GetCurrentCamera().gameObject);
 
             GameObject board = Make("PositionBoard", root, new Vector3(StartLineX, 4.0f, -StraightZ - 14.0f), typeof(PositionBoard));
             Set(board.GetComponent<PositionBoard>(), "PositionText", Make("PositionText", board.transform, typeof(TextMesh)).GetComponent<TextMesh>());
