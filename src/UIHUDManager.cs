@@ -31,9 +31,9 @@ public class UIHUDManager : MonoBehaviour
 	{			
 		HUDPanel.LookAt(attachToObject.transform);
 			
-		// eulerAngles.x grows as the head pitches down, so this matches looking down between 30 and
-		// 90 degrees, towards the HUD hanging below the head.
-		if(attachToObject.transform.eulerAngles.x > 30 && attachToObject.transform.eulerAngles.x < 90)
+		// eulerAngles.x is reported as 0..360, so this matches pitch from -90 to -30 degrees. E.g.
+		// -45 reads as 315.
+		if(attachToObject.transform.eulerAngles.x < 330 && attachToObject.transform.eulerAngles.x > 270)
 		{
 			Show();
 		}

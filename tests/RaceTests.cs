@@ -171,8 +171,8 @@ public class RaceTests : GameTest
 
     /// <summary>
     /// Race order goes by lap, then distance along it; the position board follows it. The HUD
-    /// hangs from the head: the head pitched down past 30 degrees shows it (it lets go of the head),
-    /// looking ahead hides it on the head again.
+    /// hangs from the head: the head pitched up past 30 degrees shows it (it lets go of the head),
+    /// looking down hides it on the head again.
     /// </summary>
     [Fact]
     public void RaceOrderGoesByLapThenDistance()
@@ -202,9 +202,9 @@ public class RaceTests : GameTest
 
         Transform hud = Object.FindObjectOfType<UIHUDManager>().transform, head = CameraManager.Instance.GetCurrentCamera().transform;
         Assert.Same(head, hud.parent);
-        Run("look 0 40", "wait 2");
+        Run("look 0 -40", "wait 2");
         Assert.Null(hud.parent);
-        Run("look 0 0", "wait 2");
+        Run("look 0 45", "wait 2");
         Assert.Same(head, hud.parent);
         Assert.Empty(Engine.Errors);
     }
