@@ -289,7 +289,7 @@ public class FrontEndTests : GameTest
         Assert.Contains("Rennen", Signs());
 
         Engine.Reset();
-        Application.systemLanguage = SystemLanguage.Japanese;
+        Application.systemLanguage = SystemLanguage.Dutch;
         BootToFrontEnd();
         Assert.Contains("Race", Signs());
     }
