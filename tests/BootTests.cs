@@ -22,7 +22,7 @@ public class BootTests : GameTest
         PlayerPrefs.SetInt("NumLaps", 1);
         Boot();
         Example.Program.Run(new StringReader(string.Join("\n",
-            "wait 60", "look 25 0", "wait 1050", "look 80 0", "wait 40", "button \"joystick button 0\"", "wait 30",
+            "seed 3", "wait 60", "look 25 0", "wait 1050", "look 80 0", "wait 40", "button \"joystick button 0\"", "wait 30",
             "button \"joystick button 0\"", "wait 30", "button \"joystick button 0\"", "wait 400", "look 0 0", "wait 650",
             "button \"joystick button 0\" hold", "wait 300")));
         Assert.Equal(GameEntry.GameState.Game, GameEntry.Instance.GetCurrentState());
@@ -32,6 +32,7 @@ public class BootTests : GameTest
         Player human = null;
         Assert.True(PlayerManager.Instance.GetHumanPlayer(ref human));
         Assert.True(human.GetComponent<KartController>().CurrentSpeed > 10f);
+        Assert.Equal(0, human.CurrentRaceOrder);
         Assert.Empty(Engine.Errors);
     }
 }
