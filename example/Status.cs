@@ -90,7 +90,6 @@ namespace Example
                     radio.GetComponent<AudioSource>().volume, AudioListener.volume));
         }
 
-        /// <summary>The weapon a racer holds and the weapon effects on it, e.g. " | Missile, immobilised".</summary>
         /// <summary>The grid lights that are lit, the wrong-way sign, the HUD, and the human's dashboard (position and lap).</summary>
         static string RaceSigns()
         {
@@ -108,6 +107,7 @@ namespace Example
                 + (board ? ", position board '" + ((TextMesh)Build.Get(board, "PositionText")).text + "/" + ((TextMesh)Build.Get(board, "TotalRacersText")).text + "'" : "");
         }
 
+        /// <summary>The weapon a racer holds and the weapon effects on it, e.g. " | Missile, immobilised".</summary>
         static string Weapons(Player player, KartController kart)
         {
             var states = new System.Collections.Generic.List<string>();

@@ -41,6 +41,18 @@ public class FrontEndTests : GameTest
     static void Left() { Pad("6th Axis", -1); }
     static void Press(int button) { Line("button", "joystick button " + button); Line("wait", "3"); }
 
+    /// <summary>Gazes at a point (yaw, pitch), holds the right touch, turns the gaze to another and lets go.</summary>
+    static void Drag(string yaw, string pitch, string toYaw, string toPitch)
+    {
+        Line("look", yaw, pitch);
+        Line("wait", "3");
+        Line("touch", "right", "hold");
+        Line("wait", "2");
+        Line("look", toYaw, toPitch);
+        Line("wait", "3");
+        Line("touch", "right", "release");
+    }
+
     static List<TextMesh> Rows { get { return (List<TextMesh>)Get(Fem, "m_menuTextOptions"); } }
     static string[] Menu { get { return Rows.Select(r => r.text).ToArray(); } }
     static int Cursor { get { return (int)Get(Fem, "m_flashOptionIndex"); } }
@@ -246,22 +258,10 @@ public class FrontEndTests : GameTest
         Line("touch", "right");
         Assert.Equal("A", field.text);
 
-        Line("look", "-5.71", "-5.71");          // the drag tab
-        Line("wait", "3");
-        Line("touch", "right", "hold");
-        Line("wait", "2");
-        Line("look", "0", "-3");
-        Line("wait", "3");
-        Line("touch", "right", "release");
+        Drag("-5.71", "-5.71", "0", "-3");       // the drag tab
         Assert.Equal(-0.143f, panel.Find("DragTab").position.y - 1.5f, 2);
 
-        Line("look", "10.39", "0.95");           // the resize corner
-        Line("wait", "3");
-        Line("touch", "right", "hold");
-        Line("wait", "2");
-        Line("look", "0", "-8");
-        Line("wait", "3");
-        Line("touch", "right", "release");
+        Drag("10.39", "0.95", "0", "-8");        // the resize corner
         Vector2 size = ((RectTransform)panel).sizeDelta;
         Assert.Equal(130f, size.x, 0);            // 110 units narrower
         Assert.Equal(100f, size.y);               // 160 less 120, held at the least height

@@ -52,6 +52,12 @@ public abstract class GameTest : IDisposable
         TutorialDone();
         Boot();
         Run("wait 60", "look 25 0", "wait 1100", "look 80 0", "wait 40");
+        return PressAUntilTheRaceStarts();
+    }
+
+    /// <summary>From the gaze on the Race sign: A at the sign, the environment and the track until the race starts.</summary>
+    protected Player PressAUntilTheRaceStarts()
+    {
         for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
         {
             Line("button", "joystick button 0");

@@ -31,7 +31,7 @@ public class SystemTests : GameTest
         RunUntil(() => Application.loadedLevelName == "FEMMain" && GameEntry.Instance.FinishedLoading() && !GameEntry.Instance.IsLoading());
     }
 
-    void BootToRace()
+    void BootStraightToGreenCanyon()
     {
         BootToSplash();
         GameSystem.Instance.SDKOverride = GameSystem.SDKType.Merge;
@@ -89,9 +89,7 @@ public class SystemTests : GameTest
         Run("key R", "look 80 0", "wait 40");
         Assert.Equal(50f, rig.localEulerAngles.y, 2);
         Run("look 0 0", "key R", "look 80 0", "wait 40");
-        for (int i = 0; i < 6 && GameEntry.Instance.GetCurrentState() == GameEntry.GameState.Frontend; ++i)
-            Run("button \"joystick button 0\"", "wait 30");
-        RunUntil(() => Gameplay.Instance && Gameplay.Instance.RaceStarted());
+        PressAUntilTheRaceStarts();
         Assert.Equal(0, Assert.Single(UnityAnalytics.Events).Value["usingMerge"]);
         Assert.Empty(Engine.Errors);
     }
@@ -165,7 +163,7 @@ public class SystemTests : GameTest
     [Fact]
     public void TheHeadsetControllerIsReadOnceItIsConnected()
     {
-        BootToRace();
+        BootStraightToGreenCanyon();
         RunUntil(() => Gameplay.Instance.RaceStarted());
         Line("merge", "button", "square", "hold");
         Frames(1);
@@ -359,7 +357,7 @@ public class SystemTests : GameTest
     [Fact]
     public void TrackSceneryMovesOverFrames()
     {
-        BootToRace();
+        BootStraightToGreenCanyon();
         Transform scenery = GameObject.Find("MovingScenery").transform;
         Func<string, Transform> piece = name => scenery.Find(name);
         Quaternion windmill = piece("Windmill").rotation;

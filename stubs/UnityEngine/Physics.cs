@@ -249,6 +249,5 @@ namespace UnityEngine
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-
     }
 }
