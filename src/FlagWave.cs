@@ -6,8 +6,8 @@ public class FlagWave : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		// A per-object material copy lets each flag wave at its own speed.
-		m_newMat =  Instantiate(gameObject.renderer.material) as Material;
+		// A per-object material copy lets each flag wave at its own speed; it goes with the flag.
+		m_newMat =  Instantiate(gameObject.renderer.sharedMaterial) as Material;
 		if (m_newMat)
 		{
 			gameObject.renderer.material = m_newMat;
@@ -18,6 +18,10 @@ public class FlagWave : MonoBehaviour {
 
 	}
 	
+	void OnDestroy () {
+		Destroy(m_newMat);
+	}
+
 	// Update is called once per frame
 	void Update () {
 	

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Finds which zones the culling camera stands in, shows their objects and the objects of the zones
@@ -97,7 +98,8 @@ public class OcclusionZoneManager : MonoBehaviour
                         
                         OcclusionZone[] visibleZones = m_zones[zonesToCheck].GetVisibleZones();
                         for (int i = 0; i < visibleZones.Length; i++)
-                            visibleZoneMask |= (1 << (visibleZones[i].CurrentZoneIndex & 31));                        
+                            if (visibleZones[i])
+                                visibleZoneMask |= (1 << (visibleZones[i].CurrentZoneIndex & 31));                        
                     }
                                        
 
@@ -194,11 +196,10 @@ public class OcclusionZoneManager : MonoBehaviour
 
             writer.WriteStartElement("Zone");
             writer.WriteAttributeString("Name", zone.name);
-            // float.ToString uses the current culture, so the file parses back correctly only
-            // under a culture with the same decimal separator.
-            writer.WriteAttributeString("PosX", zone.transform.position.x.ToString());
-            writer.WriteAttributeString("PosY", zone.transform.position.y.ToString());
-            writer.WriteAttributeString("PosZ", zone.transform.position.z.ToString());
+            // Written in the invariant culture, so the file parses back under any culture.
+            writer.WriteAttributeString("PosX", zone.transform.position.x.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("PosY", zone.transform.position.y.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("PosZ", zone.transform.position.z.ToString(CultureInfo.InvariantCulture));
             
 
             Bounds boundingBox = new Bounds();
@@ -226,9 +227,9 @@ public class OcclusionZoneManager : MonoBehaviour
                     writer.WriteStartElement("Object");
                     writer.WriteAttributeString("Name", obj2.name);
                     writer.WriteAttributeString("Parent", (obj2.transform.parent) ? obj2.transform.parent.name : string.Empty);
-                    writer.WriteAttributeString("PosX", obj2.transform.position.x.ToString());
-                    writer.WriteAttributeString("PosY", obj2.transform.position.y.ToString());
-                    writer.WriteAttributeString("PosZ", obj2.transform.position.z.ToString());
+                    writer.WriteAttributeString("PosX", obj2.transform.position.x.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("PosY", obj2.transform.position.y.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("PosZ", obj2.transform.position.z.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -261,9 +262,9 @@ public class OcclusionZoneManager : MonoBehaviour
             for (int i = 0; i < zoneList.Count; i++)
             {
                 string zoneName = zoneList[i].Attributes["Name"].Value;
-                float posX = float.Parse(zoneList[i].Attributes["PosX"].Value);
-                float posY = float.Parse(zoneList[i].Attributes["PosY"].Value);
-                float posZ = float.Parse(zoneList[i].Attributes["PosZ"].Value);
+                float posX = float.Parse(zoneList[i].Attributes["PosX"].Value, CultureInfo.InvariantCulture);
+                float posY = float.Parse(zoneList[i].Attributes["PosY"].Value, CultureInfo.InvariantCulture);
+                float posZ = float.Parse(zoneList[i].Attributes["PosZ"].Value, CultureInfo.InvariantCulture);
 
                 for (int listObject = 0; listObject < zones.Length; listObject++)
                 {
@@ -283,9 +284,9 @@ public class OcclusionZoneManager : MonoBehaviour
                                     {
                                         string name2 = objList[listObj].Attributes["Name"].Value;
                                         string parent = objList[listObj].Attributes["Parent"].Value;
-                                        float posX2 = float.Parse(objList[listObj].Attributes["PosX"].Value);
-                                        float posY2 = float.Parse(objList[listObj].Attributes["PosY"].Value);
-                                        float posZ2 = float.Parse(objList[listObj].Attributes["PosZ"].Value);
+                                        float posX2 = float.Parse(objList[listObj].Attributes["PosX"].Value, CultureInfo.InvariantCulture);
+                                        float posY2 = float.Parse(objList[listObj].Attributes["PosY"].Value, CultureInfo.InvariantCulture);
+                                        float posZ2 = float.Parse(objList[listObj].Attributes["PosZ"].Value, CultureInfo.InvariantCulture);
                                         obj.GetComponent<OcclusionZone>().AddObjectToZone(name2, parent, posX2, posY2, posZ2);
                                     }
                                 }

@@ -16,10 +16,12 @@ public class RandomAudioPlayer : MonoBehaviour
     private float MaxRandomPitch;
 
     private float m_timeToPlay;
+    private float m_volume;
     
 	// Use this for initialization
 	void Start ()
     {
+        m_volume = GetComponent<AudioSource>().volume;
         GetComponent<AudioSource>().Play();
 	}
 
@@ -33,10 +35,11 @@ public class RandomAudioPlayer : MonoBehaviour
     {
         if (GameEntry.Instance != null && GameEntry.Instance.GetCurrentState() != GameEntry.GameState.Game)
         {
-            // Volume is set to zero here and never set back anywhere in this class.
+            // Muted here; the volume it started with comes back in the game state.
             GetComponent<AudioSource>().volume = 0.0f;
             return;
         }
+        GetComponent<AudioSource>().volume = m_volume;
 
         // A timeOfPlay of 0 means nothing is scheduled; a new delay is drawn only once the current
         // clip has finished.

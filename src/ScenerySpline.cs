@@ -105,6 +105,7 @@ public class ScenerySpline : MonoBehaviour
                     (lastPosition - SceneryObject.transform.position).magnitude/GameTime.Instance.DeltaTime(),
                     GameTime.Instance.DeltaTime());
             }
+            lastPosition = SceneryObject.transform.position;
 
             // The target sits 5 units plus 0.1 times speed ahead of progress; at speed 20 that is
             // 7 units ahead.
@@ -148,7 +149,6 @@ public class ScenerySpline : MonoBehaviour
                     SceneryObject.transform.rotation *= rotation;
                 }
             }
-            lastPosition = SceneryObject.transform.position;
         }
 
         // Progress runs at ObjectSpeed times 8, halved beyond 10 units from the target and doubled

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Example;
@@ -153,15 +154,19 @@ public class DataTests : GameTest
         string dir = Path.Combine(Path.GetTempPath(), "kart-zones-" + Guid.NewGuid());
         string cwd = Directory.GetCurrentDirectory();
         Directory.CreateDirectory(dir);
+        CultureInfo culture = CultureInfo.CurrentCulture;
         try
         {
             Directory.SetCurrentDirectory(dir);
+            // Exported on a Swedish machine (decimal comma, its own minus sign), read back here.
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
             OcclusionZoneManager.ExportZones("Green Canyon");
             string exported = Array.Find(Directory.GetFiles(dir, "*.xml", SearchOption.AllDirectories), f => f.EndsWith("OcclusionZone_Green Canyon.xml"));
             Assert.Equal(Xml(Path.Combine(Shipped, "Occlusion", "OcclusionZone_Green Canyon.xml")), Xml(exported));
         }
         finally
         {
+            CultureInfo.CurrentCulture = culture;
             Directory.SetCurrentDirectory(cwd);
             Directory.Delete(dir, true);
         }

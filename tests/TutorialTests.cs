@@ -148,6 +148,9 @@ public class TutorialTests : GameTest
         Transform scenery = GameObject.Find("SceneryRoot").transform;
         System.Func<string, bool> shown = name => scenery.Find(name).GetComponent<MeshRenderer>().enabled;
         Player human = Human();
+        // An empty slot in a zone's list of the zones it sees is passed over.
+        OcclusionZone zoneA = GameObject.Find("Zone_A").GetComponent<OcclusionZone>();
+        Example.Build.Set(zoneA, "VisibleZones", new[] { GameObject.Find("Zone_B").GetComponent<OcclusionZone>(), null });
 
         // The camera rides in the kart.
         human.transform.position = new Vector3(-220.0f, 0.0f, 0.0f);
