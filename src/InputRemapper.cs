@@ -521,10 +521,10 @@ public class InputRemapper : MonoBehaviour
         {
             for(int i = 0; i < m_remappedGameInput.Length; ++i)
             {
-                if(inputString == m_remappedGameInput[i].gameInput)
+                // An action not yet rebound has a null remappedInput and falls through to its
+                // default binding below.
+                if(inputString == m_remappedGameInput[i].gameInput && m_remappedGameInput[i].remappedInput != null)
                 {
-                    // An action not yet rebound has a null remappedInput, so it resolves to
-                    // nothing rather than to its default binding.
                     gameInput[0] = m_remappedGameInput[i].remappedInput;
                     invertedMapping[0] = false;
                     if(gameInput[0] != null && gameInput[0].Contains("Axis"))

@@ -64,8 +64,8 @@ using Merge;
             
 
             // Only the XZ part of the pivot's facing is used, unnormalized: pitched 60 degrees,
-            // forward moves at half speed.
-            moveDirection = new Vector3((CameraControllerPivot.forward.x * ydirection), 0, (CameraControllerPivot.forward.z * ydirection));
+            // forward moves at half speed. The vertical speed carries over while airborne.
+            moveDirection = new Vector3((CameraControllerPivot.forward.x * ydirection), character.isGrounded ? 0 : moveDirection.y, (CameraControllerPivot.forward.z * ydirection));
 
             moveDirection += new Vector3((CameraControllerPivot.right.x * xdirection), 0, (CameraControllerPivot.right.z * xdirection));
 
@@ -79,14 +79,13 @@ using Merge;
                 {
                     if (character.isGrounded)
                     {
-                        // moveDirection is rebuilt with y of 0 every frame, so this lift lasts one
-                        // frame.
                         moveDirection.y = jumpSpeed;
                     }
                 }
             }
 
             moveDirection.y -= gravity * Time.deltaTime;
-            character.Move(moveDirection * Time.deltaTime);
+            // Only the vertical part: SimpleMove has already moved the character horizontally.
+            character.Move(Vector3.up * moveDirection.y * Time.deltaTime);
         }
     }

@@ -129,8 +129,8 @@ public class SystemTests : GameTest
     }
 
     /// <summary>
-    /// A profile's remap replaces the defaults for its actions (a stored action not remapped then
-    /// reads nothing); actions outside the nine keep the pad's defaults, the steering axis inverted.
+    /// A profile's remap replaces the defaults for its actions; an action it does not remap and
+    /// the actions outside the nine keep the pad's defaults, the steering axis inverted.
     /// </summary>
     [Fact]
     public void PadActionsComeFromTheDefaultsOrTheProfile()
@@ -146,6 +146,9 @@ public class SystemTests : GameTest
         Frames(1);
         Assert.True(input.GetButton("Acceleration"));
         Assert.False(input.GetButton("Brake"));
+        Line("button", "joystick button 1", "hold");
+        Frames(1);
+        Assert.True(input.GetButton("Brake"));
         Assert.True(input.GetButton("Button A"));
         Assert.Equal(0.5f, input.GetAxis("Steering"));
 
@@ -229,7 +232,10 @@ public class SystemTests : GameTest
         Assert.Equal(-1f, InputRemapper.Instance.GetAxis("DPad Vertical"));
     }
 
-    /// <summary>The walking player moves where the head faces: the arrows, or the controller's stick once connected.</summary>
+    /// <summary>
+    /// The walking player moves where the head faces at its speed (1.5 a second): the arrows, or
+    /// the controller's stick once connected.
+    /// </summary>
     [Fact]
     public void MergePlayerControllerWalksWhereTheHeadFaces()
     {
@@ -243,14 +249,14 @@ public class SystemTests : GameTest
         Line("key", "UpArrow", "hold");
         Frames(60);
         Line("key", "UpArrow", "release");
-        Assert.Equal(2.5f, rig.transform.position.x - start.x, 1);
+        Assert.Equal(1.5f, rig.transform.position.x - start.x, 1);
         Assert.Equal(0f, rig.transform.position.z - start.z, 1);
 
         Line("merge", "connect");
         Line("merge", "stick", "0", "-1");
         start = rig.transform.position;
         Frames(60);
-        Assert.Equal(-2.5f, rig.transform.position.x - start.x, 1);
+        Assert.Equal(-1.5f, rig.transform.position.x - start.x, 1);
     }
 
     /// <summary>
