@@ -32,7 +32,7 @@ public class Highlight : MonoBehaviour
 			{
 				for(int i = 0; i < t.renderer.materials.Length; i++)
 				{
-					if(t.renderer.material.name.Contains(HighlightMaterial.name))
+					if(t.renderer.materials[i].name.Contains(HighlightMaterial.name))
 					{
 						// Brightness pulses between 1 and MaxBrightness times the default colour;
 						// at 1.8 the peak is 1.8 times.

@@ -39,6 +39,7 @@ public class MergeInputModule : BaseInputModule
 
 	protected override void OnDisable(){
 		
+		Merge.Singleton<MSDK>.Instance.OnControllerConnected -= SetCursorModeHand;
 		base.OnDisable();
 	}
 
@@ -128,7 +129,7 @@ public class MergeInputModule : BaseInputModule
 			// When nothing is under the pointer, press and drag state is dropped without
 			// pointer-up or end-drag events. The return then skips all button handling this frame.
 			ClearAll();
-			if ( hideCursorOnUnFocus ) {
+			if ( hideCursorOnUnFocus && cursorObject != null ) {
 				cursorObject.SetActive(false);
 			}
 			else if ( showCursor && !hideCursorOnUnFocus ) {
@@ -140,7 +141,7 @@ public class MergeInputModule : BaseInputModule
 
 		if(GetSubmitDown()){
 			if(currentFocusedObject != null){
-				cursorObject.GetComponent<Animator>().SetBool("select", true);
+				if ( cursorObject != null ) cursorObject.GetComponent<Animator>().SetBool("select", true);
 				// Press-time canvas position. It is the origin for delta and scrollDelta until the
 				// next press.
 				lastCursorScreenPosition = GetCursorScreenPosition();
@@ -196,7 +197,7 @@ public class MergeInputModule : BaseInputModule
 		}
 
 		if(GetSubmitUp()){
-			cursorObject.GetComponent<Animator>().SetBool("select", false);
+			if ( cursorObject != null ) cursorObject.GetComponent<Animator>().SetBool("select", false);
 			
 			// On release, the drag is ended and dropped before pointer-up and click are sent.
 			if(currentDraggedObject != null){

@@ -274,6 +274,28 @@ public class FrontEndTests : GameTest
     }
 
     /// <summary>
+    /// The debug panel's highlight pulses the slot its material is in, not the renderer's first;
+    /// leaving the front end for a race takes the pointer module off the controller's connect event.
+    /// </summary>
+    [Fact]
+    public void ThePanelHighlightsItsOwnSlotAndThePointerLetsGoOnLeaving()
+    {
+        BootToFrontEnd();
+        Transform panel = Fem.transform.Find("DebugPanel");
+        Renderer frame = panel.Find("Frame").GetComponent<Renderer>();
+        frame.materials = new[] { new Material((Shader)null) { name = "Other" }, (Material)Get(panel.GetComponent<Highlight>(), "HighlightMaterial") };
+        Line("wait", "30");
+        Assert.Equal(Color.white, frame.materials[0].color);
+        Assert.NotEqual(Color.white, frame.materials[1].color);
+
+        Line("look", "80", "0");
+        Line("wait", "40");
+        PressAUntilTheRaceStarts();
+        System.Delegate connected = (System.Delegate)Get(Merge.MSDK.Instance, "OnControllerConnected");
+        Assert.DoesNotContain(connected == null ? new System.Delegate[0] : connected.GetInvocationList(), d => d.Target is MergeInputModule);
+    }
+
+    /// <summary>
     /// The game takes the device's language as it starts: the signs and the welcome's subtitle are
     /// in it, and a language the table lacks reads UK.
     /// </summary>
