@@ -69,7 +69,8 @@ public class HeadsetTests : GameTest
     public void LaunchLinkParametersReachTheListeners()
     {
         List<KeyValuePair<string, string>> received = null;
-        MSDK.URLParametersReceivedDelegate listener = list => received = new List<KeyValuePair<string, string>>(list);
+        int calls = 0;
+        MSDK.URLParametersReceivedDelegate listener = list => { received = new List<KeyValuePair<string, string>>(list); ++calls; };
         MSDK.URLParametersReceived += listener;
         try
         {
@@ -80,6 +81,7 @@ public class HeadsetTests : GameTest
             MSDK.URLParametersReceived -= listener;
         }
 
+        Assert.Equal(1, calls);
         Assert.Equal(new[]
         {
             new KeyValuePair<string, string>("vrmode", "TRUE"),

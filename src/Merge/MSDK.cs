@@ -273,11 +273,11 @@ namespace Merge
 						}
 						
 					}
-					
-					if(URLParametersReceived != null)
-					{
-						URLParametersReceived(parameterList);
-					}
+				}
+				
+				if(URLParametersReceived != null)
+				{
+					URLParametersReceived(parameterList);
 				}
 			}
 		}
