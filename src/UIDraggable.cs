@@ -35,9 +35,11 @@ public class UIDraggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     private void SetDraggedPosition(PointerEventData data)
     {
 		currentDragPosition = data.pointerCurrentRaycast.worldPosition;
+		dragDelta = Vector3.zero;
 		
-		// Vector3.zero means no previous hit is stored yet; OnEndDrag resets it to that value.
-		if(lastDragPosition != Vector3.zero)
+		// Vector3.zero means no hit: none stored yet (OnEndDrag resets it to that value), or the
+		// pointer is off every target; either way the panel stays put.
+		if(lastDragPosition != Vector3.zero && currentDragPosition != Vector3.zero)
 		{
 			dragDelta = currentDragPosition - lastDragPosition;		
 		}		
