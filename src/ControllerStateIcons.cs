@@ -40,10 +40,9 @@ public class ControllerStateIcons : MonoBehaviour {
 
 
 	void Update () {
-		if (calibrationContainerTransform == null) return;
+		if (calibrationContainerTransform == null || controllerOrientationManager == null) return;
 		
-		// Rolls the calibration icon by the controller's yaw; throws if no
-		// MatchControllerOrientation was found but the container exists.
+		// Rolls the calibration icon by the controller's yaw.
 		calibrationContainerTransform.rotation = Quaternion.Euler(calibrationContainerTransform.rotation.eulerAngles.x,
 		                                                          calibrationContainerTransform.rotation.eulerAngles.y,
 		                                                          controllerOrientationManager.transform.rotation.eulerAngles.y);

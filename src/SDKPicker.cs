@@ -134,22 +134,22 @@ public class SDKPicker : MonoBehaviour {
     {
       if (hit.collider == CardboardCollider)
       {
-        m_sdkType = SDKType.Cardboard;
-        // Restarting only from zero lets the countdown continue while the same or the other
-        // collider stays under the gaze.
-        if (m_sdkTimer == 0.0f)
+        // The countdown starts from zero or on a gaze moved straight from the other collider, and
+        // continues while the same collider stays under the gaze.
+        if (m_sdkTimer == 0.0f || m_sdkType != SDKType.Cardboard)
         {
           m_sdkTimer = MaxTime;
         }
+        m_sdkType = SDKType.Cardboard;
         return;
       }
       else if (hit.collider == MergeCollider)
       {
-        m_sdkType = SDKType.Merge;
-        if (m_sdkTimer == 0.0f)
+        if (m_sdkTimer == 0.0f || m_sdkType != SDKType.Merge)
         {
           m_sdkTimer = MaxTime;
         }
+        m_sdkType = SDKType.Merge;
         return;
       }
     }

@@ -122,7 +122,7 @@ public class Tablet : MonoBehaviour
         RaycastHit hit;
         // Raycast only against the FrontendScenery layer, and counts as visible only when the
         // first hit is the tablet's own box collider.
-        Vector3 ForwardLook = this.transform.TransformDirection(CameraManager.Instance.GetCurrentCamera().m_cameraArray[0].transform.forward);
+        Vector3 ForwardLook = CameraManager.Instance.GetCurrentCamera().m_cameraArray[0].transform.forward;
 
         Ray ray = new Ray(CameraManager.Instance.GetCurrentCamera().transform.position, ForwardLook);
 
@@ -185,12 +185,17 @@ public class Tablet : MonoBehaviour
             // Battery percent 0..100 maps to an x scale of 0..1, e.g. 45% gives 0.45.
             batteryLevel.x = charge * 0.01f;
             BatteryLevel.transform.localScale = batteryLevel;
-
+            // Shown again when a controller connects after the battery was hidden.
+            BatteryLevel.gameObject.SetActive(true);
+            if (BatteryHolder)
+            {
+                BatteryHolder.gameObject.SetActive(true);
+            }
         }
         //Hide battery
         else
         {
-            // Hides the battery once; nothing here shows it again if a controller connects later.
+            // Hides the battery once, while no controller is connected.
             if(BatteryLevel.gameObject.activeSelf == true)
             {
                 BatteryText.text = "";
@@ -206,6 +211,7 @@ public class Tablet : MonoBehaviour
         }
 
         // Local time, zero-padded 24-hour, e.g. 9:05 shows as "09:05".
-        ClockText.text = System.DateTime.Now.Hour.ToString("00") + ":" + System.DateTime.Now.Minute.ToString("00");
+        System.DateTime now = System.DateTime.Now;
+        ClockText.text = now.Hour.ToString("00") + ":" + now.Minute.ToString("00");
     }
 }

@@ -9,10 +9,15 @@ public class TestAEnableControllers : MonoBehaviour {
     // Use this for initialization
     void Start()
     {
-        // Static event; this handler is never removed, so it outlives this object.
+        // Static event; OnDestroy removes this handler again.
         Merge.MSDK.URLParametersReceived += new Merge.MSDK.URLParametersReceivedDelegate(ActOnURLParameterChange);
         // Enable controllers.
         Merge.Singleton<Merge.MSDK>.Instance.InitControllers();
+    }
+
+    void OnDestroy()
+    {
+        Merge.MSDK.URLParametersReceived -= new Merge.MSDK.URLParametersReceivedDelegate(ActOnURLParameterChange);
     }
 
     // Update is called once per frame

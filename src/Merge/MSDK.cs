@@ -180,7 +180,12 @@ namespace Merge
 			if(numControllers >= (index+1))
 			{
 				MergeController temp = new MergeController(index);
-				controllerList.Add(temp);
+				// Kept at its own index; lower slots not yet asked for stay null.
+				while(controllerList.Count <= index)
+				{
+					controllerList.Add(null);
+				}
+				controllerList[index] = temp;
 				return temp;
 			}
 

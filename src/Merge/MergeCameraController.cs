@@ -350,7 +350,7 @@ public class MergeCameraController : MonoBehaviour {
 			using (AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			{
 				
-				AndroidJavaObject jo = up.GetStatic<AndroidJavaObject>("currentActivity");
+				using AndroidJavaObject jo = up.GetStatic<AndroidJavaObject>("currentActivity");
 				
 				object[] parms = new object[1];
 				parms[0] = jo;
