@@ -39,7 +39,9 @@ public class MergeInputModule : BaseInputModule
 
 	protected override void OnDisable(){
 		
-		Merge.Singleton<MSDK>.Instance.OnControllerConnected -= SetCursorModeHand;
+		// Found, not taken from Instance, which would make a new MSDK if it is already gone.
+		MSDK msdk = FindObjectOfType<MSDK>();
+		if ( msdk != null ) msdk.OnControllerConnected -= SetCursorModeHand;
 		base.OnDisable();
 	}
 
