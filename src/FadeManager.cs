@@ -96,9 +96,9 @@ public class FadeManager : MonoBehaviour
         m_state = FadeState.FadeIn;
         m_fadeSpeedOverride = 0.0f;
         m_fadeTargetOverride = 0.0f;
-        // Each call starts another coroutine; if one is already running, both step the alpha and
-        // the fade runs at double speed.
-        StartCoroutine(FadeUpdate());
+        // A running fade's coroutine is stopped first, so only one steps the alpha.
+        StopCoroutine("FadeUpdate");
+        StartCoroutine("FadeUpdate");
     }
     public void FadeIn(float fadeSpeed)
     {
@@ -121,7 +121,9 @@ public class FadeManager : MonoBehaviour
     {
         m_state = FadeState.FadeOut;
         m_fadeSpeedOverride = 0.0f;
-        StartCoroutine(FadeUpdate());
+        m_fadeTargetOverride = 0.0f;
+        StopCoroutine("FadeUpdate");
+        StartCoroutine("FadeUpdate");
     }
     public void FadeOut(float fadeSpeed)
     {
