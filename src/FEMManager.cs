@@ -996,9 +996,13 @@ public class FEMManager : MonoBehaviour
                     UpdatePlayersInRoom();
 
                     FadeManager.Instance.FadeIn();
-                    // The track name is cleared here, so the check that follows always passes for
-                    // the master, which picks a fresh track each time it enters.
-                    m_onlineTrackName = string.Empty;
+                    // The master's track name is cleared here, so the check that follows always
+                    // passes for it and it picks a fresh track each time it enters; a client keeps
+                    // the name the master sent.
+                    if (NetworkLogin.Instance.IsMasterPlayer())
+                    {
+                        m_onlineTrackName = string.Empty;
+                    }
 
                     if (InHoldingState)
                     {
