@@ -148,17 +148,17 @@ public class OnlineTrackScreen : MonoBehaviour
         }
         m_positionData.Sort();
 
-        // Only characters found among players in holding take a row, so playerIndex can lag i and
-        // later rows start right after the last racer.
+        // Only characters found among players in holding take a row, so racers fill the rows from
+        // the top in race order and later rows start right after the last racer.
         for (int i = 0; i < m_positionData.Count; i++)
         {
             for (int j = 0; j < playersWhoHaveFinished.Count; j++)
             {
                 if (playersWhoHaveFinished[j].SeatIndex == m_positionData[i].index)
                 {
-                    HoldingScreenText[i].text = playersWhoHaveFinished[j].GetDisplayName();
-                    HoldingScreenText[i].color = RacingColour;
-                    SetRacingText(i, true);
+                    HoldingScreenText[playerIndex].text = playersWhoHaveFinished[j].GetDisplayName();
+                    HoldingScreenText[playerIndex].color = RacingColour;
+                    SetRacingText(playerIndex, true);
                     playerIndex++;
                     break;
                 }
