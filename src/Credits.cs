@@ -145,6 +145,12 @@ public class Credits : MonoBehaviour {
 	
 	void CreateText()
 	{
+		// No credit entries, no lines.
+		if (m_creditList.Count == 0)
+		{
+			return;
+		}
+		
 		// Wraps back to the first entry so the credits loop forever. After the first wrap, lines
 		// start from the bottom extent instead of -0.2.
 		if (m_textIndex >= m_creditList.Count)
