@@ -128,18 +128,18 @@ public class FTUETargets : MonoBehaviour
 			return;
 		
 		m_upwardsAngle += UpwardsSpeed * GameTime.Instance.DeltaTime ();
-		// Mathf.Sin takes radians, so wrapping at 360 is only to keep the value small.
-		m_upwardsAngle %= 360.0f;
+		// Mathf.Sin takes radians, so wrapping at 2π keeps the value small without a jump.
+		m_upwardsAngle %= 2.0f * Mathf.PI;
 			
 		// Only the last balloon also sways sideways; the others just bob.
 		if( m_currentIndex == Targets.Length-1 )
 		{
 			m_sidewaysAngle += SidewaysSpeed * GameTime.Instance.DeltaTime ();
-			m_sidewaysAngle %= 360.0f;
+			m_sidewaysAngle %= 2.0f * Mathf.PI;
 		}
 		
 		// Assigns rather than adds, so the offset is taken from the parent origin each frame.
-		Targets [ m_currentIndex ].transform.localPosition = Targets [ m_currentIndex ].transform.right * (Mathf.Sin( m_upwardsAngle ) * UpwardsAmount ) ;
-		Targets [ m_currentIndex ].transform.localPosition += Targets [ m_currentIndex ].transform.up * (Mathf.Sin( m_sidewaysAngle ) * SidewaysAmount );
+		Targets [ m_currentIndex ].transform.localPosition = Targets [ m_currentIndex ].transform.up * (Mathf.Sin( m_upwardsAngle ) * UpwardsAmount ) ;
+		Targets [ m_currentIndex ].transform.localPosition += Targets [ m_currentIndex ].transform.right * (Mathf.Sin( m_sidewaysAngle ) * SidewaysAmount );
 	}
 }
