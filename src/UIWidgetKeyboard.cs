@@ -17,7 +17,8 @@ public class UIWidgetKeyBoard : MonoBehaviour, IPointerClickHandler
 	
 	public void OnPointerClick(PointerEventData eventData)
 	{	
-		Debug.Log("current letter ******* " + eventData.selectedObject.name);
+		if(eventData.selectedObject != null)
+			Debug.Log("current letter ******* " + eventData.selectedObject.name);
 
 	}
 	
