@@ -109,9 +109,9 @@ public class NameBadge : MonoBehaviour
 	{
 		m_currentScale = Mathf.Lerp(m_currentScale, m_targetScale, 8.0f * GameTime.Instance.DeltaTime());
 
-        // The product is stored back, so the next lerp starts from the scaled value.
-        m_currentScale *= m_scaleMultiplier;
+        // The grow/shrink factor scales only what is shown, so it does not compound frame to frame.
+        float scale = m_currentScale * m_scaleMultiplier;
 
-        transform.localScale = new Vector3(m_currentScale, m_currentScale, m_currentScale);
+        transform.localScale = new Vector3(scale, scale, scale);
 	}
 }
