@@ -49,6 +49,10 @@ public class QuitMenu : MonoBehaviour
 			CameraManager.Instance.SetNewTransform(transform.root);
 			CameraManager.Instance.GetCurrentCamera().transform.parent = transform.root;
 		}
+		// A dialog still up or going away is put away first, with the pause it holds, so the toggle
+		// below opens the notice and its countdown runs.
+		MenuObject.SetActive(false);
+		GameTime.Instance.Pause(false);
 		EnableQuitMenu(KickoutTextEnglish);
 		
 		// Set time out before game exits
