@@ -411,6 +411,6 @@ public class GameEntry : MonoBehaviour
 
     void ActOnURLParameterChange(List<KeyValuePair<string, string>> urlList)
     {
-        Debug.Log("ActOnURLParameterChange urlList = " + urlList);
+        Debug.Log("ActOnURLParameterChange urlList = " + string.Join(", ", urlList));
     }
 }

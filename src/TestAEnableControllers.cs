@@ -22,8 +22,8 @@ public class TestAEnableControllers : MonoBehaviour {
 
     private void ActOnURLParameterChange(List<KeyValuePair<string, string>> urlList)
     {
-        // Logs the list's type name, not its contents.
-        Debug.Log("ActOnURLParameterChange urlList = " + urlList);
+        // Logs each parameter as [key, value].
+        Debug.Log("ActOnURLParameterChange urlList = " + string.Join(", ", urlList));
     }
 
     private void setFilter(float filterValue)
