@@ -2106,10 +2106,10 @@ public class FEMManager : MonoBehaviour
 
             // Track slots below the first scroll position form the travel range; the knob is
             // spread evenly across it. Example: 8 tracks with m_minScrollItem 0 gives 7 steps, and
-            // with MaxScrollLimit 1 each step moves 2/7. A single-track environment gives a
-            // divisor of 0, and the float division yields infinity rather than throwing.
+            // with MaxScrollLimit 1 each step moves 2/7. A single-track environment has no steps,
+            // and its knob stays at the top.
             int numTracks = GameSystem.Instance.GetTrackListing().GetNumTracksByEnv(m_selectedEnv) - m_minScrollItem - 1;
-            float increment = (menu.MaxScrollLimit * 2) / numTracks;
+            float increment = numTracks > 0 ? (menu.MaxScrollLimit * 2) / numTracks : 0.0f;
             // Position counts the rows scrolled plus the highlighted row (row 1 is the first
             // track, since row 0 is the title) and maps them to the range -MaxScrollLimit to
             // +MaxScrollLimit. The result is negated so the top item sits at the top of the bar.
