@@ -125,6 +125,8 @@ public class FrontEndTests : GameTest
         Left();
         Left();
         Line("wait", "30");
+        // The music and the listener follow the front end's fade-in, so they are read once it is done.
+        RunUntil(() => FadeManager.Instance.FinishedFading(), 120);
         Assert.Equal(0.6f, Profile.MusicVolume, 3);
         Assert.Equal(0.8f, Profile.SFXVolume, 3);
         Assert.Equal(0.6f * 0.8f, Object.FindObjectOfType<Radio>().GetComponent<AudioSource>().volume, 2);
