@@ -99,6 +99,18 @@ public class FrontEndTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
+    /// <summary>The front end fades in from black once, over the fade's two seconds.</summary>
+    [Fact]
+    public void TheFrontEndFadesInOverTwoSeconds()
+    {
+        BootToFrontEnd();
+        Line("wait", "60");
+        Assert.Equal(FadeManager.FadeState.FadeIn, FadeManager.Instance.GetFadeState());
+        Assert.Equal(0.5f, FadeManager.Instance.GetFadeAlpha(), 1);
+        Line("wait", "62");
+        Assert.True(FadeManager.Instance.FinishedFading());
+    }
+
     /// <summary>
     /// The radio's rows set the music and effects volume, which the radio's music and the listener
     /// follow; the customise rows set speed and laps, wrapping at their ends.
@@ -113,6 +125,8 @@ public class FrontEndTests : GameTest
         Left();
         Left();
         Line("wait", "30");
+        // The music and the listener follow the front end's fade-in, so they are read once it is done.
+        RunUntil(() => FadeManager.Instance.FinishedFading(), 120);
         Assert.Equal(0.6f, Profile.MusicVolume, 3);
         Assert.Equal(0.8f, Profile.SFXVolume, 3);
         Assert.Equal(0.6f * 0.8f, Object.FindObjectOfType<Radio>().GetComponent<AudioSource>().volume, 2);
