@@ -31,10 +31,13 @@ public class FTUETargets : MonoBehaviour
 
 	/// <summary>
 	/// Called when the current balloon is hit; it moves on to the next one, or finishes the
-	/// tutorial after the last.
+	/// tutorial after the last. A hit after the last counts for nothing.
 	/// </summary>
 	public void Hit()
 	{
+		if( !enabled )
+			return;
+
 		DisableTarget( m_currentIndex );
 		
 		m_currentIndex ++;

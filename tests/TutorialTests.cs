@@ -86,6 +86,9 @@ public class TutorialTests : GameTest
             Run("button \"" + X + "\" hold", "wait 10", "button \"" + X + "\" release");
             RunUntil(() => !balloons[i].activeSelf, 600);
         }
+        // A missile more (a weapon box gives one) fired as the practice ends pops nothing.
+        human.GivePlayerWeapon(WeaponManager.WeaponType.Missile);
+        Run("button \"" + X + "\" hold", "wait 10", "button \"" + X + "\" release");
         RunUntil(() => FTUE.Instance.State == FTUE.FTUEState.Practice4, 300);
         Assert.False(targets.enabled);
 
