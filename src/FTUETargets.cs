@@ -31,11 +31,11 @@ public class FTUETargets : MonoBehaviour
 
 	/// <summary>
 	/// Called when the current balloon is hit; it moves on to the next one, or finishes the
-	/// tutorial after the last. A hit after the last counts for nothing.
+	/// tutorial after the last. A hit before the first or after the last counts for nothing.
 	/// </summary>
 	public void Hit()
 	{
-		if( !enabled )
+		if( m_currentIndex < 0 || m_currentIndex >= Targets.Length )
 			return;
 
 		DisableTarget( m_currentIndex );

@@ -80,6 +80,11 @@ public class TutorialTests : GameTest
         // Looking a little down locks on the own kart; each missile fired (X held, then let go)
         // pops one balloon, and the next one is shown after it.
         Line("look", "0", "11");
+        // Fired while the lights count down, before the first balloon is up, it pops nothing.
+        Assert.False(Gameplay.Instance.RaceStarted());
+        Run("button \"" + X + "\" hold", "wait 10", "button \"" + X + "\" release", "wait 120");
+        Assert.Empty(Engine.Errors);
+        human.GivePlayerWeapon(WeaponManager.WeaponType.Missile);
         for (int i = 0; i < balloons.Length; ++i)
         {
             RunUntil(() => balloons[i].activeSelf, 1500);
