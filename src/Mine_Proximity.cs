@@ -78,9 +78,10 @@ public class Mine_Proximity : MonoBehaviour
 							ForceFeedback.Instance.SetFeedback(ForceFeedback.FeedbackType.KartCollision);
 						}
 
-						// Repools the mine, but the loop keeps going, so other racers inside the
-						// radius in the same frame are hit too.
+						// Repools the mine, so other racers inside the radius in the same frame
+						// are spared.
 						DestroyMine();
+						break;
 					}
 				}
 			}

@@ -196,6 +196,7 @@ public class WeaponManager : MonoBehaviour
     /// </summary>
     public void RepoolAllObjects()
     {
+        RepoolCollection(m_missilePool);
         RepoolCollection(m_minePool);
         RepoolCollection(m_stingerPool);
         RepoolCollection(m_toxicPool);
@@ -786,37 +787,45 @@ public class WeaponManager : MonoBehaviour
     }
     /// <summary>
     /// Mines and Bombheads share the mine explosion pool. Types without a pool of their own leave
-    /// explosion null.
+    /// explosion null and show no effect.
     /// </summary>
     public void CreateImpactEffect(GameObject obj, Vector3 position, WeaponType type)
     {
         ParticleSystem explosion = null;
         bool attachToEntity = false;
 
-        for(int i = 0; explosion == null || i < MaxImpactEffects; i++)
+        for(int i = 0; explosion == null && i < MaxImpactEffects; i++)
         {
             if (type == WeaponType.Mine || type == WeaponType.Bombhead)
             {
+                if (m_mineExplosionPool[i].ExplosionPrefab.gameObject.activeSelf && i < MaxImpactEffects - 1)
+                {
+                    continue;
+                }
                 explosion = m_mineExplosionPool[i].ExplosionPrefab;
                 attachToEntity = m_mineExplosionPool[i].AttachToEntity;
 
-                if (!explosion)
+                if (explosion.gameObject.activeSelf)
                 {
                     explosion = m_mineExplosionPool[m_mineExplosionIndex].ExplosionPrefab;
                     attachToEntity = m_mineExplosionPool[m_mineExplosionIndex].AttachToEntity;
                 }
                 
-                // The index only rotates here, so explosions are handed out in turn across the ten
-                // slots. The next slot may still be playing.
+                // Slots still playing are passed over. Only when all ten are playing is the slot at
+                // the rotating index taken again, although it still plays.
                 m_mineExplosionIndex = (m_mineExplosionIndex + 1) % MaxImpactEffects;
                 break;
             }
             else if(type == WeaponType.Missile)
             {
+                if (m_missileExplosionPool[i].ExplosionPrefab.gameObject.activeSelf && i < MaxImpactEffects - 1)
+                {
+                    continue;
+                }
                 explosion = m_missileExplosionPool[i].ExplosionPrefab;
                 attachToEntity = m_missileExplosionPool[i].AttachToEntity;
 
-                if (!explosion)
+                if (explosion.gameObject.activeSelf)
                 { 
                     explosion = m_missileExplosionPool[m_missileExplosionIndex].ExplosionPrefab;
                     attachToEntity = m_missileExplosionPool[m_missileExplosionIndex].AttachToEntity;
@@ -827,10 +836,14 @@ public class WeaponManager : MonoBehaviour
             }
             else if(type == WeaponType.Reverse)
             {
+                if (m_reverseExplosionPool[i].ExplosionPrefab.gameObject.activeSelf && i < MaxImpactEffects - 1)
+                {
+                    continue;
+                }
                 explosion = m_reverseExplosionPool[i].ExplosionPrefab;
                 attachToEntity = m_reverseExplosionPool[i].AttachToEntity;
 
-                if (!explosion)
+                if (explosion.gameObject.activeSelf)
                 {
                     explosion = m_reverseExplosionPool[m_reverseExplosionIndex].ExplosionPrefab;
                     attachToEntity = m_reverseExplosionPool[m_reverseExplosionIndex].AttachToEntity;
@@ -838,6 +851,11 @@ public class WeaponManager : MonoBehaviour
                 m_reverseExplosionIndex = (m_reverseExplosionIndex + 1) % MaxImpactEffects;
                 break;
             }
+        }
+
+        if (explosion == null)
+        {
+            return;
         }
 
         // Attached explosions follow the hit object. Otherwise the explosion stays in the pool

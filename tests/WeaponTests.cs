@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +131,20 @@ public class WeaponTests : GameTest
         Place(m_ai[0], new Vector3(-99.0f, 0.0f, -100.0f));
         RunUntil(() => Kart(m_ai[0]).IsImmobilized(), 5);
         Assert.Empty(Gameplay.Instance.MineList);
+
+        // Two racers reach a second mine in the same frame, while the first blast still plays:
+        // the mine goes off once, with a blast of its own beside the first.
+        Place(m_human, new Vector3(-60.0f, 0.0f, -100.0f));
+        Fire(m_human, null, WeaponManager.WeaponType.Mine);
+        Frames(5);
+        int sounds = Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "WeaponAudioImpact");
+        Place(m_ai[2], new Vector3(-59.0f, 0.0f, -100.0f));
+        Place(m_ai[3], new Vector3(-59.0f, 0.0f, -99.0f));
+        RunUntil(() => Gameplay.Instance.MineList.Count == 0, 5);
+        Assert.Equal(sounds + 1, Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "WeaponAudioImpact"));
+        Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("MineExplosion")));
+        // A weapon with no impact effect of its own shows none.
+        Assert.True(Task.Run(() => WeaponManager.Instance.CreateImpactEffect(null, Vector3.zero, WeaponManager.WeaponType.Stinger)).Wait(5000));
 
         Place(m_human, new Vector3(0.0f, 0.0f, 100.0f));
         Fire(m_human, null, WeaponManager.WeaponType.Stinger);
