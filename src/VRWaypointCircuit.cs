@@ -75,7 +75,7 @@ public class VRWaypointCircuit : MonoBehaviour
 
         if(waypointDistance < 0.0f)
         {
-            waypointDistance = (Waypoints.Length - 1) - waypointDistance;
+            waypointDistance = Waypoints.Length + waypointDistance;
         }
 
         // distances has one more entry than Waypoints, so p2 never runs past the end.
@@ -117,7 +117,7 @@ public class VRWaypointCircuit : MonoBehaviour
         int p11 = (int)distanceAlongSpline % Waypoints.Length;
         int p21 = (p11 + 1) % Waypoints.Length;
 
-        float f1 = distanceAlongSpline - (float)p11;
+        float f1 = distanceAlongSpline - (int)distanceAlongSpline;
 
         Vector3 spline2Position = GetPositionFromWayPoints(Waypoints[p11].position, Waypoints[p21].position, f1);
 

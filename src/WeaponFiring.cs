@@ -105,7 +105,7 @@ public class WeaponFiring : MonoBehaviour
 
         // After homing starts, or once the firing player finishes, the rocket flies straight at
         // the target.
-        if (m_homing == false || m_player.PlayerFinishState != Player.PlayerFinishedState.None)
+        if (m_homing == false && m_player.PlayerFinishState == Player.PlayerFinishedState.None)
         {
             // A disabled target Player is chased directly rather than along the track.
             if (m_targetPlayer.GetComponent<Player>().enabled)

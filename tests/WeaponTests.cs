@@ -115,6 +115,19 @@ public class WeaponTests : GameTest
         Fire(m_human, shielded, WeaponManager.WeaponType.Missile);
         RunUntil(() => !shielded.IsShieldEnabled(), 400);
         Assert.False(Kart(shielded).IsImmobilized());
+
+        // Once its firer has finished, a rocket flies straight at its target far down the track.
+        Player firer = m_ai[2], far = m_ai[3];
+        Place(firer, new Vector3(-100.0f, 0.0f, -100.0f));
+        Place(far, new Vector3(60.0f, 0.0f, -100.0f));
+        Fire(firer, far, WeaponManager.WeaponType.Missile);
+        firer.PlayerFinishState = Player.PlayerFinishedState.ReadyForResults;
+        RunUntil(() => Kart(far).IsImmobilized(), 40);
+
+        // A track point given as one and a half waypoints before the start is the one that far
+        // before the end of the loop.
+        VRWaypointCircuit circuit = Gameplay.Instance.GetCircuitPath();
+        Assert.Equal(circuit.ConvertWaypointDistanceToDistances(circuit.Waypoints.Length - 1.5f), circuit.ConvertWaypointDistanceToDistances(-1.5f), 3);
         Assert.Empty(Engine.Errors);
     }
 
