@@ -97,8 +97,8 @@ public abstract class Pickup : MonoBehaviour
 		case ToxicState.None:
 		{
 			// The swap only starts while the human player has no ToxicTimer running; a player with
-			// a timer keeps seeing normal pickups.
-			if(Gameplay.Instance.ToxicRefCount > 0 && m_humanPlayer && m_humanPlayer.ToxicTimer <= 0.0f)
+			// a timer keeps seeing normal pickups, and so does a pickup with no barrel.
+			if(Gameplay.Instance.ToxicRefCount > 0 && m_humanPlayer && m_humanPlayer.ToxicTimer <= 0.0f && m_toxicBarrelObject)
 			{
 				m_toxicState = ToxicState.RemovePickup;
 			}
@@ -200,10 +200,10 @@ public abstract class Pickup : MonoBehaviour
 
 			if(player != null)
 			{
-				// Normal collection happens when no hazard is active or the player's ToxicTimer is
-				// running. Otherwise the player is hit by the hazard and the barrel counts as
-				// taken.
-				if(Gameplay.Instance.ToxicRefCount == 0 || player.ToxicTimer > 0.0f)
+				// Normal collection happens when the pickup is not in a toxic state or the player's
+				// ToxicTimer is running. Otherwise the player is hit by the hazard and the barrel
+				// counts as taken.
+				if(!InToxicState() || player.ToxicTimer > 0.0f)
 				{
 					pickedUp = CollectPickup(player);
 				}
@@ -231,7 +231,7 @@ public abstract class Pickup : MonoBehaviour
 			// Effects and sound only play when the kart geometry is visible.
 			if(player.GetKartGeometry().ParentRenderingObject.activeSelf)
 			{
-				if(Gameplay.Instance.ToxicRefCount == 0 || player.ToxicTimer > 0.0f)
+				if(!InToxicState() || player.ToxicTimer > 0.0f)
 				{
 					if(EffectPrefab)
 					{
@@ -243,7 +243,7 @@ public abstract class Pickup : MonoBehaviour
 						
 						// The effect is destroyed two seconds after one cycle of its duration, so
 						// the burst can finish.
-						Destroy(weaponEffect, weaponEffect.duration + 2.0f);
+						Destroy(weaponEffect.gameObject, weaponEffect.duration + 2.0f);
 					}
 
 					player.PickupAudioSource.clip = NormalPickupAudio;
@@ -261,7 +261,7 @@ public abstract class Pickup : MonoBehaviour
 						weaponEffect.transform.localRotation = Quaternion.identity;
 						weaponEffect.Play();
 						
-						Destroy(weaponEffect, weaponEffect.duration + 2.0f);
+						Destroy(weaponEffect.gameObject, weaponEffect.duration + 2.0f);
 					}
 
 					player.PickupAudioSource.clip = ToxicPickupAudio;

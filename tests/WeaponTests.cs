@@ -171,7 +171,10 @@ public class WeaponTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The shockwave stuns racers within its range only; toxic turns the pickups into barrels that stop the others.</summary>
+    /// <summary>
+    /// The shockwave stuns racers within its range only; another racer's toxic turns the pickups into
+    /// barrels that stop the others, while the human's own toxic leaves them as they are.
+    /// </summary>
     [Fact]
     public void ShockwaveAndToxicStopTheOthers()
     {
@@ -184,17 +187,36 @@ public class WeaponTests : GameTest
         Assert.False(Kart(m_ai[1]).IsImmobilized());
         Assert.False(Kart(m_human).IsImmobilized());
 
-        Fire(m_human, null, WeaponManager.WeaponType.Toxic);
+        Player poisoner = m_ai[3];
+        Spawn sinking = GameObject.Find("WeaponBox_Top_4").GetComponentInChildren<Spawn>();
+        RunUntil(() => sinking.IsEnabled(), 200);
+        Fire(poisoner, null, WeaponManager.WeaponType.Toxic);
         Assert.Equal(1, Gameplay.Instance.ToxicRefCount);
-        Assert.True(m_human.ToxicTimer > 0.0f);
+        Assert.True(poisoner.ToxicTimer > 0.0f);
+        // A pickup still sinking gives what it shows.
+        Frames(2);
+        Place(m_human, new Vector3(0.0f, 0.0f, 108.4f));
+        RunUntil(() => m_human.WeaponEnabled(), 5);
+        Assert.False(Kart(m_human).IsImmobilized());
         Frames(40);
         Place(m_ai[2], new Vector3(0.0f, 0.0f, -100.0f));
         RunUntil(() => Kart(m_ai[2]).IsImmobilized(), 30);
         Assert.False(m_ai[2].WeaponEnabled());
         // Its user still collects a weapon.
-        Place(m_human, new Vector3(0.0f, 0.0f, -96.0f));
-        RunUntil(() => m_human.WeaponEnabled(), 30);
+        Place(poisoner, new Vector3(0.0f, 0.0f, -96.0f));
+        RunUntil(() => poisoner.WeaponEnabled(), 30);
         RunUntil(() => Gameplay.Instance.ToxicRefCount == 0, 400);
+
+        // The human's own toxic keeps the pickups he sees, and they give what they show.
+        Frames(60);
+        Spawn shown = GameObject.Find("WeaponBox_Top_0").GetComponentInChildren<Spawn>();
+        RunUntil(() => shown.IsEnabled(), 200);
+        Fire(m_human, null, WeaponManager.WeaponType.Toxic);
+        Assert.True(m_human.ToxicTimer > 0.0f);
+        Frames(40);
+        Place(m_ai[4], new Vector3(0.0f, 0.0f, 91.6f));
+        RunUntil(() => !shown.IsEnabled(), 30);
+        Assert.False(Kart(m_ai[4]).IsImmobilized());
         Assert.Empty(Engine.Errors);
     }
 
