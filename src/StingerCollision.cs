@@ -51,7 +51,7 @@ public class StingerCollision : MonoBehaviour
 		{
 			Transform player = obj.transform;
 			// Finds the Player above the hit collider; on a root with no Player, Hit receives
-			// null.
+			// null and does nothing.
 			while(player.parent && !player.GetComponent<Player>())
 			{
 				player = player.parent;

@@ -156,7 +156,7 @@ public class StingerWeapon : MonoBehaviour
 
 	public void Hit(Player player)
 	{
-		if(m_player != player)
+		if(player && m_player != player)
 		{
 			if(player.HitByWeapon(Gameplay.HitByType.NormalWeapon))
 			{

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Tints whatever this object collides with green on contact and gray on separation.
+/// Tints whatever this object collides with green on contact and gray on separation; objects
+/// without a renderer are left as they are.
 /// </summary>
 public class WeaponController : MonoBehaviour {
 
@@ -13,12 +14,18 @@ public class WeaponController : MonoBehaviour {
     void OnCollisionEnter(Collision collision)
     {
         // Touching the material property instances a per-object material.
-        collision.gameObject.renderer.material.color = Color.green;
+        if (collision.gameObject.renderer)
+        {
+            collision.gameObject.renderer.material.color = Color.green;
+        }
     }
 
     void OnCollisionExit(Collision collision)
     {
-        collision.gameObject.renderer.material.color = Color.gray;
+        if (collision.gameObject.renderer)
+        {
+            collision.gameObject.renderer.material.color = Color.gray;
+        }
     }
 
 }
