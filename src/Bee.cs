@@ -66,8 +66,8 @@ public class Bee : MonoBehaviour
 		
 		Quaternion rot = Quaternion.Euler(Vector3.up * Random.Range(-45.0f, 45.0f));
 		
-		// This rotation turns about the world origin and is applied to a world position.
-		m_targetPosition = rot * m_targetPosition;
+		// The offset from the racer is turned, so the target stays near the racer.
+		m_targetPosition = m_player.transform.position + rot * (m_targetPosition - m_player.transform.position);
 
 		m_state = BeeState.Finish;
 	}

@@ -967,14 +967,13 @@ public class VRCarAIControl : MonoBehaviour {
 		else if(m_pathIndex == Gameplay.Instance.GetCircuitPath().GetNumAIPaths() - 1)
 		{             
 			// On the last lane, the kart steps inward. If the current lane is still blocked, it
-			// steps once more. The second check can move it even when the target lane was not
-			// tested.
+			// steps once more, but only into a clear lane.
 			if(IsNewPathClear(m_pathIndex - 1))
 			{
 				m_pathIndex--;
 			}
 			
-			if(!IsNewPathClear(m_pathIndex))
+			if(!IsNewPathClear(m_pathIndex) && IsNewPathClear(m_pathIndex - 1))
 			{                            
 				m_pathIndex--;
 			}                        
