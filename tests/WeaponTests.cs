@@ -1,5 +1,5 @@
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -157,7 +157,9 @@ public class WeaponTests : GameTest
         Assert.Equal(sounds + 1, Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "WeaponAudioImpact"));
         Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("MineExplosion")));
         // A weapon with no impact effect of its own shows none.
-        Assert.True(Task.Run(() => WeaponManager.Instance.CreateImpactEffect(null, Vector3.zero, WeaponManager.WeaponType.Stinger)).Wait(5000));
+        Thread impact = new Thread(() => WeaponManager.Instance.CreateImpactEffect(null, Vector3.zero, WeaponManager.WeaponType.Stinger)) { IsBackground = true };
+        impact.Start();
+        Assert.True(impact.Join(5000));
 
         Place(m_human, new Vector3(0.0f, 0.0f, 100.0f));
         Fire(m_human, null, WeaponManager.WeaponType.Stinger);
