@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -114,6 +115,19 @@ public class WeaponTests : GameTest
         Fire(m_human, shielded, WeaponManager.WeaponType.Missile);
         RunUntil(() => !shielded.IsShieldEnabled(), 400);
         Assert.False(Kart(shielded).IsImmobilized());
+
+        // Once its firer has finished, a rocket flies straight at its target far down the track.
+        Player firer = m_ai[2], far = m_ai[3];
+        Place(firer, new Vector3(-100.0f, 0.0f, -100.0f));
+        Place(far, new Vector3(60.0f, 0.0f, -100.0f));
+        Fire(firer, far, WeaponManager.WeaponType.Missile);
+        firer.PlayerFinishState = Player.PlayerFinishedState.ReadyForResults;
+        RunUntil(() => Kart(far).IsImmobilized(), 40);
+
+        // A track point given as one and a half waypoints before the start is the one that far
+        // before the end of the loop.
+        VRWaypointCircuit circuit = Gameplay.Instance.GetCircuitPath();
+        Assert.Equal(circuit.ConvertWaypointDistanceToDistances(circuit.Waypoints.Length - 1.5f), circuit.ConvertWaypointDistanceToDistances(-1.5f), 3);
         Assert.Empty(Engine.Errors);
     }
 
@@ -131,6 +145,22 @@ public class WeaponTests : GameTest
         RunUntil(() => Kart(m_ai[0]).IsImmobilized(), 5);
         Assert.Empty(Gameplay.Instance.MineList);
 
+        // Two racers reach a second mine in the same frame, while the first blast still plays:
+        // the mine goes off once, with a blast of its own beside the first.
+        Place(m_human, new Vector3(-60.0f, 0.0f, -100.0f));
+        Fire(m_human, null, WeaponManager.WeaponType.Mine);
+        Frames(5);
+        int sounds = Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "WeaponAudioImpact");
+        Place(m_ai[2], new Vector3(-59.0f, 0.0f, -100.0f));
+        Place(m_ai[3], new Vector3(-59.0f, 0.0f, -99.0f));
+        RunUntil(() => Gameplay.Instance.MineList.Count == 0, 5);
+        Assert.Equal(sounds + 1, Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "WeaponAudioImpact"));
+        Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("MineExplosion")));
+        // A weapon with no impact effect of its own shows none.
+        Thread impact = new Thread(() => WeaponManager.Instance.CreateImpactEffect(null, Vector3.zero, WeaponManager.WeaponType.Stinger)) { IsBackground = true };
+        impact.Start();
+        Assert.True(impact.Join(5000));
+
         Place(m_human, new Vector3(0.0f, 0.0f, 100.0f));
         Fire(m_human, null, WeaponManager.WeaponType.Stinger);
         StingerWeapon stinger = Object.FindObjectsOfType<StingerWeapon>().Single(s => s.gameObject.activeSelf);
@@ -143,7 +173,10 @@ public class WeaponTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The shockwave stuns racers within its range only; toxic turns the pickups into barrels that stop the others.</summary>
+    /// <summary>
+    /// The shockwave stuns racers within its range only; another racer's toxic turns the pickups into
+    /// barrels that stop the others, while the human's own toxic leaves them as they are.
+    /// </summary>
     [Fact]
     public void ShockwaveAndToxicStopTheOthers()
     {
@@ -156,17 +189,36 @@ public class WeaponTests : GameTest
         Assert.False(Kart(m_ai[1]).IsImmobilized());
         Assert.False(Kart(m_human).IsImmobilized());
 
-        Fire(m_human, null, WeaponManager.WeaponType.Toxic);
+        Player poisoner = m_ai[3];
+        Spawn sinking = GameObject.Find("WeaponBox_Top_4").GetComponentInChildren<Spawn>();
+        RunUntil(() => sinking.IsEnabled(), 200);
+        Fire(poisoner, null, WeaponManager.WeaponType.Toxic);
         Assert.Equal(1, Gameplay.Instance.ToxicRefCount);
-        Assert.True(m_human.ToxicTimer > 0.0f);
+        Assert.True(poisoner.ToxicTimer > 0.0f);
+        // A pickup still sinking gives what it shows.
+        Frames(2);
+        Place(m_human, new Vector3(0.0f, 0.0f, 108.4f));
+        RunUntil(() => m_human.WeaponEnabled(), 5);
+        Assert.False(Kart(m_human).IsImmobilized());
         Frames(40);
         Place(m_ai[2], new Vector3(0.0f, 0.0f, -100.0f));
         RunUntil(() => Kart(m_ai[2]).IsImmobilized(), 30);
         Assert.False(m_ai[2].WeaponEnabled());
         // Its user still collects a weapon.
-        Place(m_human, new Vector3(0.0f, 0.0f, -96.0f));
-        RunUntil(() => m_human.WeaponEnabled(), 30);
+        Place(poisoner, new Vector3(0.0f, 0.0f, -96.0f));
+        RunUntil(() => poisoner.WeaponEnabled(), 30);
         RunUntil(() => Gameplay.Instance.ToxicRefCount == 0, 400);
+
+        // The human's own toxic keeps the pickups he sees, and they give what they show.
+        Frames(60);
+        Spawn shown = GameObject.Find("WeaponBox_Top_0").GetComponentInChildren<Spawn>();
+        RunUntil(() => shown.IsEnabled(), 200);
+        Fire(m_human, null, WeaponManager.WeaponType.Toxic);
+        Assert.True(m_human.ToxicTimer > 0.0f);
+        Frames(40);
+        Place(m_ai[4], new Vector3(0.0f, 0.0f, 91.6f));
+        RunUntil(() => !shown.IsEnabled(), 30);
+        Assert.False(Kart(m_ai[4]).IsImmobilized());
         Assert.Empty(Engine.Errors);
     }
 
