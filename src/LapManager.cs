@@ -113,7 +113,7 @@ public class LapManager : MonoBehaviour
                 // RaceFinished stops the horn replaying on later frames.
                 if (player.GetPlayerType() == Player.PlayerType.Human && !Gameplay.Instance.RaceFinished())
                 {
-                    AudioSource m_Horn = Instance.GetStartLineObject.GetComponent<AudioSource>();
+                    AudioSource m_Horn = Instance.GetStartLineObject != null ? Instance.GetStartLineObject.GetComponent<AudioSource>() : null;
                     if (m_Horn != null)
                     {
                         m_Horn.Play();

@@ -2174,7 +2174,7 @@ public class Player : MonoBehaviour
                 {
                     if (ProfileManager.Instance.FTUE == 1 && (int)FTUE.Instance.State < (int)FTUE.FTUEState.Practice3)
                     {
-                        AudioSource audioSource = LapManager.Instance.GetStartLineObject.GetComponent<AudioSource>();
+                        AudioSource audioSource = LapManager.Instance.GetStartLineObject != null ? LapManager.Instance.GetStartLineObject.GetComponent<AudioSource>() : null;
                         if (audioSource != null)
                         {
                             audioSource.Play();

@@ -250,4 +250,21 @@ public class RaceTests : GameTest
         RunUntil(() => ResultsManager.Instance.GetResultsScenery.activeSelf, 600);
         Assert.Empty(Engine.Errors);
     }
+
+    /// <summary>A track whose LapManager has no start line object (its Update allows that) still finishes the race.</summary>
+    [Fact]
+    public void WithoutAStartLineObjectTheRaceStillFinishes()
+    {
+        LoadRace();
+        RunUntil(() => Gameplay.Instance.RaceStarted(), 700);
+        Example.Build.Set(LapManager.Instance, "StartLineObject", null);
+        Player human = Human();
+        Player.LapData lap = human.LapDataEntry;
+        lap.count = LapManager.Instance.GetNumLaps();
+        human.LapDataEntry = lap;
+        Run("wait 2");
+        Assert.True(Gameplay.Instance.RaceFinished());
+        Assert.Equal(Player.PlayerFinishedState.ReadyForResults, human.PlayerFinishState);
+        Assert.Empty(Engine.Errors);
+    }
 }
