@@ -280,8 +280,13 @@ public class KartUserControl : MonoBehaviour
         }
 
         
-        // Holding the button keeps a boost only while pickup amount remains; when it runs out, any
-        // running start boost timer is also cancelled.
+        // A running start boost is left to UpdateStartBoost, which switches it off when its timer
+        // ends.
+        if (m_startBoostTime > 0) {
+            return;
+        }
+
+        // Holding the button keeps a boost only while pickup amount remains.
         if (m_player.GetSpeedPickupAmount() > 0.0f) {
             if (InputRemapper.Instance.GetButton("SpeedBoost")) {
                 if (!m_kartController.IsBoostEnabled()) {

@@ -265,8 +265,8 @@ public class PlayerManager : MonoBehaviour
                 {
                     if (GameSystem.Instance.GetChampionshipMode().FindDriverPosition(ProfileManager.Instance.GetPlayerData(i).m_profileName, ref seatIndex))
                     {
-                        // Check if index already used
-                        if ((usedGridPositions & (1 << (seatIndex & 31))) == 0)
+                        // Check if index already used, and that the track has a locator for it
+                        if ((usedGridPositions & (1 << (seatIndex & 31))) == 0 && seatIndex < GridStartPositions.Length)
                         {
                             usedGridPositions |= (1 << (seatIndex & 31));
                             gridIndex = seatIndex;
@@ -288,9 +288,11 @@ public class PlayerManager : MonoBehaviour
                 do
                 {
                     // Keeps drawing until it finds a seat whose bit in usedGridPositions is clear.
-                    // It only ends if some seat in 0..MaxPlayers-1 is still free. The bit index is
-                    // masked to 0..31, so seats 32 and above share bits with lower seats.
-                    randomIndex = Random.Range(0, MaxPlayers);
+                    // Seats are drawn only from those the track has a locator for (and below
+                    // MaxPlayers); the loop above stops once every locator is used, so one is
+                    // still free. The bit index is masked to 0..31, so seats 32 and above share
+                    // bits with lower seats.
+                    randomIndex = Random.Range(0, System.Math.Min(MaxPlayers, GridStartPositions.Length));
                 } while ((usedGridPositions & (1 << (randomIndex & 31))) != 0);
                 seatIndex = randomIndex;
                 gridIndex = seatIndex;

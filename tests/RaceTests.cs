@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,15 +16,17 @@ public class RaceTests : GameTest
 
     /// <summary>
     /// Boots on a profile with the tutorial done and the given laps, picks the kit, presses A at
-    /// the Race sign, the environment and the track, and runs until every kart is on the grid.
+    /// the Race sign, the environment and the track, and runs until every kart is on the grid
+    /// (tracks built with only the first gridSlots of the six grid slots if fewer).
     /// </summary>
-    void LoadRace(int laps = 1)
+    void LoadRace(int laps = 1, int gridSlots = 6)
     {
         TutorialDone();
         PlayerPrefs.SetInt("NumLaps", laps);
         PlayerPrefs.SetInt("Speed", (int)ProfileManager.PlayerSpeed.Fast);
         Run("look 0 0");    // the head as the headset starts, whatever an earlier test left
         Boot();
+        if (gridSlots < 6) TrimGrid(gridSlots);
         Run("wait 60", "look 25 0");
         RunUntil(() => FEMManager.Instance && GameEntry.Instance.FinishedLoading() && FadeManager.Instance.FinishedFading(), 1200);
         Run("look 80 0", "wait 40", "button \"" + Throttle + "\"");
@@ -30,8 +34,25 @@ public class RaceTests : GameTest
         Run("wait 30", "button \"" + Throttle + "\"");
         RunUntil(() => FEMManager.Instance.CurrentOption == FEMManager.FEMOption.TrackSelect, 200);
         Run("wait 30", "button \"" + Throttle + "\"");
-        RunUntil(() => Gameplay.Instance && PlayerManager.Instance && PlayerManager.Instance.GetPlayerList().Count == 6
+        RunUntil(() => Gameplay.Instance && PlayerManager.Instance && PlayerManager.Instance.GetPlayerList().Count == gridSlots
             && PlayerManager.Instance.GetPlayerList().All(p => p.PlacedOnGrid()), 1000);
+    }
+
+    /// <summary>Each track's scene as the start builds it, but with only its first slots grid slots.</summary>
+    static void TrimGrid(int slots)
+    {
+        MethodInfo race = typeof(Example.Track).GetMethod("Race", BindingFlags.NonPublic | BindingFlags.Static);
+        List<TrackList.TrackData> tracks = new List<TrackList.TrackData>();
+        TrackList.ParseTracks(ref tracks);
+        foreach (TrackList.TrackData track in tracks)
+        {
+            Engine.RegisterScene(track.Scene, () =>
+            {
+                race.Invoke(null, null);
+                PlayerManager players = Object.FindObjectOfType<PlayerManager>();
+                players.GridStartPositions = players.GridStartPositions.Take(slots).ToArray();
+            });
+        }
     }
 
     static float Speed(Player player) { return player.GetComponent<KartController>().CurrentSpeed; }
@@ -80,6 +101,22 @@ public class RaceTests : GameTest
         Run("wait 10");
         // Ten frames of plain throttle give under 2 units/s; the boost's kick gives more than 7.
         Assert.True(Speed(Human()) > 7.0f, "speed " + Speed(Human()));
+        // The boost's raised top speed lasts its half second, then ends.
+        KartController kart = Human().GetComponent<KartController>();
+        Assert.True(kart.IsBoostEnabled());
+        RunUntil(() => !kart.IsBoostEnabled(), 30);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>A track with four grid slots, fewer than the six racers: four karts, one to each slot.</summary>
+    [Fact]
+    public void ATrackWithFourGridSlotsSeatsFourKarts()
+    {
+        LoadRace(1, 4);
+        PlayerManager players = PlayerManager.Instance;
+        Assert.Single(players.GetPlayerList(), p => p.GetPlayerType() == Player.PlayerType.Human);
+        Assert.Equal(4, players.GetPlayerList().Select(p => p.transform.position).Distinct().Count());
+        Assert.All(players.GetPlayerList(), p => Assert.Contains(players.GridStartPositions, slot => slot.transform.position == p.transform.position));
         Assert.Empty(Engine.Errors);
     }
 
