@@ -134,9 +134,8 @@ public class KartUserControl : MonoBehaviour
             }
         }
 
-        // m_player is dereferenced even when it is null, so a kart without a Player component
-        // throws here.
-        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
+        // A kart without a Player component reads no input.
+        if (m_player && m_player.GetPlayerType() == Player.PlayerType.Human) {
             UpdateKartOnline();
             UpdateKartMovement();
             UpdateHorn();
@@ -327,8 +326,8 @@ public class KartUserControl : MonoBehaviour
         }
 
         // m_kartController.Move is applied here for local players only, using the input gathered
-        // in Update.
-        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
+        // in Update; a kart without a Player component is not moved here.
+        if (m_player && m_player.GetPlayerType() == Player.PlayerType.Human) {
             m_kartController.Move(m_steeringAmount, m_acceleration);    
         }   
     }
@@ -369,13 +368,14 @@ public class KartUserControl : MonoBehaviour
                     }
 
                     // Passes the bomb to the kart that was hit when passing is allowed.
-                    if (GetComponent<BombheadBehaviour>().enabled == true && GetComponent<BombheadBehaviour>().AllowedToPassOn()) {
+                    // A reward item or other object without a Player in its hierarchy takes no bomb.
+                    if (t != null && GetComponent<BombheadBehaviour>().enabled == true && GetComponent<BombheadBehaviour>().AllowedToPassOn()) {
                         GetComponent<BombheadBehaviour>().enabled = false;
                         t.gameObject.GetComponent<Player>().GetComponent<BombheadBehaviour>().enabled = true;
                     }
 
 					m_player.PlayOneShotAudio(Player.PlayerSFXType.KartImpact);
-                    if (m_player.GetPlayerType() == Player.PlayerType.AI) {
+                    if (t != null && m_player.GetPlayerType() == Player.PlayerType.AI) {
                         m_kartController.GetComponent<VRCarAIControl>().CollidedWithKart(t.gameObject.GetComponent<Player>());
                     }
                 }

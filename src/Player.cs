@@ -363,7 +363,8 @@ public class Player : MonoBehaviour
     public void PlayOneShotAudio(PlayerSFXType type)
     {
         // A pooled copy of the pickup source plays clips and is destroyed 0.5 s after the clip
-        // ends. For impact types the copy gets no clip and is never destroyed.
+        // ends. For impact types (played on ImpactAudioSource) the copy gets no clip and is
+        // destroyed at once.
         AudioSource source = (AudioSource)Instantiate(PickupAudioSource);
 
         AudioClip clip = null;
@@ -401,6 +402,10 @@ public class Player : MonoBehaviour
         {
             source.PlayOneShot(clip);
             GameObject.Destroy(source.gameObject, clip.length + 0.5f);
+        }
+        else
+        {
+            GameObject.Destroy(source.gameObject);
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -62,17 +63,35 @@ public class DrivingTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>Two karts side by side and overlapping: their buffer zones push them apart.</summary>
+    /// <summary>
+    /// Two karts side by side and overlapping: their buffer zones push them apart, and the impact
+    /// sound leaves no audio source behind.
+    /// </summary>
     [Fact]
     public void KartsThatBumpArePushedApart()
     {
         StartRace();
+        int sources = m_human.GetComponentsInChildren<AudioSource>().Length;
         Player rival = PlayerManager.Instance.GetPlayerInPosition(1);
         Vector3 side = m_human.transform.right;
         rival.transform.rotation = m_human.transform.rotation;
         rival.transform.position = m_human.transform.position + side;
         Example.Program.Frames(20);
         Assert.True(Vector3.Dot(rival.transform.position - m_human.transform.position, side) > 1.6f);
+        Assert.Equal(sources, m_human.GetComponentsInChildren<AudioSource>().Length);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>An AI kart that runs into a reward item (on the karts' layer, no racer behind it) carries on.</summary>
+    [Fact]
+    public void AnAIKartThatHitsARewardItemCarriesOn()
+    {
+        StartRace();
+        Player ai = PlayerManager.Instance.GetPlayerList().First(p => p.GetPlayerType() == Player.PlayerType.AI);
+        GameObject item = new GameObject("RewardItem", typeof(BoxCollider));
+        item.layer = Example.Karts.AIKartLayer;
+        item.transform.position = ai.transform.position + Vector3.up * 0.5f;
+        Example.Program.Frames(5);
         Assert.Empty(Engine.Errors);
     }
 }

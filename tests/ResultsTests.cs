@@ -187,6 +187,15 @@ public class ResultsTests : GameTest
         float fuse = (float)Example.Build.Get(first.GetComponent<BombheadBehaviour>(), "m_timer") - Time.time;
         Assert.InRange(fuse, 9.0f, 10.0f);
 
+        // Once it may be passed on, a reward item in the wearer's way (no racer behind it) takes no bomb.
+        RunUntil(() => first.GetComponent<BombheadBehaviour>().AllowedToPassOn(), 300);
+        GameObject item = new GameObject("RewardItem", typeof(BoxCollider));
+        item.layer = Example.Karts.AIKartLayer;
+        item.transform.position = first.transform.position + Vector3.up * 0.5f;
+        Example.Program.Frames(1);
+        Assert.Same(first, wearer());
+        Object.Destroy(item);
+
         // A wearer that touches another racer may pass the bomb on; the last wearer is knocked out.
         Player last = first;
         RunUntil(() => { Player now = wearer(); if (now) last = now; return now == null; }, 1500);
