@@ -1281,9 +1281,9 @@ public class Player : MonoBehaviour
 
     private void PutKartBackOnTrack()
     {
-        float y = 0f;
-        // The kart is placed on the projected track point at height 0, so this assumes the track
-        // surface lies at y = 0. k_kartRespawnTrackOffset is not applied here.
+        float y = m_closestPositionOnTrack.y;
+        // The kart is placed on the projected track point, at the track line's own height.
+        // k_kartRespawnTrackOffset is not applied here.
         transform.position = new Vector3(m_closestPositionOnTrack.x, y, m_closestPositionOnTrack.z);
         transform.forward = m_closestDirectionOnTrack;
 

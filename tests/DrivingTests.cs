@@ -17,6 +17,8 @@ public class DrivingTests : GameTest
     public void OffroadCapsTheSpeedThenFadesTheKartBackOntoTheTrack()
     {
         StartRace();
+        // The track's line runs two units up, as on a track above height zero.
+        Gameplay.Instance.GetCircuitPath().transform.position += Vector3.up * 2.0f;
         KartController kart = m_human.GetComponent<KartController>();
         Example.Program.Command(new[] { "button", "joystick button 0", "hold" });
         RunUntil(() => kart.CurrentSpeed > 25.0f, 400);
@@ -32,9 +34,10 @@ public class DrivingTests : GameTest
         Assert.InRange(kart.CurrentSpeed, PlayerManager.Instance.OffRoadMaxSpeed - 0.5f, PlayerManager.Instance.OffRoadMaxSpeed);
 
         // Staying on it fades the view out; once black the kart is put back on the track's line,
-        // stopped, and the view fades in again.
+        // at its height, stopped, and the view fades in again.
         Assert.True(FadeManager.Instance.GetFadeAlpha() > 0.0f);
         RunUntil(() => Mathf.Abs(m_human.transform.position.z + 100.0f) < 0.01f, 400);
+        Assert.Equal(2.0f, m_human.transform.position.y, 3);
         Assert.Equal(1.0f, FadeManager.Instance.GetFadeAlpha());
         Assert.True(m_human.transform.forward.x > 0.99f, "forward " + m_human.transform.forward);
         Assert.Equal(Vector3.zero, m_human.GetComponent<Rigidbody>().velocity);
