@@ -803,9 +803,9 @@ public class Player : MonoBehaviour
         Player player = null;
         PlayerManager.Instance.GetHumanPlayer(ref player);
         PlayerFinishState = PlayerFinishedState.ReadyForResults;
-        // The AI's own total is added to the human player's total time. A lap count of 0 gives an
-        // infinite or NaN average here.
-        m_lapData.totalTime += player.m_lapData.totalTime;
+        // The AI keeps its own running total (the time raced so far), at least the human player's
+        // total time. A lap count of 0 gives an infinite or NaN average here.
+        m_lapData.totalTime = Mathf.Max(m_lapData.totalTime, player.m_lapData.totalTime);
         // This runs once, because the state is set to ReadyForResults on the first call.
         m_lapData.totalAvgTime = m_lapData.totalTime / (float)m_lapData.count;
     }

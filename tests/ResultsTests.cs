@@ -138,6 +138,7 @@ public class ResultsTests : GameTest
     /// <summary>
     /// The standings the board shows from the racers' points: most first, equal points in the
     /// racers' order, racers without points left out. The board reads the points every frame.
+    /// Racers still on the track when the board brings them in keep the time they have raced.
     /// </summary>
     [Fact]
     public void StandingsPutMostPointsFirstKeepTiesInRacerOrderAndLeaveOutNoPoints()
@@ -145,9 +146,14 @@ public class ResultsTests : GameTest
         BootToFrontEnd();
         Championship();
         WaitForStart();
+        Run("wait 300");
         FinishHuman();
         List<Player> players = PlayerManager.Instance.GetPlayerList().ToList();
         RunUntil(() => Column("ChampionPointsObj").ElementAtOrDefault(5) is string cell && cell != "", 1500);
+
+        // Those still racing were brought in with the time they had raced, not the human's added on.
+        Player human = Human();
+        Assert.All(players.Where(p => p != human), p => Assert.InRange(p.LapDataEntry.totalTime, human.LapDataEntry.totalTime, Time.time - Gameplay.Instance.StartTimeOfRace));
 
         int[] given = { 12, 17, 12, 0, 17, 3 };
         for (int i = 0; i < players.Count; ++i)
