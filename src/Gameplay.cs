@@ -671,7 +671,7 @@ public class Gameplay : MonoBehaviour {
 		mainPlayer.transform.position 	= centerPos;
 		Vector3 centrePos 				= mainPlayer.GetComponent<VRCarAIControl>().ChooseDestinationPath( ref dirToNext );
 		mainPlayer.transform.position	= centrePos;
-		mainPlayer.transform.LookAt( centerPos-dirToNext );
+		mainPlayer.transform.LookAt( centrePos-dirToNext );
 	}
 
 	public void HumanPlayerLeft()
