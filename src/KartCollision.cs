@@ -34,6 +34,12 @@ public class KartCollision : MonoBehaviour
             player2 = player2.parent;
         }
 
+        // Only contact between two karts is handled; a wall or other collider has no Player.
+        if (player1 == null || player2 == null)
+        {
+            return;
+        }
+
         player1.gameObject.GetComponent<Player>().rigidbody.AddForce(-Vector3.up * 100.0f);
         player2.gameObject.GetComponent<Player>().rigidbody.AddForce(-Vector3.up * 100.0f);
     }
@@ -51,6 +57,11 @@ public class KartCollision : MonoBehaviour
         while (player2 != null && player2.gameObject.GetComponent<Player>() == null)
         {
             player2 = player2.parent;
+        }
+
+        if (player1 == null || player2 == null)
+        {
+            return;
         }
 
         player1.gameObject.GetComponent<Player>().rigidbody.AddForce(Vector3.up * 100.0f);
