@@ -427,8 +427,8 @@ public class PlayerManager : MonoBehaviour
                 if (GameSystem.Instance.GetChampionshipMode().ModeInProgress())
                 {
                     ProfileManager.PlayerData playerData = ProfileManager.Instance.GetPlayerData(i);
-                    // Championship points are cleared on every track while a championship is
-                    // running.
+                    // PlayerData is a struct: this clears the points on a copy that is never
+                    // stored, so the championship points carry over from track to track.
                     playerData.m_championPoints = 0;
                 }
                 
