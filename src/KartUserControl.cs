@@ -46,6 +46,7 @@ public class KartUserControl : MonoBehaviour
 
     public void EnableStartBoost() {
         m_startBoostEnabled = true;
+        m_startBoostAmount = StartBoostAmount;
     }
 
     public float GetAcceleration() {
@@ -81,6 +82,7 @@ public class KartUserControl : MonoBehaviour
     bool m_startBoostInitiated;
     bool m_startBoostEnabled;
     float m_startBoostTime;
+    float m_startBoostAmount;
 
 
     enum DriftState
@@ -160,7 +162,7 @@ public class KartUserControl : MonoBehaviour
                 }
             }
             m_startBoostEnabled = false;
-			transform.rigidbody.AddForce(transform.forward*StartBoostAmount, ForceMode.Impulse);
+			transform.rigidbody.AddForce(transform.forward*m_startBoostAmount, ForceMode.Impulse);
 			if (m_player.GetPlayerType() == Player.PlayerType.Human) {
 				m_player.PlayOneShotAudio(Player.PlayerSFXType.StartBoost);
             }
@@ -509,8 +511,8 @@ public class KartUserControl : MonoBehaviour
                 float boostAmount = StartBoostAmount;
 
                 if(ProfileManager.Instance.Speed == ProfileManager.PlayerSpeed.Medium) {
-                    // boostAmount is computed but never used; EnableStartBoost fires the full
-                    // StartBoostAmount.
+                    // The start boost fires this scaled amount; EnableStartBoost alone (the AI's)
+                    // fires the full StartBoostAmount.
                     boostAmount *= 0.8f;
                 }
                 else if(ProfileManager.Instance.Speed == ProfileManager.PlayerSpeed.Slow) {
@@ -519,6 +521,7 @@ public class KartUserControl : MonoBehaviour
 
                 m_startBoostInitiated = true;
                 EnableStartBoost();
+                m_startBoostAmount = boostAmount;
                 m_kartController.EnableSpeedBoost(true, true);
                 m_startBoostTime = Time.time + 0.5f;
             }
