@@ -46,6 +46,7 @@ public class KartWheel : MonoBehaviour
 	private bool leavingSkidTrail = false;
 	
 	private RaycastHit hit = new RaycastHit();
+	private int m_fixedStepCount;
 
 	private float springCompressionGripModifier;	
 	
@@ -118,13 +119,19 @@ public class KartWheel : MonoBehaviour
 	private void FixedUpdate()
 	{		
 		// Wheels stop animating on the results screen and whenever the lobby is not offline; the
-		// model is reset to no rotation.
+		// model is reset to no rotation and a skid trail still attached is handed back.
 		if (m_player.PlayerFinishState == Player.PlayerFinishedState.InResults ||
 			(FEMManager.Instance && FEMManager.Instance.GetOnlineState() != FEMManager.FEMOnlineState.None))
 		{
 			if(wheelModel != null)
 			{
 				wheelModel.localRotation = Quaternion.identity;
+			}
+			
+			if (m_currentSkidTrail)
+			{
+				PlayerManager.Instance.DetachSkid(m_currentSkidTrail.gameObject);
+				m_currentSkidTrail = null;
 			}
 			
 			return;
@@ -190,9 +197,9 @@ public class KartWheel : MonoBehaviour
 		
 		if(m_player.GetPlayerType()==Player.PlayerType.Human)
 		{
-			// The ground raycast runs only on every tenth frame, so the offroad state can lag by
-			// up to ten frames.
-			int frameCount = UnityEngine.Time.frameCount % 10;
+			// The ground raycast runs only on every tenth physics step, so the offroad state can
+			// lag by up to ten steps.
+			int frameCount = m_fixedStepCount++ % 10;
 			
 			if (frameCount == 0 && Physics.Raycast (transform.position, -transform.up, out hit, wheelCollider.suspensionDistance + wheelCollider.radius))
 			{
