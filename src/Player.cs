@@ -1816,7 +1816,7 @@ public class Player : MonoBehaviour
                 {
                     // The taunt horn fires in the frame where the time left before the look
                     // deadline drops through 0.05 s.
-                    if (m_lookAtOvertaken - GameTime.Instance.PrevTime() <= 0.05f && m_lookAtOvertaken - GameTime.Instance.CurrentTime() > 0.05f)
+                    if (m_lookAtOvertaken - GameTime.Instance.PrevTime() > 0.05f && m_lookAtOvertaken - GameTime.Instance.CurrentTime() <= 0.05f)
                     {
                         Gameplay.Instance.Horn(this);
                         m_tauntOvertaken = false;
