@@ -200,11 +200,12 @@ public class VRKartaudio : MonoBehaviour
 
 		if(m_kartController.IsBoostEnabled())
 		{
+			// The pitch before the boost is saved on its first frame, so Down eases back to it.
+			if(m_boostState == BoostState.None)
+			{
+				m_prevEnginePitch = m_enginePitch;
+			}
 			m_boostState = BoostState.Up;
-			
-			// prevEnginePitch is overwritten on every boosted frame, so Down eases back toward the
-			// pitch of the last boosted frame.
-			m_prevEnginePitch = m_enginePitch;
 			m_enginePitch = Mathf.Lerp(m_enginePitch, m_boostPitch, 6.0f*GameTime.Instance.DeltaTime());
 			EngineAudio.volume = Mathf.Lerp(EngineAudio.volume, 1.0f, 2.0f*GameTime.Instance.DeltaTime());
 		} 
