@@ -343,10 +343,10 @@ public class PlayerManager : MonoBehaviour
                         int randomNameIndex = 0;
                         do
                         {
-                            // Random.Range with int arguments excludes its upper bound, so the
-                            // last name in the list is never drawn. The loop only ends while an
-                            // unused name remains in the other slots.
-                            randomNameIndex = Random.Range(0, m_randomNames.Length - 1);
+                            // Random.Range with int arguments excludes its upper bound, so any
+                            // name in the list can be drawn. The loop only ends while an unused
+                            // name remains.
+                            randomNameIndex = Random.Range(0, m_randomNames.Length);
                         } while ((m_namesChosen & (1 << (randomNameIndex & 31))) != 0); // Don't select an existing name
                         m_namesChosen |= (1 << (randomNameIndex & 31));
                         string botName = m_randomNames[randomNameIndex];
@@ -502,10 +502,12 @@ public class PlayerManager : MonoBehaviour
                 // Only karts within 40° of where the camera faces can get a badge.
                 if (angle < 40f) // within camera's cone of vision
                 {
-                    // A nearer kart takes slot 0 without moving the old slot 0 down into slot 1.
-                    // The two kept karts are not always the two nearest.
+                    // A nearer kart takes slot 0 and the old slot 0 moves down into slot 1, so
+                    // the two kept karts are the two nearest.
                     if (sqrMag < m_nameTagDistanceList[0])
                     {
+                        m_nameTagIndexList[1] = m_nameTagIndexList[0];
+                        m_nameTagDistanceList[1] = m_nameTagDistanceList[0];
                         m_nameTagIndexList[0] = i;
                         m_nameTagDistanceList[0] = sqrMag;
                     }
