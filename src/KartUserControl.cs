@@ -46,6 +46,7 @@ public class KartUserControl : MonoBehaviour
 
     public void EnableStartBoost() {
         m_startBoostEnabled = true;
+        m_startBoostAmount = StartBoostAmount;
     }
 
     public float GetAcceleration() {
@@ -81,6 +82,7 @@ public class KartUserControl : MonoBehaviour
     bool m_startBoostInitiated;
     bool m_startBoostEnabled;
     float m_startBoostTime;
+    float m_startBoostAmount;
 
 
     enum DriftState
@@ -134,9 +136,8 @@ public class KartUserControl : MonoBehaviour
             }
         }
 
-        // m_player is dereferenced even when it is null, so a kart without a Player component
-        // throws here.
-        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
+        // A kart without a Player component reads no input.
+        if (m_player && m_player.GetPlayerType() == Player.PlayerType.Human) {
             UpdateKartOnline();
             UpdateKartMovement();
             UpdateHorn();
@@ -161,7 +162,7 @@ public class KartUserControl : MonoBehaviour
                 }
             }
             m_startBoostEnabled = false;
-			transform.rigidbody.AddForce(transform.forward*StartBoostAmount, ForceMode.Impulse);
+			transform.rigidbody.AddForce(transform.forward*m_startBoostAmount, ForceMode.Impulse);
 			if (m_player.GetPlayerType() == Player.PlayerType.Human) {
 				m_player.PlayOneShotAudio(Player.PlayerSFXType.StartBoost);
             }
@@ -280,8 +281,13 @@ public class KartUserControl : MonoBehaviour
         }
 
         
-        // Holding the button keeps a boost only while pickup amount remains; when it runs out, any
-        // running start boost timer is also cancelled.
+        // A running start boost is left to UpdateStartBoost, which switches it off when its timer
+        // ends.
+        if (m_startBoostTime > 0) {
+            return;
+        }
+
+        // Holding the button keeps a boost only while pickup amount remains.
         if (m_player.GetSpeedPickupAmount() > 0.0f) {
             if (InputRemapper.Instance.GetButton("SpeedBoost")) {
                 if (!m_kartController.IsBoostEnabled()) {
@@ -322,8 +328,8 @@ public class KartUserControl : MonoBehaviour
         }
 
         // m_kartController.Move is applied here for local players only, using the input gathered
-        // in Update.
-        if (m_player.GetPlayerType() == Player.PlayerType.Human) {
+        // in Update; a kart without a Player component is not moved here.
+        if (m_player && m_player.GetPlayerType() == Player.PlayerType.Human) {
             m_kartController.Move(m_steeringAmount, m_acceleration);    
         }   
     }
@@ -364,13 +370,14 @@ public class KartUserControl : MonoBehaviour
                     }
 
                     // Passes the bomb to the kart that was hit when passing is allowed.
-                    if (GetComponent<BombheadBehaviour>().enabled == true && GetComponent<BombheadBehaviour>().AllowedToPassOn()) {
+                    // A reward item or other object without a Player in its hierarchy takes no bomb.
+                    if (t != null && GetComponent<BombheadBehaviour>().enabled == true && GetComponent<BombheadBehaviour>().AllowedToPassOn()) {
                         GetComponent<BombheadBehaviour>().enabled = false;
                         t.gameObject.GetComponent<Player>().GetComponent<BombheadBehaviour>().enabled = true;
                     }
 
 					m_player.PlayOneShotAudio(Player.PlayerSFXType.KartImpact);
-                    if (m_player.GetPlayerType() == Player.PlayerType.AI) {
+                    if (t != null && m_player.GetPlayerType() == Player.PlayerType.AI) {
                         m_kartController.GetComponent<VRCarAIControl>().CollidedWithKart(t.gameObject.GetComponent<Player>());
                     }
                 }
@@ -504,8 +511,8 @@ public class KartUserControl : MonoBehaviour
                 float boostAmount = StartBoostAmount;
 
                 if(ProfileManager.Instance.Speed == ProfileManager.PlayerSpeed.Medium) {
-                    // boostAmount is computed but never used; EnableStartBoost fires the full
-                    // StartBoostAmount.
+                    // The start boost fires this scaled amount; EnableStartBoost alone (the AI's)
+                    // fires the full StartBoostAmount.
                     boostAmount *= 0.8f;
                 }
                 else if(ProfileManager.Instance.Speed == ProfileManager.PlayerSpeed.Slow) {
@@ -514,6 +521,7 @@ public class KartUserControl : MonoBehaviour
 
                 m_startBoostInitiated = true;
                 EnableStartBoost();
+                m_startBoostAmount = boostAmount;
                 m_kartController.EnableSpeedBoost(true, true);
                 m_startBoostTime = Time.time + 0.5f;
             }

@@ -363,7 +363,8 @@ public class Player : MonoBehaviour
     public void PlayOneShotAudio(PlayerSFXType type)
     {
         // A pooled copy of the pickup source plays clips and is destroyed 0.5 s after the clip
-        // ends. For impact types the copy gets no clip and is never destroyed.
+        // ends. For impact types (played on ImpactAudioSource) the copy gets no clip and is
+        // destroyed at once.
         AudioSource source = (AudioSource)Instantiate(PickupAudioSource);
 
         AudioClip clip = null;
@@ -401,6 +402,10 @@ public class Player : MonoBehaviour
         {
             source.PlayOneShot(clip);
             GameObject.Destroy(source.gameObject, clip.length + 0.5f);
+        }
+        else
+        {
+            GameObject.Destroy(source.gameObject);
         }
     }
 
@@ -798,9 +803,9 @@ public class Player : MonoBehaviour
         Player player = null;
         PlayerManager.Instance.GetHumanPlayer(ref player);
         PlayerFinishState = PlayerFinishedState.ReadyForResults;
-        // The AI's own total is added to the human player's total time. A lap count of 0 gives an
-        // infinite or NaN average here.
-        m_lapData.totalTime += player.m_lapData.totalTime;
+        // The AI keeps its own running total (the time raced so far), at least the human player's
+        // total time. A lap count of 0 gives an infinite or NaN average here.
+        m_lapData.totalTime = Mathf.Max(m_lapData.totalTime, player.m_lapData.totalTime);
         // This runs once, because the state is set to ReadyForResults on the first call.
         m_lapData.totalAvgTime = m_lapData.totalTime / (float)m_lapData.count;
     }
@@ -1276,9 +1281,9 @@ public class Player : MonoBehaviour
 
     private void PutKartBackOnTrack()
     {
-        float y = 0f;
-        // The kart is placed on the projected track point at height 0, so this assumes the track
-        // surface lies at y = 0. k_kartRespawnTrackOffset is not applied here.
+        float y = m_closestPositionOnTrack.y;
+        // The kart is placed on the projected track point, at the track line's own height.
+        // k_kartRespawnTrackOffset is not applied here.
         transform.position = new Vector3(m_closestPositionOnTrack.x, y, m_closestPositionOnTrack.z);
         transform.forward = m_closestDirectionOnTrack;
 
@@ -1811,7 +1816,7 @@ public class Player : MonoBehaviour
                 {
                     // The taunt horn fires in the frame where the time left before the look
                     // deadline drops through 0.05 s.
-                    if (m_lookAtOvertaken - GameTime.Instance.PrevTime() <= 0.05f && m_lookAtOvertaken - GameTime.Instance.CurrentTime() > 0.05f)
+                    if (m_lookAtOvertaken - GameTime.Instance.PrevTime() > 0.05f && m_lookAtOvertaken - GameTime.Instance.CurrentTime() <= 0.05f)
                     {
                         Gameplay.Instance.Horn(this);
                         m_tauntOvertaken = false;
@@ -2174,7 +2179,7 @@ public class Player : MonoBehaviour
                 {
                     if (ProfileManager.Instance.FTUE == 1 && (int)FTUE.Instance.State < (int)FTUE.FTUEState.Practice3)
                     {
-                        AudioSource audioSource = LapManager.Instance.GetStartLineObject.GetComponent<AudioSource>();
+                        AudioSource audioSource = LapManager.Instance.GetStartLineObject != null ? LapManager.Instance.GetStartLineObject.GetComponent<AudioSource>() : null;
                         if (audioSource != null)
                         {
                             audioSource.Play();

@@ -265,8 +265,8 @@ public class PlayerManager : MonoBehaviour
                 {
                     if (GameSystem.Instance.GetChampionshipMode().FindDriverPosition(ProfileManager.Instance.GetPlayerData(i).m_profileName, ref seatIndex))
                     {
-                        // Check if index already used
-                        if ((usedGridPositions & (1 << (seatIndex & 31))) == 0)
+                        // Check if index already used, and that the track has a locator for it
+                        if ((usedGridPositions & (1 << (seatIndex & 31))) == 0 && seatIndex < GridStartPositions.Length)
                         {
                             usedGridPositions |= (1 << (seatIndex & 31));
                             gridIndex = seatIndex;
@@ -288,9 +288,11 @@ public class PlayerManager : MonoBehaviour
                 do
                 {
                     // Keeps drawing until it finds a seat whose bit in usedGridPositions is clear.
-                    // It only ends if some seat in 0..MaxPlayers-1 is still free. The bit index is
-                    // masked to 0..31, so seats 32 and above share bits with lower seats.
-                    randomIndex = Random.Range(0, MaxPlayers);
+                    // Seats are drawn only from those the track has a locator for (and below
+                    // MaxPlayers); the loop above stops once every locator is used, so one is
+                    // still free. The bit index is masked to 0..31, so seats 32 and above share
+                    // bits with lower seats.
+                    randomIndex = Random.Range(0, System.Math.Min(MaxPlayers, GridStartPositions.Length));
                 } while ((usedGridPositions & (1 << (randomIndex & 31))) != 0);
                 seatIndex = randomIndex;
                 gridIndex = seatIndex;
@@ -341,10 +343,10 @@ public class PlayerManager : MonoBehaviour
                         int randomNameIndex = 0;
                         do
                         {
-                            // Random.Range with int arguments excludes its upper bound, so the
-                            // last name in the list is never drawn. The loop only ends while an
-                            // unused name remains in the other slots.
-                            randomNameIndex = Random.Range(0, m_randomNames.Length - 1);
+                            // Random.Range with int arguments excludes its upper bound, so any
+                            // name in the list can be drawn. The loop only ends while an unused
+                            // name remains.
+                            randomNameIndex = Random.Range(0, m_randomNames.Length);
                         } while ((m_namesChosen & (1 << (randomNameIndex & 31))) != 0); // Don't select an existing name
                         m_namesChosen |= (1 << (randomNameIndex & 31));
                         string botName = m_randomNames[randomNameIndex];
@@ -425,8 +427,8 @@ public class PlayerManager : MonoBehaviour
                 if (GameSystem.Instance.GetChampionshipMode().ModeInProgress())
                 {
                     ProfileManager.PlayerData playerData = ProfileManager.Instance.GetPlayerData(i);
-                    // Championship points are cleared on every track while a championship is
-                    // running.
+                    // PlayerData is a struct: this clears the points on a copy that is never
+                    // stored, so the championship points carry over from track to track.
                     playerData.m_championPoints = 0;
                 }
                 
@@ -500,10 +502,12 @@ public class PlayerManager : MonoBehaviour
                 // Only karts within 40° of where the camera faces can get a badge.
                 if (angle < 40f) // within camera's cone of vision
                 {
-                    // A nearer kart takes slot 0 without moving the old slot 0 down into slot 1.
-                    // The two kept karts are not always the two nearest.
+                    // A nearer kart takes slot 0 and the old slot 0 moves down into slot 1, so
+                    // the two kept karts are the two nearest.
                     if (sqrMag < m_nameTagDistanceList[0])
                     {
+                        m_nameTagIndexList[1] = m_nameTagIndexList[0];
+                        m_nameTagDistanceList[1] = m_nameTagDistanceList[0];
                         m_nameTagIndexList[0] = i;
                         m_nameTagDistanceList[0] = sqrMag;
                     }

@@ -138,6 +138,7 @@ public class ResultsTests : GameTest
     /// <summary>
     /// The standings the board shows from the racers' points: most first, equal points in the
     /// racers' order, racers without points left out. The board reads the points every frame.
+    /// Racers still on the track when the board brings them in keep the time they have raced.
     /// </summary>
     [Fact]
     public void StandingsPutMostPointsFirstKeepTiesInRacerOrderAndLeaveOutNoPoints()
@@ -145,9 +146,14 @@ public class ResultsTests : GameTest
         BootToFrontEnd();
         Championship();
         WaitForStart();
+        Run("wait 300");
         FinishHuman();
         List<Player> players = PlayerManager.Instance.GetPlayerList().ToList();
         RunUntil(() => Column("ChampionPointsObj").ElementAtOrDefault(5) is string cell && cell != "", 1500);
+
+        // Those still racing were brought in with the time they had raced, not the human's added on.
+        Player human = Human();
+        Assert.All(players.Where(p => p != human), p => Assert.InRange(p.LapDataEntry.totalTime, human.LapDataEntry.totalTime, Time.time - Gameplay.Instance.StartTimeOfRace));
 
         int[] given = { 12, 17, 12, 0, 17, 3 };
         for (int i = 0; i < players.Count; ++i)
@@ -186,6 +192,15 @@ public class ResultsTests : GameTest
         Player first = wearer();
         float fuse = (float)Example.Build.Get(first.GetComponent<BombheadBehaviour>(), "m_timer") - Time.time;
         Assert.InRange(fuse, 9.0f, 10.0f);
+
+        // Once it may be passed on, a reward item in the wearer's way (no racer behind it) takes no bomb.
+        RunUntil(() => first.GetComponent<BombheadBehaviour>().AllowedToPassOn(), 300);
+        GameObject item = new GameObject("RewardItem", typeof(BoxCollider));
+        item.layer = Example.Karts.AIKartLayer;
+        item.transform.position = first.transform.position + Vector3.up * 0.5f;
+        Example.Program.Frames(1);
+        Assert.Same(first, wearer());
+        Object.Destroy(item);
 
         // A wearer that touches another racer may pass the bomb on; the last wearer is knocked out.
         Player last = first;
