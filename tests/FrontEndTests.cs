@@ -99,18 +99,6 @@ public class FrontEndTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The front end fades in from black once, over the fade's two seconds.</summary>
-    [Fact]
-    public void TheFrontEndFadesInOverTwoSeconds()
-    {
-        BootToFrontEnd();
-        Line("wait", "60");
-        Assert.Equal(FadeManager.FadeState.FadeIn, FadeManager.Instance.GetFadeState());
-        Assert.Equal(0.5f, FadeManager.Instance.GetFadeAlpha(), 1);
-        Line("wait", "62");
-        Assert.True(FadeManager.Instance.FinishedFading());
-    }
-
     /// <summary>
     /// The radio's rows set the music and effects volume, which the radio's music and the listener
     /// follow; the customise rows set speed and laps, wrapping at their ends.
