@@ -302,7 +302,6 @@ public class KartUserControl : MonoBehaviour
         }
         else {
             if (m_kartController.IsBoostEnabled()) {
-                m_startBoostTime = 0;
                 m_kartController.EnableSpeedBoost(false, false);
             }
         }
